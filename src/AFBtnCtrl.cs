@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+
+public class AFBtnCtrl : MonoBehaviour
+{
+
+	/// <summary>
+	/// Takes a single string, so a UI button's OnClick can call it.
+	/// </summary>
+	public void TrigEvent(string eventname)
+	{
+		Dictionary<string, string> _customParam = new Dictionary<string, string>();
+		_customParam.Add("IsTrue", "true");
+		AFCtrl.MultiEvent(eventname, _customParam);
+	}
+}
