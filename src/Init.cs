@@ -28,6 +28,8 @@ public class Init : MonoBehaviour
     public GameObject welcomeBackground;
     public GameObject splashScreen;
     public GameObject GSStart;
+    // The address the connection check asks; the host points it at a file on this machine.
+    public string connCheckUrl = "http://www.google.com";
 
     void Awake(){
         Get = this;
@@ -42,7 +44,7 @@ public class Init : MonoBehaviour
     /// </summary>
     public void ConnCheck(bool startup)
     {   
-        StartCoroutine(DoConnCheck("http://www.google.com", startup));
+        StartCoroutine(DoConnCheck(connCheckUrl, startup));
     }
 
     private IEnumerator DoConnCheck(string url, bool startup){

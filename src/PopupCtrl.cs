@@ -477,7 +477,15 @@ public class PopupCtrl : MonoBehaviour {
 			// Actions are matched against the text of the current language. Branches that compare
 			// with ToUpper need the button label in upper case to match.
 			if (whatAction == LangCtrl.TEXT ["challenge_friend"]) {
-				DBData.Get.DataRequest ("challengeFriend", currPop.friendObjectId);
+				// A friend row's pop carries the friendship id (remove_friend needs it); the
+				// challenge goes to that friend's player id. A search row's pop carries the player id.
+				string oppId = currPop.friendObjectId;
+				foreach (Friend fri in FriendsCtrl.Get.friendsList) {
+					if (fri.friendsId == currPop.friendObjectId) {
+						oppId = fri.friendId;
+					}
+				}
+				DBData.Get.DataRequest ("challengeFriend", oppId);
 				ClosePop ();
 			} else if (whatAction == LangCtrl.TEXT ["remove_friend"]) {
 				// If no friend or menu entry matches, these placeholders are used instead. The

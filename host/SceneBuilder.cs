@@ -1,0 +1,403 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Builds the scene the game's scripts expect: one object per controller, the screens, menus and
+/// pops they reference, prefab templates for the rows, board fields and hand tiles, and the lists
+/// the code indexes filled to the counts it indexes. What the code assigns itself while it runs
+/// (PopupCtrl.whatPop, MenuCtrl.currMenu, ...) stays unset.
+/// </summary>
+public static class SceneBuilder
+{
+    /// <summary>Where Init's connection check asks; the host sets a file:// address on this machine.</summary>
+    public static string ConnCheckUrl = "file:///dev/null";
+
+    /// <summary>Simulated seconds the start-up gets before the first typed command.</summary>
+    public const float StartupSeconds = 8f;
+
+    // Fields the code sets itself while running.
+    static readonly HashSet<string> CodeSets = new HashSet<string> {
+        "PopupCtrl.whatPop", "MenuCtrl.currMenu", "GameCtrl2.pickedField", "TrippleAdCtrl.currTextObj",
+        "GameIntroCtrl.currTile", "CtrlField.childTile", "SpinnerCtrl.spinner", "DBData.dataManager",
+    };
+
+    // Objects that start inactive: pops, menus and parts the code switches on.
+    static readonly HashSet<string> Hidden = new HashSet<string> {
+        "CtrlTile.countDown", "CtrlTile.arrow", "CtrlField.oStar", "CtrlField.oBrick", "CtrlField.oLocked",
+        "GameItemCtrl.chatIcon", "GameItemCtrl.deleteBtn", "GameItemCtrl.endStatus", "GameItemCtrl.statsObj",
+        "UsernamePopCtrl.errorObject", "PopBadgeInfoCtrl.onlyMultiplayer", "GameIntroCtrl.btnHolder", "GameIntroCtrl.buttonHolder",
+        "SpinnerCtrl.dimmer", "SpinnerCtrl.mainSpinner", "SpinnerCtrl.introSpinner", "SpinnerCtrl.gameSpinner",
+        "LeaderboardCtrl.leadDim", "APICtrl.newGameHolder", "APICtrl.newGameObj", "APICtrl.adDummy",
+        "Init.splashScreen", "GameCtrl2.infoBarHolder", "GameCtrl2.bonusObj", "GameCtrl2.disbaledPointTxt",
+    };
+
+    static readonly List<Component> made = new List<Component>();
+    static readonly Dictionary<Component, GameObject> home = new Dictionary<Component, GameObject>();
+    static readonly List<GameObject> templates = new List<GameObject>();
+    static bool hooked;
+
+    /// <summary>Builds the scene and lets the start-up run.</summary>
+    public static void Start()
+    {
+        Build();
+        Commands.Wait(StartupSeconds);
+    }
+
+    public static void Build()
+    {
+        if (!hooked)
+        {
+            hooked = true;
+            // Application.LoadLevel (APICtrl.RestartQuency): the scene is built again.
+            Engine.LoadLevelRequested += () => { Engine.Log("(scene loads again)"); Build(); };
+        }
+        Engine.LoadScene(Create);
+    }
+
+    // ---- lookups used by the commands
+
+    public static List<GameObject> AllObjects() => Engine.SceneObjects;
+
+    public static Component[] Components(GameObject go) => go.GetComponents<Component>();
+
+    /// <summary>The component of that type on the object, without adding one.</summary>
+    public static Component ComponentOn(GameObject go, Type type) => Components(go).FirstOrDefault(type.IsInstanceOfType);
+
+    /// <summary>The scene's component of that class: on an active object if there is one.</summary>
+    public static Component FindComponent(Type type)
+    {
+        var all = AllObjects().Select(o => ComponentOn(o, type)).Where(c => c != null).ToList();
+        return all.FirstOrDefault(c => c.gameObject.activeInHierarchy) ?? all.FirstOrDefault();
+    }
+
+    // ---- building helpers
+
+    static GameObject Obj(string name, GameObject parent, bool active = true)
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.SetParent(parent.transform, false);
+        if (!active) go.SetActive(false);
+        return go;
+    }
+
+    static T Add<T>(GameObject go, GameObject childrenUnder = null) where T : Component
+    {
+        T c = go.AddComponent<T>();
+        made.Add(c);
+        if (childrenUnder != null) home[c] = childrenUnder;
+        return c;
+    }
+
+    static T Ctrl<T>(GameObject childrenUnder = null) where T : Component => Add<T>(Obj(typeof(T).Name, null), childrenUnder);
+
+    static Text Label(string name, GameObject parent) => Obj(name, parent).AddComponent<Text>();
+
+    static List<GameObject> Many(string name, int count, GameObject parent, bool active = true)
+    {
+        var list = new List<GameObject>();
+        for (int i = 0; i < count; i++) list.Add(Obj(name + i, parent, active));
+        return list;
+    }
+
+    static void Size(GameObject go, float w, float h) => ((RectTransform)go.transform).sizeDelta = new Vector2(w, h);
+
+    static void Click(GameObject go, Action a) => go.GetComponent<Button>().onClick.AddListener(() => a());
+
+    static AnimationCurve ZeroToOne() => new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+
+    static GameObject Template(string name)
+    {
+        var go = Obj(name, null);
+        templates.Add(go);
+        return go;
+    }
+
+    // ---- the scene
+
+    static void Create()
+    {
+        made.Clear(); home.Clear(); templates.Clear();
+
+        // Controllers, each on its own object, woken in this order.
+        var onMain = Ctrl<DoOnMainThread>();
+        var colors = Ctrl<ColorCtrl>();
+        var tween = Ctrl<TweenCtrl>();
+        var audio = Ctrl<AudioCtrl>();
+        var dbObj = Obj("DBData", null);
+        var gsm = Add<GSManager>(dbObj);
+        var db = Add<DBData>(dbObj);
+        db.dataManager = gsm;
+        var api = Ctrl<APICtrl>();
+        var init = Ctrl<Init>();
+        var lang = Ctrl<LangCtrl>();
+        var popup = Ctrl<PopupCtrl>();
+        var menuScreen = Ctrl<MenuScreenCtrl>();
+        var menu = Ctrl<MenuCtrl>();
+        var welcome = Ctrl<WelcomeCtrl>();
+        var game = Ctrl<GameCtrl2>();
+        var board = Ctrl<BoardCtrl>();
+        var validation = Ctrl<GameValidation>();
+        var ai = Ctrl<AI>();
+        var ads = Ctrl<AdsCtrl>();
+        var af = Ctrl<AFCtrl>();
+        Ctrl<AFBtnCtrl>();
+        var spinner = Ctrl<SpinnerCtrl>();
+        var friends = Ctrl<FriendsCtrl>();
+        var leaders = Ctrl<LeaderboardCtrl>();
+        Ctrl<CreateGameCtrl>();
+        var intro = Ctrl<GameIntroCtrl>();
+        var menuIntro = Ctrl<GameMenuIntroCtrl>();
+        var listIntro = Ctrl<ListMenuIntroCtrl>();
+        Ctrl<FBC>();
+        var invites = Ctrl<InvitesCtrl>();
+        var pictures = Ctrl<PictureCtrl>();
+        var chat = Ctrl<ChatCtrl>();
+        Ctrl<PushCtrl>();
+        // GSStart waits inactive until Init's connection check switches it on.
+        var gsStart = Obj("GSStart", null, false);
+        Add<GSStart>(gsStart);
+
+        // The screens.
+        var canvas = Obj("Canvas", null);
+        Size(canvas, 640, 960);
+        var adsArea = Obj("Screen", canvas);
+        Size(adsArea, 640, 960);
+        var welcomeScreen = Obj("WelcomeScreen", adsArea);
+        var menuScreenObj = Obj("MenuScreen", adsArea);
+        var menuFader = Obj("MenuFader", menuScreenObj);
+        var menus = Obj("Menus", menuScreenObj);
+        var gameScreen = Obj("GameScreen", adsArea);
+        var gameFader = Obj("GameFader", gameScreen, false);
+        var tour = Obj("Tour", canvas);
+        var pops = Obj("Pops", canvas);
+        var spinners = Obj("Spinners", canvas);
+
+        // APICtrl: the screens, the game list and its grid with the learn-game and bonus rows.
+        api.version = "1.0.0";
+        api.mainCanvas = canvas;
+        api.adsController = adsArea;
+        api.welcomeScreen = welcomeScreen;
+        api.menuScreen = menuScreenObj;
+        api.menuFader = menuFader;
+        api.gameScreen = gameScreen;
+        api.gameFader = gameFader;
+        api.mainScreenObjects = new List<GameObject> { Obj("Header", menuFader), Obj("Points", menuFader), Obj("Footer", menuFader) };
+        api.gameList = Obj("GameList", menuFader);
+        Size(api.gameList, 640, 600);
+        api.gameListGrid = Obj("GameGrid", api.gameList);
+        api.listObjectHeight = 100;
+        api.newGameHolder = Obj("NewGameHolder", menuFader, false);
+        api.newGameObj = Obj("NewGame", api.newGameHolder, false);
+        api.adDummy = Obj("AdDummy", canvas, false);
+        api.gameMenu = Obj("GameMenu", gameFader);
+        api.gameSpacer = Obj("GameSpacer", gameFader, false);
+        home[api] = api.gameObject;
+        ads.adDummy = api.adDummy;
+
+        var learnGame = Obj("LearnGame", api.gameListGrid, false);
+        Add<LearnGameCtrl>(learnGame);
+        var tripple = Obj("Tripple", api.gameListGrid, false);
+        var trippleCtrl = Add<TrippleAdCtrl>(tripple);
+        trippleCtrl.textAreaObjects = Many("TrippleText", 2, tripple, false);
+        api.trippleObj = tripple;
+
+        // Init: the splash and the connection check.
+        init.welcomeBackground = Obj("WelcomeBackground", welcomeScreen);
+        init.splashScreen = Obj("SplashScreen", welcomeScreen, false);
+        init.GSStart = gsStart;
+        init.connCheckUrl = ConnCheckUrl;
+
+        // The main screen: names, points, invites and the game list.
+        home[menuScreen] = menuFader;
+        home[lang] = menuFader;
+        menuScreen.gridGame = api.gameListGrid;
+        menuScreen.learnGame = learnGame;
+        menuScreen.tripplePoints = tripple;
+        menuScreen.footerBtns = new List<GameObject> { Obj("GamesBtn", menuFader), Obj("FriendsBtn", menuFader), Obj("RankingBtn", menuFader), Obj("ProfileBtn", menuFader), Obj("ShopBtn", menuFader) };
+        menuScreen.textSnippets = new List<string> { "my_games", "invites", "skip", "next", "done" };
+        menuScreen.textFields = menuScreen.textSnippets.Select(s => Label(s, menuFader)).ToList();
+
+        // The game screen.
+        home[game] = gameFader;
+        home[board] = gameFader;
+        home[chat] = gameFader;
+        game.menuBtn = Obj("MenuBtn", gameFader);
+        game.shopBtn = Obj("ShopBtn", gameFader);
+        game.menuObjects = new List<GameObject> { game.menuBtn, Obj("FriendBtn", gameFader), Obj("InfoBtn", gameFader), Obj("ChatBtn", gameFader), Obj("RulesBtn", gameFader), game.shopBtn };
+        game.footer = Obj("Footer", gameFader);
+        game.refreshBtn = Obj("RefreshBtn", game.footer);
+        game.shakeBtn = Obj("ShakeBtn", game.footer);
+        game.footerBtns = new List<GameObject> { Obj("HomeBtn", game.footer), game.refreshBtn, game.shakeBtn, Obj("AddFriendBtn", game.footer), Obj("SettingsBtn", game.footer) };
+        Click(game.refreshBtn, () => GameCtrl2.Get.RefreshBoard());
+        Click(game.shakeBtn, () => GameCtrl2.Get.ShakeBoard());
+        Click(game.footerBtns[0], () => APICtrl.Get.CloseGame(false));
+        spinner.homeBtn = game.footerBtns[0];
+        board.boardContainer = Obj("BoardContainer", gameFader);
+        Size(board.boardContainer, 600, 600);
+        board.boardGridHolder = Obj("Board", board.boardContainer);
+        board.inventoryContainer = Obj("HandContainer", gameFader);
+        Size(board.inventoryContainer, 600, 100);
+        board.inventoryGridHolder = Obj("Hand", board.inventoryContainer);
+        board.textSnippets = new List<string> { "gamepoints", "locked_points", "skip", "next", "done" };
+        board.textFields = board.textSnippets.Select(s => Label(s, gameFader)).ToList();
+
+        // The board field and the hand tile.
+        var field = Template("Field");
+        Add<CtrlField>(field);
+        board.fieldPrefab = field;
+        var tile = Template("Tile");
+        Add<CtrlTile>(tile);
+        Add<DragHandler>(tile);
+        board.tilePrefab = tile;
+
+        // The game row of the list.
+        var row = Template("game");
+        Add<GameItemCtrl>(row);
+        menuScreen.prefabGame = row;
+
+        // Pops: one object per kind, with the class the code looks up on it.
+        home[popup] = pops;
+        popup.popupDim = Obj("PopupDim", pops, false);
+        popup.basicMenu = Pop<PopBasicCtrl>("basicMenu", pops);
+        popup.bonusPop = Pop<PopBasicCtrl>("bonusPop", pops);
+        popup.gameIntro = Pop<PopBasicCtrl>("gameIntro", pops);
+        popup.badgeInfo = Pop<PopBadgeInfoCtrl>("badgeInfo", pops);
+        popup.turntakenMessage = Pop<PopBadgeInfoCtrl>("turntakenMessage", pops);
+        popup.wonPop = Pop<PopBadgeInfoCtrl>("wonPop", pops);
+        popup.lostPop = Pop<PopBadgeInfoCtrl>("lostPop", pops);
+        popup.badgeWonPop = Pop<PopBadgeWonCtrl>("badgeWonPop", pops);
+        popup.newTilePop = Pop<PopBadgeWonCtrl>("newTilePop", pops);
+        popup.popupCDIntro = Pop<PopBadgeWonCtrl>("popupCDIntro", pops);
+        popup.popupCDIntroEnd = Pop<PopBadgeWonCtrl>("popupCDIntroEnd", pops);
+        popup.friendsOptionPop = Pop<PopFriendOptions>("friendsOptionPop", pops);
+        popup.InGamePops = Pop<PopInGameCtrl>("InGamePops", pops);
+        popup.reminderPop = Pop<PopBonusReminder>("reminderPop", pops);
+        foreach (string n in new[] { "usernamePop", "usernamePop2", "loginObj", "req1", "req2", "fullReg", "fbVIPDone", "userTakenPop" })
+            typeof(PopupCtrl).GetField(n).SetValue(popup, Pop<UsernamePopCtrl>(n, pops));
+        foreach (string n in new[] { "supportPop", "pleaseReview", "fbVIP", "picturePop" })
+            typeof(PopupCtrl).GetField(n).SetValue(popup, Obj(n, pops, false));
+        // The intro pop is the first slide of the sign-in pops.
+        popup.slides = new List<GameObject> { popup.gameIntro };
+
+        // The spinners: four boxes each that fade on their curve.
+        home[spinner] = spinners;
+        spinner.mainSpinner = Obj("mainSpinner", spinners, false);
+        spinner.introSpinner = Obj("introSpinner", spinners, false);
+        spinner.gameSpinner = Obj("gameSpinner", spinners, false);
+        spinner.mainboxes = Boxes(spinner.mainSpinner);
+        spinner.introboxes = Boxes(spinner.introSpinner);
+        spinner.gameboxes = Boxes(spinner.gameSpinner);
+        spinner.boxes = spinner.mainboxes;
+
+        // Sound: the effects source and one named clip per effect.
+        foreach (FieldInfo f in typeof(AudioCtrl).GetFields().Where(f => f.FieldType == typeof(AudioClip)))
+            f.SetValue(audio, Clip(f.Name));
+
+        // Menus (MenuCtrl) are filled below by the generic pass; leaderboard, friends and search parts.
+        home[leaders] = menus;
+        leaders.menu = Many("PeriodBtn", 4, menus, false);
+        var lead = Template("lead");
+        Add<CtlrLeadEntry>(lead);
+        leaders.leadObject = lead;
+        var friendRow = Template("friend");
+        Add<CtrlSearchFriend>(friendRow);
+        friends.friendsPrefab = friendRow;
+
+        // The tours.
+        home[intro] = tour;
+        home[menuIntro] = tour;
+        home[listIntro] = tour;
+        intro.slides = Many("IntroSlide", 16, tour, false);
+        menuIntro.slides = Many("MenuTourSlide", 7, tour, false);
+        menuIntro.buttons = Many("MenuTourBtn", 4, tour);
+        menuIntro.board = board.boardContainer;
+        menuIntro.inventory = board.inventoryContainer;
+
+        home[welcome] = welcomeScreen;
+        home[pictures] = menuFader;
+        home[invites] = menuFader;
+
+        SceneSpecifics(menu, welcome, chat, friends, leaders, menus);
+
+        // Every reference still unset gets a blank object named after its field.
+        for (int i = 0; i < made.Count; i++) Fill(made[i]);
+
+        foreach (GameObject t in templates) Engine.MakePrefab(t);
+    }
+
+    static GameObject Pop<T>(string name, GameObject parent) where T : Component
+    {
+        var go = Obj(name, parent, false);
+        Add<T>(go);
+        return go;
+    }
+
+    static List<GameObject> Boxes(GameObject parent)
+    {
+        var boxes = Many("box", 4, parent);
+        foreach (GameObject b in boxes)
+        {
+            var a = Add<SpinnerAlphaCtrl>(b);
+            a.curve = ZeroToOne();
+            a.menu = b.GetComponent<CanvasGroup>();
+            a.speed = 3;
+        }
+        return boxes;
+    }
+
+    static AudioClip Clip(string name)
+    {
+        var clip = new AudioClip();
+        clip.name = name;
+        return clip;
+    }
+
+    /// <summary>
+    /// The parts that depend on the classes written for the missing scripts (menus, welcome, chat).
+    /// </summary>
+    static void SceneSpecifics(MenuCtrl menu, WelcomeCtrl welcome, ChatCtrl chat, FriendsCtrl friends, LeaderboardCtrl leaders, GameObject menus)
+    {
+        home[menu] = menus;
+    }
+
+    /// <summary>
+    /// Gives each unset reference field of the component a blank child object named after the
+    /// field (with the part the field's type asks for), and a 0-to-1 curve to an empty curve.
+    /// </summary>
+    static void Fill(Component c)
+    {
+        GameObject parent = home.TryGetValue(c, out GameObject h) ? h : c.gameObject;
+        for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                string key = t.Name + "." + f.Name;
+                if (CodeSets.Contains(key)) continue;
+                Type ft = f.FieldType;
+                if (ft == typeof(AnimationCurve))
+                {
+                    var curve = (AnimationCurve)f.GetValue(c);
+                    if (curve == null || curve.keys.Length == 0) f.SetValue(c, ZeroToOne());
+                    continue;
+                }
+                if (!typeof(UnityEngine.Object).IsAssignableFrom(ft)) continue;
+                if ((UnityEngine.Object)f.GetValue(c) != null) continue;
+                if (ft == typeof(AudioClip)) { f.SetValue(c, Clip(f.Name)); continue; }
+                bool part = ft == typeof(GameObject) || ft == typeof(Transform) || ft == typeof(RectTransform)
+                    || (typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(GameObject).Assembly);
+                if (!part) continue;
+                GameObject child = Obj(f.Name, parent);
+                object value = child;
+                if (ft == typeof(Transform) || ft == typeof(RectTransform)) value = child.transform;
+                else if (ft != typeof(GameObject)) value = child.AddComponent(ft);
+                f.SetValue(c, value);
+                if (Hidden.Contains(key)) child.SetActive(false);
+            }
+        }
+    }
+}

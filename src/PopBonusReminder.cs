@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// The double/tripple bonus reminder pop.
+/// </summary>
+public class PopBonusReminder : MonoBehaviour
+{
+    public bool tripple;
+}

@@ -1,0 +1,2 @@
+// The scripts keep static state (the Get singletons, LangCtrl.TEXT), so the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]

@@ -1,0 +1,129 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Menus, list rows and the list tour, through the scene the host builds: log out (J6), a friend
+/// row's options (J12), deleting finished games (J15), the list tour (J17), menus and Escape (J26).
+/// </summary>
+public class MenuTests
+{
+    static string Sent() => TestScene.Run("sent");
+
+    [Fact]
+    public void J6_LogOutClearsThePlayerAndShowsTheIntroPopAgain()
+    {
+        TestScene.Start();
+        TestScene.Run("call MenuCtrl OpenMenu profileMenu");
+        TestScene.Run("call APICtrl LogOut");
+        TestScene.Run("wait 5");
+
+        Assert.Equal(string.Empty, DBData.Get.player.userId);
+        Assert.Null(MenuCtrl.Get.currMenu);
+        Assert.Empty(MenuScreenCtrl.Get.allGameObjects);
+        Assert.Equal("USERNAME", MenuScreenCtrl.Get.displayName.text);
+        Assert.Equal("introPop", PopupCtrl.Get.currPop.id);
+    }
+
+    [Fact]
+    public void J12_AFriendRowChallengesThatFriendAndRemovesIt()
+    {
+        TestScene.Start();
+        TestScene.Run("call FriendsCtrl GetFriends");
+        TestScene.Run("wait 1");
+        Sent();
+
+        TestScene.Run("tap f2");
+        TestScene.Run("wait 1");
+        Assert.Equal("friendoption", PopupCtrl.Get.currPop.id);
+        TestScene.Run("call PopupCtrl PopAction " + LangCtrl.TEXT["challenge_friend"]);
+        TestScene.Run("wait 2");
+        Assert.Contains("\"oppId\":\"u2\"", Sent());
+        Assert.Contains(LangCtrl.TEXT["player_invited"].Replace("§_USERNAME_§", "Bo").ToUpper(), TestScene.Run("show"));
+        TestScene.Run("call PopupCtrl ClosePop");
+        TestScene.Run("wait 2");
+
+        TestScene.Run("tap f3");
+        TestScene.Run("wait 1");
+        TestScene.Run("call PopupCtrl PopAction " + LangCtrl.TEXT["remove_friend"]);
+        TestScene.Run("wait 1");
+        Assert.DoesNotContain(FriendsCtrl.Get.friendsList, f => f.friendsId == "f3");
+        Assert.Contains("no active object f3", TestScene.Run("tap f3"));
+        string sent = Sent();
+        Assert.Contains("friendOptions", sent);
+        Assert.Contains("\"friendsId\":\"f3\"", sent);
+    }
+
+    [Fact]
+    public void J15_TheDeleteChoiceRemovesAFinishedGame()
+    {
+        JObject doc = JObject.Parse(TestScene.Sample);
+        JObject done = (JObject)doc["challenges"][1].DeepClone();
+        done["challengeId"] = "c3";
+        done["scriptData"]["winner"] = "u3";
+        done["scriptData"]["playerStats"]["u1"]["status"] = "closed";
+        ((JArray)doc["challenges"]).Add(done);
+        TestScene.Start(doc.ToString());
+        Assert.Equal(3, MenuScreenCtrl.Get.allGameObjects.Count);
+        Sent();
+
+        TestScene.Run("tap deleteBtn");
+        TestScene.Run("wait 1");
+        Assert.Same(PopupCtrl.Get.deleteGame, MenuScreenCtrl.Get.allGames.First(g => g.challengeId == "c3"));
+        TestScene.Run("call PopupCtrl PopAction " + LangCtrl.TEXT["this_game"]);
+        TestScene.Run("wait 1");
+
+        Assert.DoesNotContain(MenuScreenCtrl.Get.allGames, g => g.challengeId == "c3");
+        Assert.Equal(2, MenuScreenCtrl.Get.allGameObjects.Count);
+        Assert.Contains("\"challengeId\":\"c3\"", Sent());
+    }
+
+    [Fact]
+    public void J17_TheListTourStepsAndThenShowsTheGames()
+    {
+        JObject doc = JObject.Parse(TestScene.Sample);
+        doc["accounts"][0]["scriptData"]["listMenuIntro"] = false;
+        TestScene.Start(doc.ToString());
+
+        Assert.True(DBData.Get.player.listMenuIntro);
+        Assert.Contains("listMenuIntro", string.Join("\n", GameSparks.Backend.Requests));
+        Assert.True(ListMenuIntroCtrl.Get.slides[0].activeInHierarchy);
+        Assert.Equal(Vector3.zero, MenuScreenCtrl.Get.allGameObjects[0].transform.localScale);
+
+        TestScene.Run("call ListMenuIntroCtrl NextSlide");
+        TestScene.Run("wait 1");
+        Assert.True(ListMenuIntroCtrl.Get.slides[1].activeInHierarchy);
+        Assert.False(ListMenuIntroCtrl.Get.slides[0].activeInHierarchy);
+        TestScene.Run("call ListMenuIntroCtrl SkipIntro");
+        TestScene.Run("wait 2");
+
+        Assert.False(ListMenuIntroCtrl.Get.introHolder.activeInHierarchy);
+        Assert.Equal(Vector3.one, MenuScreenCtrl.Get.allGameObjects[0].transform.localScale);
+    }
+
+    [Fact]
+    public void J26_EscapeClosesTheGameThenTheOpenMenu()
+    {
+        TestScene.Start();
+        TestScene.Run("tap game 2");
+        TestScene.Run("wait 2");
+        Assert.True(APICtrl.Get.insideGame);
+        Assert.Same(MenuScreenCtrl.Get.allGameObjects[1].GetComponent<GameItemCtrl>().thisGame, GameCtrl2.Get.thisGame);
+        TestScene.Run("key escape");
+        TestScene.Run("wait 1");
+        Assert.False(APICtrl.Get.insideGame);
+
+        TestScene.Run("call MenuCtrl OpenMenu singlePlayerMenu");
+        TestScene.Run("call FriendsCtrl GetFriends");
+        TestScene.Run("wait 1");
+        // The friend list takes the single player menu's place.
+        Assert.Same(FriendsCtrl.Get.friendsObject, MenuCtrl.Get.currMenu);
+        Assert.False(MenuCtrl.Get.singlePlayerMenu.activeSelf);
+        TestScene.Run("key escape");
+        TestScene.Run("wait 1");
+        Assert.Null(MenuCtrl.Get.currMenu);
+        Assert.False(FriendsCtrl.Get.friendsObject.activeSelf);
+        Assert.True(APICtrl.Get.menuFader.activeSelf);
+    }
+}

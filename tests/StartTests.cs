@@ -1,0 +1,64 @@
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Start-up (J1, J2) and restart (J28), through the scene the host builds.</summary>
+public class StartTests
+{
+    [Fact]
+    public void J1_SignedInStartUpShowsTheMainScreenWithTheGames()
+    {
+        TestScene.Start();
+
+        Assert.True(DBData.Get.gameSettings.adsFrequency > 0);
+        Assert.NotEqual(string.Empty, DBData.Get.player.userId);
+        Assert.True(LangCtrl.TEXT.ContainsKey("my_games"));
+        Assert.NotEmpty(MenuScreenCtrl.Get.allGames);
+        Assert.Equal(MenuScreenCtrl.Get.allGames.Count, MenuScreenCtrl.Get.allGameObjects.Count);
+        string screen = TestScene.Run("show");
+        Assert.Contains("MenuFader/displayName: " + DBData.Get.player.displayName, screen);
+        Assert.Contains("GameGrid/game/playerName: " + MenuScreenCtrl.Get.allGames[0].oppName, screen);
+        Assert.Null(PopupCtrl.Get.currPop);
+    }
+
+    [Fact]
+    public void J2_NotSignedInShowsTheIntroPop()
+    {
+        JObject doc = JObject.Parse(TestScene.Sample);
+        doc["signedIn"] = null;
+        TestScene.Start(doc.ToString());
+
+        Assert.Equal("introPop", PopupCtrl.Get.currPop.id);
+        Assert.True(PopupCtrl.Get.gameIntro.activeInHierarchy);
+        Assert.Contains("gameIntro/btnBText2: " + LangCtrl.TEXT["login"].ToUpper(), TestScene.Run("show"));
+        Assert.Empty(MenuScreenCtrl.Get.allGames);
+    }
+
+    [Fact]
+    public void J2_OfflineShowsTheNoConnectionPop()
+    {
+        TestScene.Start(offline: true);
+
+        Assert.False(Init.isConnected);
+        Assert.Equal("noConn", PopupCtrl.Get.currPop.id);
+        Assert.False(Init.Get.GSStart.activeSelf);
+        Assert.DoesNotContain(GameSparks.Backend.Requests, r => r.Contains("getUser"));
+    }
+
+    [Fact]
+    public void J28_RestartLoadsTheSceneAgain()
+    {
+        TestScene.Start();
+        Init before = Init.Get;
+        DBData data = DBData.Get;
+
+        TestScene.Run("call APICtrl RestartQuency");
+        TestScene.Run("wait 1");
+
+        Assert.NotSame(before, Init.Get);
+        Assert.False(before);
+        // DBData lives through scene loads, with the signed-in player.
+        Assert.Same(data, DBData.Get);
+        Assert.NotEqual(string.Empty, DBData.Get.player.userId);
+    }
+}
