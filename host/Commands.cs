@@ -95,6 +95,8 @@ public static class Commands
         {
             if (i < words.Length) values[i] = Convert(words[i], ps[i].ParameterType);
             else if (ps[i].HasDefaultValue) values[i] = ps[i].DefaultValue;
+            // A reference left out is passed as null, as callers do (DataRequest("getInvites", null)).
+            else if (!ps[i].ParameterType.IsValueType) values[i] = null;
             else { Engine.Log("missing argument " + ps[i].Name + " (" + ps[i].ParameterType.Name + ")"); return; }
         }
         MonoBehaviour target = null;
@@ -249,6 +251,10 @@ public static class Commands
 
     static void Show()
     {
+        PopupCtrl popup = PopupCtrl.Get;
+        if (popup != null && popup.whatPop != null && popup.whatPop.activeInHierarchy)
+            Engine.Log("pop: " + popup.whatPop.name + (popup.currPop != null ? " (" + popup.currPop.id + ")" : string.Empty));
+        if (MenuCtrl.Get != null && MenuCtrl.Get.currMenu != null) Engine.Log("menu: " + MenuCtrl.Get.currMenu.name);
         foreach (GameObject go in SceneBuilder.AllObjects())
         {
             if (!go.activeInHierarchy) continue;

@@ -29,9 +29,10 @@ public static class SceneBuilder
     static readonly HashSet<string> Hidden = new HashSet<string> {
         "CtrlTile.countDown", "CtrlTile.arrow", "CtrlField.oStar", "CtrlField.oBrick", "CtrlField.oLocked",
         "GameItemCtrl.chatIcon", "GameItemCtrl.deleteBtn", "GameItemCtrl.endStatus", "GameItemCtrl.statsObj",
-        "UsernamePopCtrl.errorObject", "PopBadgeInfoCtrl.onlyMultiplayer", "GameIntroCtrl.btnHolder", "GameIntroCtrl.buttonHolder",
+        "UsernamePopCtrl.errorObject", "PopBadgeInfoCtrl.onlyMultiplayer", 
         "SpinnerCtrl.dimmer", "SpinnerCtrl.mainSpinner", "SpinnerCtrl.introSpinner", "SpinnerCtrl.gameSpinner",
         "LeaderboardCtrl.leadDim", "APICtrl.newGameHolder", "APICtrl.newGameObj", "APICtrl.adDummy",
+        "CtrlSearchFriend.imageHolder", "GameItemCtrl.PlayerImageMask", "CtlrLeadEntry.playerImageMask", "PictureCtrl.profileImageObj",
         "Init.splashScreen", "GameCtrl2.infoBarHolder", "GameCtrl2.bonusObj", "GameCtrl2.disbaledPointTxt",
     };
 
@@ -84,15 +85,15 @@ public static class SceneBuilder
         return go;
     }
 
-    static T Add<T>(GameObject go, GameObject childrenUnder = null) where T : Component
+    /// <summary>A game class on the object; its unset references are filled at the end.</summary>
+    static T Add<T>(GameObject go) where T : Component
     {
         T c = go.AddComponent<T>();
         made.Add(c);
-        if (childrenUnder != null) home[c] = childrenUnder;
         return c;
     }
 
-    static T Ctrl<T>(GameObject childrenUnder = null) where T : Component => Add<T>(Obj(typeof(T).Name, null), childrenUnder);
+    static T Ctrl<T>() where T : Component => Add<T>(Obj(typeof(T).Name, null));
 
     static Text Label(string name, GameObject parent) => Obj(name, parent).AddComponent<Text>();
 
@@ -123,10 +124,10 @@ public static class SceneBuilder
         made.Clear(); home.Clear(); templates.Clear();
 
         // Controllers, each on its own object, woken in this order.
-        var onMain = Ctrl<DoOnMainThread>();
-        var colors = Ctrl<ColorCtrl>();
-        var tween = Ctrl<TweenCtrl>();
-        var audio = Ctrl<AudioCtrl>();
+        Ctrl<DoOnMainThread>();
+        Ctrl<ColorCtrl>();
+        Ctrl<TweenCtrl>();
+        Ctrl<AudioCtrl>();
         var dbObj = Obj("DBData", null);
         var gsm = Add<GSManager>(dbObj);
         var db = Add<DBData>(dbObj);
@@ -140,10 +141,10 @@ public static class SceneBuilder
         var welcome = Ctrl<WelcomeCtrl>();
         var game = Ctrl<GameCtrl2>();
         var board = Ctrl<BoardCtrl>();
-        var validation = Ctrl<GameValidation>();
-        var ai = Ctrl<AI>();
+        Ctrl<GameValidation>();
+        Ctrl<AI>();
         var ads = Ctrl<AdsCtrl>();
-        var af = Ctrl<AFCtrl>();
+        Ctrl<AFCtrl>();
         Ctrl<AFBtnCtrl>();
         var spinner = Ctrl<SpinnerCtrl>();
         var friends = Ctrl<FriendsCtrl>();
@@ -185,8 +186,11 @@ public static class SceneBuilder
         api.menuFader = menuFader;
         api.gameScreen = gameScreen;
         api.gameFader = gameFader;
-        api.mainScreenObjects = new List<GameObject> { Obj("Header", menuFader), Obj("Points", menuFader), Obj("Footer", menuFader) };
+        // The main screen's parts grow in once signed in.
+        var header = Obj("Header", menuFader);
         api.gameList = Obj("GameList", menuFader);
+        var footer = Obj("Footer", menuFader);
+        api.mainScreenObjects = new List<GameObject> { header, api.gameList, footer };
         Size(api.gameList, 640, 600);
         api.gameListGrid = Obj("GameGrid", api.gameList);
         api.listObjectHeight = 100;
@@ -212,14 +216,14 @@ public static class SceneBuilder
         init.connCheckUrl = ConnCheckUrl;
 
         // The main screen: names, points, invites and the game list.
-        home[menuScreen] = menuFader;
-        home[lang] = menuFader;
+        home[menuScreen] = header;
+        home[lang] = header;
         menuScreen.gridGame = api.gameListGrid;
         menuScreen.learnGame = learnGame;
         menuScreen.tripplePoints = tripple;
-        menuScreen.footerBtns = new List<GameObject> { Obj("GamesBtn", menuFader), Obj("FriendsBtn", menuFader), Obj("RankingBtn", menuFader), Obj("ProfileBtn", menuFader), Obj("ShopBtn", menuFader) };
+        menuScreen.footerBtns = new List<GameObject> { Obj("GamesBtn", footer), Obj("FriendsBtn", footer), Obj("RankingBtn", footer), Obj("ProfileBtn", footer), Obj("ShopBtn", footer) };
         menuScreen.textSnippets = new List<string> { "my_games", "invites", "skip", "next", "done" };
-        menuScreen.textFields = menuScreen.textSnippets.Select(s => Label(s, menuFader)).ToList();
+        menuScreen.textFields = menuScreen.textSnippets.Select(s => Label(s, header)).ToList();
 
         // The game screen.
         home[game] = gameFader;
@@ -256,7 +260,9 @@ public static class SceneBuilder
 
         // The game row of the list.
         var row = Template("game");
-        Add<GameItemCtrl>(row);
+        var item = Add<GameItemCtrl>(row);
+        item.deleteBtn = Obj("deleteBtn", row, false);
+        Add<BtnDelete>(item.deleteBtn);
         menuScreen.prefabGame = row;
 
         // Pops: one object per kind, with the class the code looks up on it.
@@ -293,13 +299,7 @@ public static class SceneBuilder
         spinner.gameboxes = Boxes(spinner.gameSpinner);
         spinner.boxes = spinner.mainboxes;
 
-        // Sound: the effects source and one named clip per effect.
-        foreach (FieldInfo f in typeof(AudioCtrl).GetFields().Where(f => f.FieldType == typeof(AudioClip)))
-            f.SetValue(audio, Clip(f.Name));
-
-        // Menus (MenuCtrl) are filled below by the generic pass; leaderboard, friends and search parts.
-        home[leaders] = menus;
-        leaders.menu = Many("PeriodBtn", 4, menus, false);
+        // Leaderboard, friend and search rows.
         var lead = Template("lead");
         Add<CtlrLeadEntry>(lead);
         leaders.leadObject = lead;
@@ -309,10 +309,20 @@ public static class SceneBuilder
 
         // The tours.
         home[intro] = tour;
-        home[menuIntro] = tour;
-        home[listIntro] = tour;
         intro.slides = Many("IntroSlide", 16, tour, false);
+        intro.btnHolder = intro.buttonHolder = Obj("btnHolder", tour, false);
+        intro.btn1 = Obj("btn1", intro.btnHolder);
+        intro.btn2 = Obj("btn2", intro.btnHolder);
+        intro.btn1Txt = Label("btn1Txt", intro.btn1);
+        intro.btn2Txt = Label("btn2Txt", intro.btn2);
+        // The menu tour's backdrop (slide 0) holds its buttons and texts.
         menuIntro.slides = Many("MenuTourSlide", 7, tour, false);
+        home[menuIntro] = menuIntro.slides[0];
+        menuIntro.buttonHolder = Obj("buttonHolder", menuIntro.slides[0]);
+        menuIntro.skipBtn = Obj("skipBtn", menuIntro.buttonHolder);
+        menuIntro.nextBtn = Obj("nextBtn", menuIntro.buttonHolder);
+        menuIntro.nextText = Obj("nextText", menuIntro.nextBtn);
+        menuIntro.doneText = Obj("doneText", menuIntro.nextBtn);
         menuIntro.buttons = Many("MenuTourBtn", 4, tour);
         menuIntro.board = board.boardContainer;
         menuIntro.inventory = board.inventoryContainer;
@@ -321,10 +331,11 @@ public static class SceneBuilder
         home[pictures] = menuFader;
         home[invites] = menuFader;
 
-        SceneSpecifics(menu, welcome, chat, friends, leaders, menus);
+        SceneSpecifics(api, init, menu, welcome, chat, friends, leaders, listIntro, menuScreen, menus, friendRow);
 
         // Every reference still unset gets a blank object named after its field.
         for (int i = 0; i < made.Count; i++) Fill(made[i]);
+        WireButtons(popup, intro, menuIntro);
 
         foreach (GameObject t in templates) Engine.MakePrefab(t);
     }
@@ -356,12 +367,150 @@ public static class SceneBuilder
         return clip;
     }
 
-    /// <summary>
-    /// The parts that depend on the classes written for the missing scripts (menus, welcome, chat).
-    /// </summary>
-    static void SceneSpecifics(MenuCtrl menu, WelcomeCtrl welcome, ChatCtrl chat, FriendsCtrl friends, LeaderboardCtrl leaders, GameObject menus)
+    static GameObject Menu(string name, GameObject parent)
     {
+        var go = Obj(name, parent, false);
+        var anim = Add<CtrlMenuAnimation>(go);
+        anim.closeBtn = Obj("CloseBtn", go);
+        anim.menuObjects.Add(anim.closeBtn);
+        Click(anim.closeBtn, () => anim.AnimateCloseMenu());
+        return go;
+    }
+
+    static GameObject Item(GameObject menu, string name, Action click = null)
+    {
+        var go = Obj(name, menu);
+        menu.GetComponent<CtrlMenuAnimation>().menuObjects.Add(go);
+        if (click != null) Click(go, click);
+        return go;
+    }
+
+    /// <summary>
+    /// The welcome screen, the menus, the chat and the list tour.
+    /// </summary>
+    static void SceneSpecifics(APICtrl api, Init init, MenuCtrl menu, WelcomeCtrl welcome, ChatCtrl chat, FriendsCtrl friends,
+        LeaderboardCtrl leaders, ListMenuIntroCtrl listIntro, MenuScreenCtrl menuScreen, GameObject menus, GameObject friendRow)
+    {
+        // Welcome: the splash (switched on by Init) with its fader, the fader over the screen, and
+        // the welcome items.
+        welcome.splashCanvas = init.splashScreen;
+        welcome.splashFader = Obj("SplashFader", init.splashScreen);
+        welcome.fader = Obj("Fader", api.welcomeScreen);
+        welcome.mainStart = Menu("MainStart", api.welcomeScreen);
+        welcome.mainStart.SetActive(true);
+        Item(welcome.mainStart, "Logo");
+        Item(welcome.mainStart, "StartBtn");
+
+        // The menus over the main screen.
         home[menu] = menus;
+        menu.singlePlayerMenu = Menu("singlePlayerMenu", menus);
+        Item(menu.singlePlayerMenu, "EasyBtn", () => AI.Get.CreateAIGame(5));
+        Item(menu.singlePlayerMenu, "MediumBtn", () => AI.Get.CreateAIGame(7));
+        Item(menu.singlePlayerMenu, "HardBtn", () => AI.Get.CreateAIGame(9));
+        Item(menu.singlePlayerMenu, "ContinueBtn", () => AI.Get.GoToGame());
+        menu.shopMenu = Menu("shopMenu", menus);
+
+        menu.searchMenu = Menu("searchMenu", menus);
+        var search = Add<SearchCtrl>(menu.searchMenu);
+        search.q = Item(menu.searchMenu, "q").AddComponent<InputField>();
+        Item(menu.searchMenu, "SearchBtn", () => SearchCtrl.Get.LetsSearch());
+        menu.searchMenu.GetComponent<CtrlMenuAnimation>().grid = Obj("grid", menu.searchMenu);
+        search.searchPrefab = friendRow;
+
+        // Profile and settings: the labels, the three toggles and the languages.
+        menu.profileMenu = Menu("profileMenu", menus);
+        Add<ProfileCtrl>(menu.profileMenu);
+        var translate = Add<TranslateCtrl>(menu.profileMenu);
+        translate.snippets = new List<string> { "settings", "sound", "auto_delete", "lead_notifications", "language" };
+        translate.txtObjects = translate.snippets.Select(n => Label(n, menu.profileMenu)).ToList();
+        foreach (string t in new[] { "audio", "auto", "lead" })
+        {
+            var toggle = Item(menu.profileMenu, t + "Toggle");
+            var listener = Add<ToggleListener>(toggle);
+            listener.whatToggle = t;
+            listener.thisToggle = toggle.AddComponent<Toggle>();
+            listener.thisToggle.isOn = t == "audio";
+        }
+        foreach (string l in new[] { "en", "da", "nl" })
+        {
+            string code = l;
+            Item(menu.profileMenu, "Lang_" + l, () => LangCtrl.Get.UserChangeLang(code));
+        }
+
+        // Friends and the leaderboard are menus too.
+        friends.friendsObject = Menu("friendsObject", menus);
+        friends.friendsGrid = Obj("friendsGrid", friends.friendsObject);
+        leaders.leadItem = Menu("leadItem", menus);
+        home[leaders] = leaders.leadItem;
+        leaders.leadGrid = Obj("leadGrid", leaders.leadItem);
+        leaders.menu = new List<GameObject>();
+        foreach (string period in new[] { "day", "week", "month", "year" })
+        {
+            string pe = period;
+            var b = Obj("Period_" + period, leaders.leadItem, false);
+            Click(b, () => LeaderboardCtrl.Get.LetsGetleaderboard(pe));
+            leaders.menu.Add(b);
+        }
+        leaders.leadDim = Obj("leadDim", leaders.leadItem, false);
+
+        // The main screen's footer and the new-game entry.
+        Click(menuScreen.footerBtns[1], () => FriendsCtrl.Get.GetFriends());
+        Click(menuScreen.footerBtns[2], () => LeaderboardCtrl.Get.GetLeaderboard());
+        Click(menuScreen.footerBtns[3], () => MenuCtrl.Get.OpenMenu(MenuCtrl.Get.profileMenu));
+        Click(menuScreen.footerBtns[4], () => MenuCtrl.Get.OpenMenu(MenuCtrl.Get.shopMenu));
+        Click(api.newGameObj, () => AI.Get.OpenAIGame());
+
+        // The chat over the board, with its two message rows.
+        chat.chatObj = Obj("chatObj", api.gameFader, false);
+        chat.chatGrid = Obj("chatGrid", chat.chatObj);
+        chat.myMessage = Template("myMessage");
+        chat.myMessage.AddComponent<Text>();
+        chat.oppMessage = Template("oppMessage");
+        chat.oppMessage.AddComponent<Text>();
+
+        // The game list tour, with its next and skip buttons.
+        listIntro.introHolder = Obj("ListTour", api.menuFader, false);
+        listIntro.slides = Many("ListTourSlide", 3, listIntro.introHolder, false);
+        var next = Obj("ListTourNext", listIntro.introHolder);
+        Click(next, () => ListMenuIntroCtrl.Get.NextSlide());
+        Click(Obj("ListTourSkip", listIntro.introHolder), () => ListMenuIntroCtrl.Get.SkipIntro());
+        listIntro.nextText = Obj("nextText", next);
+        listIntro.doneText = Obj("doneText", next, false);
+        Label("next", listIntro.nextText).text = "NEXT";
+        Label("done", listIntro.doneText).text = "DONE";
+    }
+
+    /// <summary>
+    /// The pops' button labels take taps: most hand their label to PopupCtrl.PopAction, as the
+    /// scene's buttons do; the intro pop's four open their parts.
+    /// </summary>
+    static void WireButtons(PopupCtrl popup, GameIntroCtrl intro, GameMenuIntroCtrl menuIntro)
+    {
+        foreach (GameObject pop in new[] { popup.basicMenu, popup.bonusPop, popup.newTilePop, popup.badgeWonPop, popup.popupCDIntro,
+            popup.popupCDIntroEnd, popup.friendsOptionPop, popup.usernamePop, popup.userTakenPop, popup.fbVIPDone })
+        {
+            foreach (Component c in Components(pop).Where(c => c is MonoBehaviour))
+                foreach (FieldInfo f in c.GetType().GetFields().Where(f => f.FieldType == typeof(Text)))
+                {
+                    if (!(f.Name.StartsWith("btn") || f.Name == "share")) continue;
+                    Text label = (Text)f.GetValue(c);
+                    Click(label.gameObject, () => PopupCtrl.Get.PopAction(label.text));
+                }
+        }
+        var introPop = popup.gameIntro.GetComponent<PopBasicCtrl>();
+        Click(introPop.btnBText1.gameObject, () => PopupCtrl.Get.PopSlideCtrl(PopupCtrl.Get.usernamePop));
+        Click(introPop.btnBText2.gameObject, () => PopupCtrl.Get.PopSlideCtrl(PopupCtrl.Get.loginObj));
+        Click(introPop.btnBText4.gameObject, () => APICtrl.Get.HowToPlay());
+        Click(popup.InGamePops.GetComponent<PopInGameCtrl>().btnTxt.gameObject, () => PopupCtrl.Get.CloseInGamePop());
+        foreach (GameObject end in new[] { popup.wonPop, popup.lostPop })
+        {
+            Click(end.GetComponent<PopBadgeInfoCtrl>().rematchBtn.gameObject, () => GameCtrl2.Get.ReMatchBtn());
+            Click(end.GetComponent<PopBadgeInfoCtrl>().content.gameObject, () => PopupCtrl.Get.ClosePop());
+        }
+        Click(intro.btn1, () => GameIntroCtrl.Get.Skip());
+        Click(intro.btn2, () => GameIntroCtrl.Get.SlideCtrl(false));
+        Click(menuIntro.skipBtn, () => GameMenuIntroCtrl.Get.SkipIntro());
+        Click(menuIntro.nextBtn, () => GameMenuIntroCtrl.Get.SlideCtrl(false));
     }
 
     /// <summary>

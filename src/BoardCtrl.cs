@@ -34,7 +34,8 @@ public class BoardCtrl : MonoBehaviour
     }
 
     /// <summary>
-    /// The board is a square as wide as its container, ten fields a row.
+    /// The board is a square as wide as its container, ten fields a row; PublishBoard puts the
+    /// fields in.
     /// </summary>
     public void CreateBoardGrid()
     {
@@ -43,8 +44,8 @@ public class BoardCtrl : MonoBehaviour
     }
 
     /// <summary>
-    /// One empty slot per hand tile; GameCtrl2.GenerateTile puts the tiles in. The slots share the
-    /// container's width with room for one more, which is the tile size.
+    /// One empty slot per hand tile; GameCtrl2.GenerateTile puts the tiles in. A tile is the
+    /// container's width over one more than the hand's count, which leaves room between them.
     /// </summary>
     public void CreateInventoryGrid()
     {

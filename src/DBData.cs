@@ -670,7 +670,9 @@ public class DBData: MonoBehaviour
 
         if (!data.hasErrors)
         {
-            MenuCtrl.Get.currMenu.GetComponent<CtrlMenuAnimation>().AnimateCloseMenu(0f);
+            // An admin logout (APICtrl.adminLogout) can come with no menu open.
+            if (MenuCtrl.Get.currMenu != null)
+                MenuCtrl.Get.currMenu.GetComponent<CtrlMenuAnimation>().AnimateCloseMenu(0f);
             StartCoroutine(APICtrl.Get.LogOutShowWelcome());
          
         }

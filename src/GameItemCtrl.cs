@@ -21,7 +21,7 @@ public class GameItemCtrl : MonoBehaviour {
 	public GameObject endStatus;
 	public GameObject chatIcon;
 
-	// The row's height in the list grid, compared with APICtrl's visible band.
+	// The row's vertical position in the list grid, compared with APICtrl's visible band.
 	public float objectPos;
 
 	void Start () {

@@ -34,7 +34,7 @@ public class BackendJobsTests
         TestScene.Run("call DBData DataRequest login {\"username\":\"anna\",\"password\":\"secret1\"}");
         TestScene.Run("wait 2");
         Assert.Equal("u1", DBData.Get.player.userId);
-        Assert.Contains("MenuFader/displayName: Anna", TestScene.Run("show"));
+        Assert.Contains("/displayName: Anna", TestScene.Run("show"));
     }
 
     [Fact]
@@ -50,7 +50,7 @@ public class BackendJobsTests
         TestScene.Run("call DBData DataRequest registerDevice {\"username\":\"Dora\"}");
         TestScene.Run("wait 2");
         Assert.Equal("Dora", DBData.Get.player.displayName);
-        Assert.Contains("MenuFader/displayName: Dora", TestScene.Run("show"));
+        Assert.Contains("/displayName: Dora", TestScene.Run("show"));
     }
 
     [Fact]
@@ -73,15 +73,16 @@ public class BackendJobsTests
     public void J13_SearchSendsTheQueryAndAnEmptyQuerySendsNothing()
     {
         TestScene.Start();
+        TestScene.Run("call MenuCtrl OpenMenu searchMenu");
+        TestScene.Run("wait 1");
         Sent();
 
-        SearchCtrl.Get.q.text = string.Empty;
-        TestScene.Run("call SearchCtrl LetsSearch");
+        TestScene.Run("tap SearchBtn");
         TestScene.Run("wait 1");
         Assert.DoesNotContain(Sent(), r => r.Contains("searchFriends"));
 
-        SearchCtrl.Get.q.text = "o";
-        TestScene.Run("call SearchCtrl LetsSearch");
+        TestScene.Run("type q o");
+        TestScene.Run("tap SearchBtn");
         TestScene.Run("wait 1");
         Assert.Contains(Sent(), r => r.Contains("\"searchFriends\"") && r.Contains("\"q\":\"o\""));
         Assert.Equal(new[] { "Bo", "Cleo" }, SearchCtrl.Get.result.Select(f => f.friendName));

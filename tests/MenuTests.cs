@@ -11,12 +11,21 @@ public class MenuTests
 {
     static string Sent() => TestScene.Run("sent");
 
-    [Fact]
-    public void J6_LogOutClearsThePlayerAndShowsTheIntroPopAgain()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)] // the admin logout, with no menu open
+    public void J6_LogOutClearsThePlayerAndShowsTheIntroPopAgain(bool fromProfile)
     {
         TestScene.Start();
-        TestScene.Run("call MenuCtrl OpenMenu profileMenu");
-        TestScene.Run("call APICtrl LogOut");
+        if (fromProfile)
+        {
+            TestScene.Run("call MenuCtrl OpenMenu profileMenu");
+            TestScene.Run("call APICtrl LogOut");
+        }
+        else
+        {
+            APICtrl.Get.adminLogout = true;
+        }
         TestScene.Run("wait 5");
 
         Assert.Equal(string.Empty, DBData.Get.player.userId);

@@ -16,9 +16,9 @@ public class StartTests
         Assert.NotEmpty(MenuScreenCtrl.Get.allGames);
         Assert.Equal(MenuScreenCtrl.Get.allGames.Count, MenuScreenCtrl.Get.allGameObjects.Count);
         string screen = TestScene.Run("show");
-        Assert.Contains("MenuFader/displayName: " + DBData.Get.player.displayName, screen);
+        Assert.Contains("Header/displayName: " + DBData.Get.player.displayName, screen);
         Assert.Contains("GameGrid/game/playerName: " + MenuScreenCtrl.Get.allGames[0].oppName, screen);
-        Assert.Null(PopupCtrl.Get.currPop);
+        Assert.False(PopupCtrl.Get.isOpen);
     }
 
     [Fact]

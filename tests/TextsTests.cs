@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -26,7 +27,7 @@ public class TextsTests
             .Select(m => (key: m.Groups[1].Value, hole: m.Groups[2].Value)).Distinct().ToList();
         Assert.NotEmpty(holes);
         Assert.NotEmpty(used);
-        Assert.Empty(used.Where(k => !en.ContainsKey(k)));
+        Assert.DoesNotContain(used, k => !en.ContainsKey(k));
 
         string[] actions = { "challenge_friend", "remove_friend", "turn_vip", "get_new_tile", "continue", "start_playing", "this_game",
             "all_finnished", "review_game", "upgrade", "restart_quency", "close", "ok", "try_again", "share_achivement" };
@@ -38,7 +39,55 @@ public class TextsTests
             Assert.Equal(actions.Length, actions.Select(k => t[k].ToUpperInvariant()).Distinct().Count());
             // GSManager makes the month and year headlines by swapping the week text inside week_rank.
             Assert.Contains(t["week"], t["week_rank"]);
-            Assert.Empty(holes.Where(h => !t[h.key].Contains(h.hole)));
+            Assert.DoesNotContain(holes, h => !t[h.key].Contains(h.hole));
         }
+    }
+
+    [Fact]
+    public void J3_ALanguageSwitchChangesTheLabelsAndAnUnknownCodeShowsEnglish()
+    {
+        var da = Texts("da");
+        var en = Texts("en");
+        var nl = Texts("nl");
+        TestScene.Start();
+        GameSparks.Backend.TakeSent();
+
+        TestScene.Run("call LangCtrl UserChangeLang da");
+        TestScene.Run("call MenuCtrl OpenMenu profileMenu");
+        TestScene.Run("wait 1");
+        string screen = TestScene.Run("show");
+        Assert.Contains("Header/txtToday: " + da["today"], screen);
+        Assert.Contains("Header/newgame: " + da["start_new_game"].ToUpper(), screen);
+        Assert.Contains("profileMenu/settings: " + da["settings"].ToUpper(), screen);
+        Assert.Equal("da", DBData.Get.player.language);
+        Assert.Contains(GameSparks.Backend.TakeSent(), r => r.Contains("updateLanguage") && r.Contains("\"da\""));
+
+        TestScene.Run("call LangCtrl UserChangeLang fr");
+        Assert.Contains("Header/txtToday: " + en["today"], TestScene.Run("show"));
+        Assert.Equal(en["week_rank"], LangCtrl.TEXT["week_rank"]);
+
+        // The opponent's texts load on their own and fall back the same way.
+        TestScene.Run("call LangCtrl GetOppLanguage nl");
+        Assert.Equal(nl["new_message"], LangCtrl.OPPTEXT["new_message"]);
+        Assert.Equal(en["new_message"], LangCtrl.TEXT["new_message"]);
+        TestScene.Run("call LangCtrl GetOppLanguage xx");
+        Assert.Equal(en["new_message"], LangCtrl.OPPTEXT["new_message"]);
+    }
+
+    [Fact]
+    public void J3_BeforeSignInTheTextsFollowTheDeviceLanguage()
+    {
+        var doc = Newtonsoft.Json.Linq.JObject.Parse(TestScene.Sample);
+        doc["signedIn"] = null;
+        var culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("nl-NL");
+            TestScene.Start(doc.ToString());
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
+
+        Assert.Equal("NL", LangCtrl.currCountry);
+        Assert.Contains("gameIntro/btnBText2: " + Texts("nl")["login"].ToUpper(), TestScene.Run("show"));
     }
 }

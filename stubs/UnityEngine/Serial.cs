@@ -48,7 +48,7 @@ namespace UnityEngine
         /// <summary>What a scene gives a new component: "" strings, empty lists and arrays, new instances of [Serializable] classes.</summary>
         internal static void Defaults(object o, int depth)
         {
-            if (o is Component) { if (!(o is MonoBehaviour)) return; }
+            if (o is Component && !(o is MonoBehaviour)) return;
             foreach (var f in Fields(o.GetType(), typeof(MonoBehaviour)))
             {
                 var t = f.FieldType;

@@ -51,7 +51,7 @@ namespace UnityEngine
         }
 
         internal void Attach(Transform p) { parentTr = p; p.children.Add(this); }
-        internal void DetachFromParent() { parentTr?.children.Remove(this); parentTr = null; }
+        internal void DetachFromParent() { parentTr?.children.RemoveAll(c => ReferenceEquals(c, this)); parentTr = null; }
 
     }
 

@@ -1,0 +1,73 @@
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// J16 through the scene the host builds: a game against the computer, a move each, saved and
+/// continued.
+/// </summary>
+public class AiGameTests
+{
+    /// <summary>Frames until the computer's move came back from the engine's worker thread.</summary>
+    internal static void WaitForComputer(Game g)
+    {
+        for (int i = 0; i < 200 && g.whosTurn != "pl"; i++)
+        {
+            TestScene.Run("wait 0.5");
+            Thread.Sleep(10);
+        }
+        TestScene.Run("wait 1");
+    }
+
+    [Fact]
+    public void J16_TheComputerAnswersWithALegalMove_AndTheGameIsSavedAndContinued()
+    {
+        TestScene.Start();
+        TestScene.Run("call AI OpenAIGame");
+        TestScene.Run("wait 1");
+        TestScene.Run("call AI CreateAIGame 5");
+        TestScene.Run("wait 5");
+        Game g = GameCtrl2.Get.thisGame;
+        Assert.True(g.isAI);
+        Assert.Equal(5, g.aiTiles.Count);
+
+        int slot = g.playerTiles.FindIndex(t => t.id <= 48);
+        int mine = g.boardFields.FindIndex(f => f.owner == "0" && f.color == g.playerTiles[slot].color && f.number.ToString() == g.playerTiles[slot].number);
+        string[] before = g.boardFields.Select(f => f.owner).ToArray();
+        TestScene.Run("drag " + slot + " " + mine);
+        TestScene.Run("wait 5");
+        Assert.Equal("pl", g.boardFields[mine].owner);
+        WaitForComputer(g);
+
+        int his = g.newTilePlacement;
+        Tile used = g.usedTiles.Last();
+        BoardField field = g.boardFields[his];
+        Assert.Equal("ai", field.owner);
+        if (used.color == "t")
+        {
+            Assert.True(g.isThief);
+            Assert.Equal("pl", before[his]);
+        }
+        else
+        {
+            Assert.Equal("0", before[his]);
+            Assert.NotEqual(13, field.number);
+            Assert.True(used.color == "j" || (used.color == field.color && used.number == field.number.ToString()));
+        }
+        Assert.Equal(98, g.runningPoints);
+        Assert.StartsWith("YOUR TURN", GameCtrl2.Get.infoTitle.text);
+
+        Assert.True(File.Exists(Application.persistentDataPath + "/aiGame.dat"));
+        TestScene.Run("call AI OpenAIGame");
+        TestScene.Run("wait 1");
+        TestScene.Run("call AI GoToGame");
+        TestScene.Run("wait 5");
+        Game loaded = GameCtrl2.Get.thisGame;
+        Assert.NotSame(g, loaded);
+        Assert.Equal(g.boardFields.Select(f => f.owner), loaded.boardFields.Select(f => f.owner));
+        Assert.Equal(g.aiTiles.Select(t => t.id), loaded.aiTiles.Select(t => t.id));
+        Assert.Equal("pl", loaded.whosTurn);
+    }
+}
