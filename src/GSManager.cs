@@ -1844,6 +1844,7 @@ public class GSManager : MonoBehaviour
     {
         new LogEventRequest()
             .SetEventKey("awardBadge")
+            .SetEventAttribute("badge", badge)
             .Send((response) =>
             {
             });

@@ -50,6 +50,6 @@ public class MenuCtrl : MonoBehaviour {
 	/// The game's own store page, where the player can rate it.
 	/// </summary>
 	public void OpenRateIt () {
-		Application.OpenURL("market://details?id=com.example.game");
+		AdsCtrl.Get.GotoNumfeud();
 	}
 }

@@ -62,7 +62,7 @@ public class MenuScreenCtrl : MonoBehaviour
         {
             // VIP has lapsed once vipEnd is earlier than now, both as numeric timestamps. The
             // bonus drops to 1 and ads are switched back on.
-            if (long.Parse(DBData.Get.player.vipEnd) < long.Parse(DBData.Get.TimeStamp("full")) && DBData.Get.player.vipEnd != string.Empty)
+            if (DBData.Get.player.vipEnd != string.Empty && long.Parse(DBData.Get.player.vipEnd) < long.Parse(DBData.Get.TimeStamp("full")))
             {
                 DBData.Get.player.bonus = 1;
                 DBData.Get.player.vip = false;

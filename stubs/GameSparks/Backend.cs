@@ -24,7 +24,7 @@
 //                (the opponent's language and push token), getChallengemessages (the challenge's
 //                chat); takeTurn's newTilePlacement is the request's usedInvPlacement and
 //                updateProfile's Return.action the request's action; updatePicture stores the
-//                profile picture.
+//                profile picture; updateGameWarning stores the opponent's warning in the challenge.
 //   challenges   [ { challengeId, state, nextPlayer, accepted [{id, name}], chat [{playerId,
 //                    message}], scriptData } ]: ListChallengeRequest answers the RUNNING ones the
 //                signed-in player has accepted.
@@ -363,6 +363,14 @@ namespace GameSparks
                 case "updatePicture":
                     if (me != null) Obj(me, "scriptData")["profileImage"] = req["picture"];
                     break;
+                case "updateGameWarning":
+                {
+                    JObject json = Obj(req, "json");
+                    JObject challenge = (doc["challenges"] as JArray ?? new JArray()).OfType<JObject>().FirstOrDefault(c => (string)c["challengeId"] == (string)json["challengeId"]);
+                    foreach (JProperty p in Obj(Obj(challenge, "scriptData"), "playerStats").Properties().Where(p => p.Name != SignedInUserId))
+                        if (p.Value is JObject stats) stats["warning"] = json["warning"];
+                    break;
+                }
                 case "searchFriends":
                 {
                     string q = (string)req["q"] ?? string.Empty;
