@@ -463,6 +463,7 @@ public static class SceneBuilder
         // The chat over the board, with its two message rows.
         chat.chatObj = Obj("chatObj", api.gameFader, false);
         chat.chatGrid = Obj("chatGrid", chat.chatObj);
+        Click(Obj("closeChat", chat.chatObj), () => ChatCtrl.Get.CloseChat());
         chat.myMessage = Template("myMessage");
         chat.myMessage.AddComponent<Text>();
         chat.oppMessage = Template("oppMessage");

@@ -101,8 +101,7 @@ public class AI : MonoBehaviour
 
 
     /// <summary>
-    /// Writes the game only when no save exists. When one exists it is deleted and nothing is
-    /// written, and whatLevel is not used.
+    /// Deletes an existing save, then writes the new game; whatLevel is not used.
     /// </summary>
     public void Create(int whatLevel, Game thisGame)
     {
@@ -111,7 +110,6 @@ public class AI : MonoBehaviour
             File.Delete(Application.persistentDataPath + "/aiGame.dat");
             newTile = 0;
         }
-        else
         {
             BinaryFormatter bf = new BinaryFormatter();
             FileStream file = File.Create(Application.persistentDataPath + "/aiGame.dat");

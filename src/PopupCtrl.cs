@@ -685,6 +685,8 @@ public class PopupCtrl : MonoBehaviour {
 			isOpen = false;
 			if (popUps.Count > 0) {
 				StartCoroutine (NewPopDelay ());
+			} else {
+				whatPop = null;
 			}
 		}
 

@@ -69,5 +69,16 @@ public class AiGameTests
         Assert.Equal(g.boardFields.Select(f => f.owner), loaded.boardFields.Select(f => f.owner));
         Assert.Equal(g.aiTiles.Select(t => t.id), loaded.aiTiles.Select(t => t.id));
         Assert.Equal("pl", loaded.whosTurn);
+
+        // A new game over a saved one (a rematch) replaces the save.
+        TestScene.Run("call AI CreateAIGame 7");
+        TestScene.Run("wait 5");
+        Game rematch = GameCtrl2.Get.thisGame;
+        TestScene.Run("call AI OpenAIGame");
+        TestScene.Run("wait 1");
+        TestScene.Run("call AI GoToGame");
+        TestScene.Run("wait 5");
+        Assert.NotSame(rematch, GameCtrl2.Get.thisGame);
+        Assert.Equal(7, GameCtrl2.Get.thisGame.aiTiles.Count);
     }
 }

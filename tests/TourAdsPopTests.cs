@@ -1,0 +1,282 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The tutorial and the menu tour (J17), ads (J23) and pops (J26), through the scene the host builds.
+/// </summary>
+public class TourAdsPopTests
+{
+    static string Doc(Action<JObject> edit)
+    {
+        JObject doc = JObject.Parse(TestScene.Sample);
+        edit(doc);
+        return doc.ToString();
+    }
+
+    static JToken Anna(JObject doc) => doc["accounts"][0]["scriptData"];
+
+    static CtrlTile Hand(int slot) => BoardCtrl.Get.inventoryFields[slot].transform.GetChild(0).GetComponent<CtrlTile>();
+
+    // Drops the first plain hand tile on a free field of its colour and number; the computer answers.
+    static void PlayPlainTile(Game g)
+    {
+        for (int s = 0; s < g.playerTiles.Count; s++)
+        {
+            Tile t = g.playerTiles[s];
+            int f = g.boardFields.FindIndex(b => b.owner == "0" && b.color == t.color && b.number.ToString() == t.number);
+            if (t.color == "j" || t.color == "t" || f < 0) continue;
+            TestScene.Run("drag " + s + " " + f);
+            TestScene.Run("wait 4");
+            AiGameTests.WaitForComputer(g);
+            TestScene.Run("wait 3");
+            return;
+        }
+        throw new InvalidOperationException("no plain move");
+    }
+
+    // A free field that fits, whose four right-hand (or left-hand) row neighbours are free: those
+    // become the player's, so a drop on the field makes a combi.
+    static int LineUp(Game g, Func<BoardField, bool> fits)
+    {
+        for (int f = 0; f < 100; f++)
+        {
+            if (!fits(g.boardFields[f])) continue;
+            int start = f % 10 <= 5 ? f : f - 4;
+            var others = Enumerable.Range(start, 5).Where(i => i != f).ToList();
+            if (others.Any(i => g.boardFields[i].owner != "0" || g.boardFields[i].number == 13)) continue;
+            others.ForEach(i => g.boardFields[i].owner = "pl");
+            return f;
+        }
+        throw new InvalidOperationException("no line");
+    }
+
+    [Fact]
+    public void J17_TheTutorialsDemoHandsOutJokerAndThiefWithArrows_AndAComboEndsItWithTheEndPop()
+    {
+        TestScene.Start();
+        TestScene.Run("call APICtrl HowToPlay");
+        TestScene.Run("wait 3");
+        for (int i = 0; i < 9; i++) { TestScene.Run("tap btn2"); TestScene.Run("wait 3"); }
+        TestScene.Run("wait 3");
+        Game g = GameCtrl2.Get.thisGame;
+        Assert.True(g.isDemo);
+
+        PlayPlainTile(g);
+        PlayPlainTile(g);
+        int joker = g.playerTiles.FindIndex(t => t.color == "j");
+        Assert.True(Hand(joker).arrow.activeSelf);
+        PlayPlainTile(g);
+        int thief = g.playerTiles.FindIndex(t => t.color == "t");
+        Assert.True(Hand(thief).arrow.activeSelf);
+        Assert.False(Hand(joker).arrow.activeSelf);
+        Assert.Equal(14, GameIntroCtrl.Get.whatSlide);
+
+        int field = LineUp(g, b => b.owner == "0" && b.number != 13);
+        TestScene.Run("drag " + joker + " " + field);
+        TestScene.Run("wait 8");
+        Assert.Equal("cdintroend", PopupCtrl.Get.currPop.id);
+        Assert.Contains("popupCDIntroEnd/share: " + LangCtrl.TEXT["start_playing"].ToUpper(), TestScene.Run("show"));
+
+        TestScene.Run("tap share");
+        TestScene.Run("wait 3");
+        Assert.Null(PopupCtrl.Get.currPop);
+        Assert.True(APICtrl.Get.menuFader.activeSelf);
+        Assert.False(APICtrl.Get.gameFader.activeSelf);
+        Assert.False(GameIntroCtrl.Get.slides[GameIntroCtrl.Get.whatSlide].activeSelf);
+    }
+
+    [Theory]
+    [InlineData(0)] // before the demo game: back to the main screen
+    [InlineData(4)] // in the demo game: the game closes
+    public void J17_SkippingTheTutorialReturnsToTheMainScreenWithAds(int nexts)
+    {
+        TestScene.Start();
+        TestScene.Run("call APICtrl HowToPlay");
+        TestScene.Run("wait 3");
+        for (int i = 0; i < nexts; i++) { TestScene.Run("tap btn2"); TestScene.Run("wait 3"); }
+        TestScene.Run("wait 2");
+        Assert.Equal(nexts > 0, GameCtrl2.Get.thisGame.isDemo);
+
+        TestScene.Run("tap btn1");
+        TestScene.Run("wait 4");
+
+        Assert.False(GameIntroCtrl.Get.isActive);
+        Assert.True(APICtrl.Get.menuFader.activeSelf);
+        Assert.False(APICtrl.Get.gameFader.activeSelf);
+        Assert.False(GameIntroCtrl.Get.slides[nexts].activeSelf);
+        Assert.Equal(2, TestScene.Log.Count(l => l == "ads: banner shown at top"));
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void J17_TheGameMenuTourStepsToDoneOrSkips(bool skip)
+    {
+        TestScene.Start(Doc(d => Anna(d)["gameMenuIntro"] = false));
+        TestScene.Run("tap game 1");
+        TestScene.Run("wait 8");
+        var tour = GameMenuIntroCtrl.Get;
+        Assert.True(tour.slides[0].activeSelf);
+        Assert.Contains(GameSparks.Backend.Requests, r => r.Contains("gameMenuIntro"));
+        Assert.All(tour.buttons, b => Assert.False(b.GetComponent<Button>().enabled));
+
+        if (skip)
+        {
+            TestScene.Run("tap nextBtn");
+            TestScene.Run("wait 2");
+            Assert.True(tour.slides[1].activeSelf);
+            TestScene.Run("tap skipBtn");
+        }
+        else
+        {
+            for (int i = 0; i < 5; i++) { TestScene.Run("tap nextBtn"); TestScene.Run("wait 2"); }
+            Assert.True(tour.slides[5].activeSelf);
+            Assert.False(tour.skipBtn.activeSelf);
+            Assert.False(tour.nextText.activeSelf);
+            TestScene.Run("tap nextBtn");
+        }
+        TestScene.Run("wait 2");
+
+        Assert.All(tour.slides, s => Assert.False(s.activeSelf));
+        Assert.All(tour.buttons, b => Assert.True(b.GetComponent<Button>().enabled));
+    }
+
+    [Fact]
+    public void J23_ASignedInPlayerGetsTheBannerAndItsOffset_HideBannerAndTheStoreLink()
+    {
+        TestScene.Start();
+
+        Assert.Contains("ads: banner shown at top", TestScene.Log);
+        Assert.Equal(-APICtrl.Get.adOffset, APICtrl.Get.adsController.GetComponent<RectTransform>().offsetMax.y);
+        Assert.False(APICtrl.Get.adDummy.activeSelf);
+
+        TestScene.Run("call AdsCtrl HideBanner");
+        TestScene.Run("call MenuCtrl OpenRateIt");
+
+        Assert.Contains("ads: banner removed", TestScene.Log);
+        Assert.Contains(TestScene.Log, l => l.StartsWith("OpenURL market://"));
+    }
+
+    [Theory]
+    [InlineData("player", 1)]
+    [InlineData("vip", 0)]
+    [InlineData("guest", 0)]
+    public void J23_TheFourthClosedGameShowsAnInterstitial_ButVipsAndGuestsGetNoAds(string who, int shown)
+    {
+        TestScene.Start(Doc(d =>
+        {
+            if (who == "vip") Anna(d)["vip"] = true;
+            if (who == "guest") d["signedIn"] = null;
+        }));
+        for (int i = 0; i < 4; i++)
+        {
+            TestScene.Run("call AI CreateAIGame 5");
+            TestScene.Run("wait 4");
+            TestScene.Run("key escape");
+            TestScene.Run("wait 3");
+        }
+
+        Assert.Equal(shown, TestScene.Log.Count(l => l == "ads: interstitial shown"));
+        Assert.Equal(shown, TestScene.Log.Count(l => l == "ads: banner shown at top"));
+        Assert.Equal(shown == 0 ? 0 : -APICtrl.Get.adOffset, APICtrl.Get.adsController.GetComponent<RectTransform>().offsetMax.y);
+    }
+
+    [Fact]
+    public void J26_TheSignInPopsSlideForwardAndBack()
+    {
+        TestScene.Start(Doc(d => d["signedIn"] = null));
+        TestScene.Run("tap btnBText1");
+        TestScene.Run("wait 1");
+        Assert.True(PopupCtrl.Get.usernamePop.activeSelf);
+        Assert.False(PopupCtrl.Get.gameIntro.activeSelf);
+
+        TestScene.Run("call PopupCtrl PopSlideReverseCtrl");
+        TestScene.Run("wait 1");
+
+        Assert.True(PopupCtrl.Get.gameIntro.activeSelf);
+        Assert.False(PopupCtrl.Get.usernamePop.activeSelf);
+        Assert.Equal(0, PopupCtrl.Get.gameIntro.transform.localPosition.x);
+        Assert.Contains("pop: gameIntro (introPop)", TestScene.Run("show"));
+    }
+
+    static void Action(string label)
+    {
+        TestScene.Run("call PopupCtrl OpenPop {\"id\":\"a\",\"type\":\"action\",\"headline\":\"H\",\"content\":\"C\",\"buttons\":[\"" + label + "\"]}");
+        TestScene.Run("wait 1");
+        TestScene.Run("tap btnAText2");
+        TestScene.Run("wait 2");
+    }
+
+    [Fact]
+    public void J26_EachPopActionDoesItsOwnBranch()
+    {
+        TestScene.Start(Doc(d =>
+        {
+            JObject done = (JObject)d["challenges"][1].DeepClone();
+            done["challengeId"] = "c3";
+            done["scriptData"]["winner"] = "u3";
+            done["scriptData"]["playerStats"]["u1"]["status"] = "closed";
+            ((JArray)d["challenges"]).Add(done);
+        }));
+        var pops = PopupCtrl.Get;
+        TestScene.Run("sent");
+
+        Action(LangCtrl.TEXT["ok"]);
+        Assert.Null(pops.currPop);
+        Assert.Equal(string.Empty, TestScene.Run("sent"));
+
+        Action(LangCtrl.TEXT["turn_vip"]);
+        Assert.Same(MenuCtrl.Get.shopMenu, MenuCtrl.Get.currMenu);
+        Assert.Null(pops.currPop);
+
+        Action(LangCtrl.TEXT["upgrade"].ToUpper());
+        Assert.Contains(TestScene.Log, l => l.StartsWith("OpenURL"));
+        Assert.Equal("a", pops.currPop.id);
+        TestScene.Run("call PopupCtrl ClosePop");
+        TestScene.Run("wait 2");
+
+        Action(LangCtrl.TEXT["all_finnished"]);
+        Assert.DoesNotContain(MenuScreenCtrl.Get.allGames, g => g.challengeId == "c3");
+        Assert.Contains("\"allGames\":true", TestScene.Run("sent"));
+
+        Action(LangCtrl.TEXT["restart_quency"].ToUpper());
+        Assert.Contains("(scene loads again)", TestScene.Log);
+    }
+
+    [Fact]
+    public void J26_AfterTheFirstCombiTheComputerWaitsForTheInGamePop_AndClosingItLeavesNoPopBehind()
+    {
+        TestScene.Start();
+        TestScene.Run("call AI CreateAIGame 5");
+        TestScene.Run("wait 5");
+        Game g = GameCtrl2.Get.thisGame;
+        int slot = g.playerTiles.FindIndex(t => t.color != "j" && t.color != "t"
+            && g.boardFields.Any(b => b.owner == "0" && b.color == t.color && b.number.ToString() == t.number));
+        Tile tile = g.playerTiles[slot];
+        int field = LineUp(g, b => b.owner == "0" && b.color == tile.color && b.number.ToString() == tile.number);
+
+        TestScene.Run("drag " + slot + " " + field);
+        TestScene.Run("wait 10");
+        Assert.Equal("inGamePop", PopupCtrl.Get.currPop.id);
+        Assert.Equal(field, g.newTilePlacement);
+        Assert.Equal("ai", g.whosTurn);
+        Assert.Equal("0", GameCtrl2.Get.lockedPoints.text);
+
+        TestScene.Run("tap btnTxt");
+        AiGameTests.WaitForComputer(g);
+        Assert.NotEqual(field, g.newTilePlacement);
+        Assert.Equal("25", GameCtrl2.Get.lockedPoints.text);
+
+        // With no pop left, the tutorial closes none and hides the menu.
+        TestScene.Run("key escape");
+        TestScene.Run("wait 2");
+        TestScene.Run("call APICtrl HowToPlay");
+        TestScene.Run("wait 1");
+        Assert.DoesNotContain(TestScene.Log, l => l.StartsWith("error"));
+        Assert.False(APICtrl.Get.menuFader.activeSelf);
+    }
+}
