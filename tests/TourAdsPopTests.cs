@@ -38,7 +38,7 @@ public class TourAdsPopTests
         throw new InvalidOperationException("no plain move");
     }
 
-    // A free field that fits, whose four right-hand (or left-hand) row neighbours are free: those
+    // A free field that fits, whose four right-hand (or left-hand) row neighbours are unlocked: those
     // become the player's, so a drop on the field makes a combi.
     static int LineUp(Game g, Func<BoardField, bool> fits)
     {
@@ -47,7 +47,7 @@ public class TourAdsPopTests
             if (!fits(g.boardFields[f])) continue;
             int start = f % 10 <= 5 ? f : f - 4;
             var others = Enumerable.Range(start, 5).Where(i => i != f).ToList();
-            if (others.Any(i => g.boardFields[i].owner != "0" || g.boardFields[i].number == 13)) continue;
+            if (others.Any(i => g.boardFields[i].locked)) continue;
             others.ForEach(i => g.boardFields[i].owner = "pl");
             return f;
         }
