@@ -12,8 +12,11 @@ namespace Heyzap
     {
         static readonly List<Action> queue = new List<Action>();
 
+        /// <summary>A new session: nothing queued or fetched from an earlier one.</summary>
         public static void Start(string publisherId, int options)
         {
+            queue.Clear();
+            HZIncentivizedAd.available = false;
             Engine.Log("ads: started");
         }
 
@@ -60,7 +63,7 @@ namespace Heyzap
     {
         public delegate void AdDisplayListener(string adState, string adTag);
         static AdDisplayListener listener;
-        static bool available;
+        internal static bool available;
 
         public static void SetDisplayListener(AdDisplayListener l) { listener = l; }
 
