@@ -118,15 +118,10 @@ public static class Commands
         }
     }
 
+    /// <summary>A class of the game's scripts or of the engine stand-in.</summary>
     static Type FindType(string name)
     {
-        foreach (Assembly a in new[] { typeof(APICtrl).Assembly, typeof(GameObject).Assembly })
-        {
-            Type t = a.GetTypes().FirstOrDefault(x => x.Name == name);
-            if (t != null) return t;
-        }
-        return AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch { return new Type[0]; } })
-            .FirstOrDefault(x => x.Name == name);
+        return typeof(APICtrl).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes()).FirstOrDefault(x => x.Name == name);
     }
 
     static object Convert(string text, Type type)
@@ -171,13 +166,21 @@ public static class Commands
 
     // ---- tap, toggle, type, key
 
-    static void Tap(string rest)
+    /// <summary>The UI part T of the object named at the start of rest (NAME or NAME N), or null after saying why.</summary>
+    static T Part<T>(string rest) where T : Component
     {
         GameObject go = Nth(rest, out _);
-        if (go == null) return;
-        Button b = SceneBuilder.ComponentOn(go, typeof(Button)) as Button;
-        if (b == null) { Engine.Log(go.name + " has no button"); return; }
-        if (!b.enabled || !b.interactable) { Engine.Log(go.name + " is not enabled"); return; }
+        if (go == null) return null;
+        T part = SceneBuilder.ComponentOn(go, typeof(T)) as T;
+        if (part == null) Engine.Log(go.name + " has no " + typeof(T).Name);
+        return part;
+    }
+
+    static void Tap(string rest)
+    {
+        Button b = Part<Button>(rest);
+        if (b == null) return;
+        if (!b.enabled || !b.interactable) { Engine.Log(b.name + " is not enabled"); return; }
         b.onClick.Invoke();
     }
 
@@ -185,21 +188,15 @@ public static class Commands
     {
         string[] w = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         if (w.Length < 2) { Engine.Log("usage: toggle NAME on|off"); return; }
-        GameObject go = FindObjects(w[0]).FirstOrDefault();
-        if (go == null) { Engine.Log("no active object " + w[0]); return; }
-        Toggle t = SceneBuilder.ComponentOn(go, typeof(Toggle)) as Toggle;
-        if (t == null) { Engine.Log(go.name + " has no toggle"); return; }
-        t.isOn = w[1] == "on";
+        Toggle t = Part<Toggle>(w[0]);
+        if (t != null) t.isOn = w[1] == "on";
     }
 
     static void TypeText(string rest)
     {
         string[] w = rest.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
-        GameObject go = FindObjects(w[0]).FirstOrDefault();
-        if (go == null) { Engine.Log("no active object " + w[0]); return; }
-        InputField f = SceneBuilder.ComponentOn(go, typeof(InputField)) as InputField;
-        if (f == null) { Engine.Log(go.name + " has no input field"); return; }
-        f.text = w.Length > 1 ? w[1] : string.Empty;
+        InputField f = Part<InputField>(w[0]);
+        if (f != null) f.text = w.Length > 1 ? w[1] : string.Empty;
     }
 
     static void Key(string rest)

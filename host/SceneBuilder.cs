@@ -22,18 +22,16 @@ public static class SceneBuilder
     // Fields the code sets itself while running.
     static readonly HashSet<string> CodeSets = new HashSet<string> {
         "PopupCtrl.whatPop", "MenuCtrl.currMenu", "GameCtrl2.pickedField", "TrippleAdCtrl.currTextObj",
-        "GameIntroCtrl.currTile", "CtrlField.childTile", "SpinnerCtrl.spinner", "DBData.dataManager",
+        "GameIntroCtrl.currTile", "CtrlField.childTile", "SpinnerCtrl.spinner",
     };
 
-    // Objects that start inactive: pops, menus and parts the code switches on.
+    // Filled references that start inactive: parts the code switches on.
     static readonly HashSet<string> Hidden = new HashSet<string> {
         "CtrlTile.countDown", "CtrlTile.arrow", "CtrlField.oStar", "CtrlField.oBrick", "CtrlField.oLocked",
-        "GameItemCtrl.chatIcon", "GameItemCtrl.deleteBtn", "GameItemCtrl.endStatus", "GameItemCtrl.statsObj",
-        "UsernamePopCtrl.errorObject", "PopBadgeInfoCtrl.onlyMultiplayer", 
-        "SpinnerCtrl.dimmer", "SpinnerCtrl.mainSpinner", "SpinnerCtrl.introSpinner", "SpinnerCtrl.gameSpinner",
-        "LeaderboardCtrl.leadDim", "APICtrl.newGameHolder", "APICtrl.newGameObj", "APICtrl.adDummy",
+        "GameItemCtrl.chatIcon", "GameItemCtrl.endStatus", "GameItemCtrl.statsObj",
+        "UsernamePopCtrl.errorObject", "PopBadgeInfoCtrl.onlyMultiplayer", "SpinnerCtrl.dimmer",
         "CtrlSearchFriend.imageHolder", "GameItemCtrl.PlayerImageMask", "CtlrLeadEntry.playerImageMask", "PictureCtrl.profileImageObj",
-        "Init.splashScreen", "GameCtrl2.infoBarHolder", "GameCtrl2.bonusObj", "GameCtrl2.disbaledPointTxt",
+        "GameCtrl2.infoBarHolder", "GameCtrl2.bonusObj", "GameCtrl2.disbaledPointTxt",
     };
 
     static readonly List<Component> made = new List<Component>();
@@ -297,7 +295,6 @@ public static class SceneBuilder
         spinner.mainboxes = Boxes(spinner.mainSpinner);
         spinner.introboxes = Boxes(spinner.introSpinner);
         spinner.gameboxes = Boxes(spinner.gameSpinner);
-        spinner.boxes = spinner.mainboxes;
 
         // Leaderboard, friend and search rows.
         var lead = Template("lead");

@@ -179,7 +179,7 @@ namespace Numfeud.Ai
                         r += sign * rowStep[d];
                         c += sign * colStep[d];
                         int i = r * 10 + c;
-                        if (r < 0 || r > 9 || c < 0 || c > 9 || i >= b.owner.Length || !(b.owner[i] == who || (b.number[i] == 13 && !b.locked[i])))
+                        if (r < 0 || r > 9 || c < 0 || c > 9 || !(b.owner[i] == who || (b.number[i] == 13 && !b.locked[i])))
                         {
                             break;
                         }

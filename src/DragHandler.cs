@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// Drags a hand tile. It drags only while this handler is enabled and disableDrag is off. A tile
 /// that no field takes goes back to its place. A tile placed on a field counts down the
 /// "tileDelay" seconds and then plays the turn (GameCtrl2.TakeTurn); picking it up again before
-/// that cancels the move and it goes back to its hand slot.
+/// that, or after a refused turn has returned it to the hand, cancels the move and frees the hand.
 /// </summary>
 public class DragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
@@ -16,7 +16,6 @@ public class DragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
 
     private Transform startParent;
     private Vector3 startPosition;
-    private Transform handSlot;
     private CtrlField placedOn;
 
     public void OnBeginDrag(PointerEventData eventData)
@@ -68,7 +67,6 @@ public class DragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     public void PlaceOn(CtrlField field)
     {
         CtrlTile tile = GetComponent<CtrlTile>();
-        handSlot = startParent;
         placedOn = field;
         transform.SetParent(field.transform);
         transform.localPosition = new Vector3(0, 0, 0);
@@ -101,7 +99,6 @@ public class DragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
             GetComponent<CtrlTile>().countDown.GetComponent<Text>().text = s.ToString();
             yield return new WaitForSeconds(1f);
         }
-        placedOn = null;
         GameCtrl2.Get.TakeTurn();
     }
 
@@ -111,7 +108,7 @@ public class DragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         CtrlTile tile = GetComponent<CtrlTile>();
         placedOn.childTile = null;
         placedOn = null;
-        transform.SetParent(handSlot);
+        transform.SetParent(startParent);
         transform.localPosition = new Vector3(0, 0, 0);
         tile.thisValue.enabled = true;
         tile.countDown.SetActive(false);

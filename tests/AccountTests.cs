@@ -1,29 +1,20 @@
-using System.Linq;
 using System.Text.RegularExpressions;
 using GameSparks;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
-/// J5: registering with e-mail and password, recovering and resetting a password, completing a
-/// device registration, through the scene the host builds, starting signed out.
+/// J5: registering with e-mail and password, recovering and resetting a password, logging in with a
+/// wrong and a right one, completing a device registration, through the scene the host builds,
+/// starting signed out.
 /// </summary>
 public class AccountTests
 {
-    static void StartSignedOut(string deviceId = null)
-    {
-        JObject doc = JObject.Parse(TestScene.Sample);
-        doc["signedIn"] = null;
-        if (deviceId != null) doc["deviceId"] = deviceId;
-        TestScene.Start(doc.ToString());
-    }
-
     static bool Error(UnityEngine.GameObject pop) => pop.GetComponent<UsernamePopCtrl>().errorObject.activeSelf;
 
     [Fact]
     public void J5_RegisteringSignsInWithTheProfile()
     {
-        StartSignedOut();
+        TestScene.StartSignedOut();
         TestScene.Run("tap btnBText1");
 
         TestScene.Run("call DBData DataRequest registerUser {\"username\":\"dora\",\"email\":\"dora@example.com\",\"password\":\"pw1\"}");
@@ -39,7 +30,7 @@ public class AccountTests
     [Fact]
     public void RegisteringATakenUserNameSignsNobodyInAndKeepsTheCreatePop()
     {
-        StartSignedOut();
+        TestScene.StartSignedOut();
         TestScene.Run("tap btnBText1");
 
         TestScene.Run("call DBData DataRequest registerUser {\"username\":\"bo\",\"email\":\"x@example.com\",\"password\":\"pw1\"}");
@@ -63,7 +54,7 @@ public class AccountTests
     [Fact]
     public void J5_RecoveryShowsTheErrorForAnUnknownAddressAndMovesToTheNextSlideForAKnownOne()
     {
-        StartSignedOut();
+        TestScene.StartSignedOut();
         RequestRecovery("nobody@example.com");
         Assert.Same(PopupCtrl.Get.req1, PopupCtrl.Get.whatPop);
         Assert.True(Error(PopupCtrl.Get.req1));
@@ -79,7 +70,7 @@ public class AccountTests
     [Fact]
     public void J5_AResetWithTheMailedTokenReturnsToTheLoginSlideWhereTheNewPasswordSignsIn()
     {
-        StartSignedOut();
+        TestScene.StartSignedOut();
         RequestRecovery("anna@example.com");
         string token = Regex.Match(TestScene.Printed, @"\(token (\d+)\)").Groups[1].Value;
         string reset = "call DBData DataRequest login {\"username\":\"anna\",\"password\":\"\",\"reset\":true,\"token\":\"TOKEN\",\"newpassword\":\"new1\"}";
@@ -96,9 +87,11 @@ public class AccountTests
         Assert.Equal(new[] { PopupCtrl.Get.gameIntro, PopupCtrl.Get.loginObj }, PopupCtrl.Get.slides);
         Assert.Null(Backend.SignedInUserId);
 
+        // The old password is now a wrong one: the login slide shows the error.
         TestScene.Run("call DBData DataRequest login {\"username\":\"anna\",\"password\":\"secret1\"}");
         TestScene.Run("wait 1");
         Assert.Null(Backend.SignedInUserId);
+        Assert.True(Error(PopupCtrl.Get.loginObj));
         TestScene.Run("call DBData DataRequest login {\"username\":\"anna\",\"password\":\"new1\"}");
         TestScene.Run("wait 2");
         Assert.Equal("u1", DBData.Get.player.userId);
@@ -108,7 +101,7 @@ public class AccountTests
     [Fact]
     public void J5_CompletingADeviceRegistrationMarksThePlayerFullyRegisteredAndClosesThePop()
     {
-        StartSignedOut("device-2");
+        TestScene.StartSignedOut(d => d["deviceId"] = "device-2");
         TestScene.Run("call DBData DataRequest registerDevice {\"username\":\"Dora\"}");
         TestScene.Run("wait 3");
         Assert.False(DBData.Get.player.fullRegistered);

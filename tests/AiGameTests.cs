@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -10,17 +9,6 @@ using Xunit;
 /// </summary>
 public class AiGameTests
 {
-    /// <summary>Frames until the computer's move came back from the engine's worker thread.</summary>
-    internal static void WaitForComputer(Game g)
-    {
-        for (int i = 0; i < 200 && g.whosTurn != "pl"; i++)
-        {
-            TestScene.Run("wait 0.5");
-            Thread.Sleep(10);
-        }
-        TestScene.Run("wait 1");
-    }
-
     [Fact]
     public void J16_TheComputerAnswersWithALegalMove_AndTheGameIsSavedAndContinued()
     {
@@ -34,12 +22,12 @@ public class AiGameTests
         Assert.Equal(5, g.aiTiles.Count);
 
         int slot = g.playerTiles.FindIndex(t => t.id <= 48);
-        int mine = g.boardFields.FindIndex(f => f.owner == "0" && f.color == g.playerTiles[slot].color && f.number.ToString() == g.playerTiles[slot].number);
+        int mine = TestScene.FreeFieldFor(g, g.playerTiles[slot]);
         string[] before = g.boardFields.Select(f => f.owner).ToArray();
         TestScene.Run("drag " + slot + " " + mine);
         TestScene.Run("wait 5");
         Assert.Equal("pl", g.boardFields[mine].owner);
-        WaitForComputer(g);
+        TestScene.WaitForComputer(g);
 
         int his = g.newTilePlacement;
         Tile used = g.usedTiles.Last();

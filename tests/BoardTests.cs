@@ -6,32 +6,21 @@ using UnityEngine.EventSystems;
 using Xunit;
 
 /// <summary>
-/// Placing a tile (J14), the in-game actions around a turn (J15) and the tour's first move (J17),
-/// through the scene the host builds; and the rules of a legal drop.
+/// Placing a tile (J14) and the in-game actions around a turn (J15), through the scene the host
+/// builds; and the rules of a legal drop.
 /// </summary>
 public class BoardTests
 {
-    // The sample's game c1 (Anna's turn against Bo) with the edits made to its document.
-    static void OpenGame(int row = 1, Action<JObject, JObject> edit = null)
-    {
-        JObject doc = JObject.Parse(TestScene.Sample);
-        edit?.Invoke(doc, (JObject)doc["challenges"][0]["scriptData"]);
-        TestScene.Start(doc.ToString());
-        TestScene.Run("tap game " + row);
-        // The opponent's last move is replayed before the hand is released.
-        TestScene.Run("wait 5");
-    }
+    // The sample's game c1 (Anna's turn against Bo) with the edits made to its document and its scriptData.
+    static void OpenGame(Action<JObject, JObject> edit = null) =>
+        TestScene.OpenGame(doc => edit?.Invoke(doc, (JObject)doc["challenges"][0]["scriptData"]));
 
     static Transform Slot(int i) => BoardCtrl.Get.inventoryFields[i].transform;
 
     static CtrlField Field(int i) => BoardCtrl.Get.allFields[BoardCtrl.Get.inventoryFields.Count + i].GetComponent<CtrlField>();
 
     // The first free field of the colour and number of the hand tile in slot.
-    static int FreeFieldFor(int slot)
-    {
-        Tile t = GameCtrl2.Get.thisGame.playerTiles[slot];
-        return GameCtrl2.Get.thisGame.boardFields.FindIndex(f => f.owner == "0" && f.color == t.color && f.number.ToString() == t.number);
-    }
+    static int FreeFieldFor(int slot) => TestScene.FreeFieldFor(GameCtrl2.Get.thisGame, GameCtrl2.Get.thisGame.playerTiles[slot]);
 
     static bool Placed(int slot, int field)
     {
@@ -67,7 +56,7 @@ public class BoardTests
     [Fact]
     public void J14_AnErrorReplyReturnsTheTileWithTheTurnErrorPop()
     {
-        OpenGame(1, (doc, game) => doc["events"]["takeTurn"] = JObject.Parse("{\"error\":{\"turn\":\"invalid\"}}"));
+        OpenGame((doc, game) => doc["events"]["takeTurn"] = JObject.Parse("{\"error\":{\"turn\":\"invalid\"}}"));
         int field = FreeFieldFor(0);
         Assert.True(Placed(0, field));
         TestScene.Run("wait 5");
@@ -113,7 +102,7 @@ public class BoardTests
     [InlineData("colour tile out of turn", false, 0, -1, false)]
     public void ADropIsPlacedOnlyWhereTheRulesAllow(string what, bool myTurn, int slot, int field, bool placed)
     {
-        OpenGame(1, (doc, game) =>
+        OpenGame((doc, game) =>
         {
             if (!myTurn) doc["challenges"][0]["nextPlayer"] = "u2";
             JArray hand = (JArray)game["playerTiles"]["u1"];
@@ -149,7 +138,7 @@ public class BoardTests
     public void J15_AnUnplayableTileIsSwappedForANewOne()
     {
         // No free field is a red 14.
-        OpenGame(1, (doc, game) => game["playerTiles"]["u1"][3] = JObject.Parse("{\"id\":99,\"color\":\"r\",\"number\":\"14\"}"));
+        OpenGame((doc, game) => game["playerTiles"]["u1"][3] = JObject.Parse("{\"id\":99,\"color\":\"r\",\"number\":\"14\"}"));
         Assert.Equal("newtilereplace", PopupCtrl.Get.currPop.type);
         Assert.Equal(3, PopupCtrl.Get.currPop.aType);
         TestScene.Run("sent");
@@ -160,34 +149,5 @@ public class BoardTests
         Tile now = GameCtrl2.Get.thisGame.playerTiles[3];
         Assert.NotEqual("14", now.number);
         Assert.Equal(now.number, Slot(3).GetChild(0).GetComponent<CtrlTile>().number);
-    }
-
-    [Fact]
-    public void J17_TheToursFirstDropCountsDownAndTheComputerAnswers()
-    {
-        TestScene.Start();
-        TestScene.Run("call APICtrl HowToPlay");
-        TestScene.Run("wait 3");
-        for (int i = 0; i < 9; i++)
-        {
-            TestScene.Run("tap btn2");
-            TestScene.Run("wait 3");
-        }
-        TestScene.Run("wait 3");
-        Game g = GameCtrl2.Get.thisGame;
-        Assert.True(g.isDemo);
-        Assert.Equal(9, GameIntroCtrl.Get.whatSlide);
-
-        int field = FreeFieldFor(0);
-        Assert.True(Placed(0, field));
-        Assert.Equal(11, GameIntroCtrl.Get.whatSlide);
-        Assert.Same(Field(field).childTile, GameIntroCtrl.Get.currTile);
-        Assert.True(GameIntroCtrl.Get.currTile.GetComponent<CtrlTile>().countDown.activeSelf);
-
-        TestScene.Run("wait 4");
-        AiGameTests.WaitForComputer(g);
-        Assert.Equal("pl", g.boardFields[field].owner);
-        Assert.Equal("ai", g.boardFields[g.newTilePlacement].owner);
-        Assert.Equal(12, GameIntroCtrl.Get.whatSlide);
     }
 }

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -106,18 +105,16 @@ public class EngineRulesTests
     public void J25_TheAudioToggleStoresSfxAndSwitchesTheFxSource()
     {
         TestScene.Start();
-        var listener = new GameObject("soundToggle").AddComponent<ToggleListener>();
-        listener.whatToggle = "audio";
-        listener.thisToggle = listener.GetComponent<Toggle>();
-        TestScene.Run("wait 0.1");
+        TestScene.Run("call MenuCtrl OpenMenu profileMenu");
+        TestScene.Run("wait 1");
 
-        string off = TestScene.Run("toggle soundToggle off");
+        string off = TestScene.Run("toggle audioToggle off");
         Assert.Equal(0, PlayerPrefs.GetInt("sfx"));
         Assert.False(AudioCtrl.Get.fx.enabled);
         // The click before the switch is heard, the one after it is not.
         Assert.Single(off.Split('\n'), l => l == "sound click");
 
-        string on = TestScene.Run("toggle soundToggle on");
+        string on = TestScene.Run("toggle audioToggle on");
         Assert.Equal(1, PlayerPrefs.GetInt("sfx"));
         Assert.True(AudioCtrl.Get.fx.enabled);
         Assert.Single(on.Split('\n'), l => l == "sound click");

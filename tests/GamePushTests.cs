@@ -38,15 +38,6 @@ public class GamePushTests
         TestScene.Run("wait " + wait);
     }
 
-    static void OpenC1(Action<JObject> edit = null)
-    {
-        JObject doc = JObject.Parse(TestScene.Sample);
-        edit?.Invoke(doc);
-        TestScene.Start(doc.ToString());
-        TestScene.Run("tap game 1");
-        TestScene.Run("wait 5");
-    }
-
     static GameObject Row(string id) => MenuScreenCtrl.Get.allGameObjects.FirstOrDefault(o => o && o.activeSelf && o.GetComponent<GameItemCtrl>().thisGame.challengeId == id);
 
     [Fact]
@@ -76,7 +67,7 @@ public class GamePushTests
     [Fact]
     public void J9_InsideAGameOnlyThatGamesTurnGetsThePopAndTexts()
     {
-        OpenC1();
+        TestScene.OpenGame();
         Push("ChallengeTurnTakenMessage", Turn(1, "u1"));
         Assert.False(PopupCtrl.Get.turntakenMessage.activeSelf);
         Assert.Equal("u1", MenuScreenCtrl.Get.allGames.Single(g => g.challengeId == "c2").whosTurn);
@@ -93,6 +84,21 @@ public class GamePushTests
         Assert.Equal("80", GameCtrl2.Get.runningPoints.text);
     }
 
+    [Fact]
+    public void J9_AnInvitePushReloadsTheInvites()
+    {
+        TestScene.Start();
+        MenuScreenCtrl.Get.invitesList.Clear();
+        TestScene.Sent();
+
+        TestScene.Run("push ChallengeIssuedMessage {\"challenge\":{\"challengeId\":\"inv1\"}}");
+        TestScene.Run("wait 1");
+
+        Assert.Contains(TestScene.Sent(), r => r.Contains("\"getInvites\""));
+        Assert.Single(MenuScreenCtrl.Get.invitesList);
+        Assert.Equal("1", MenuScreenCtrl.Get.invitesTxt.text);
+    }
+
     // A combi adds 25 to the running points when it is the first, 10 otherwise; one tile is no combi.
     [Theory]
     [InlineData("u1", true, 5, "119")]
@@ -100,7 +106,7 @@ public class GamePushTests
     [InlineData("u1", false, 1, "94")]
     public void ACombisPointsShowWithTheTurn(string next, bool first, int count, string shown)
     {
-        OpenC1();
+        TestScene.OpenGame();
         Push("ChallengeTurnTakenMessage", Turn(0, next, Combi(next == "u1" ? "u2" : "u1", 1, 1, first, count)), 0.2f);
         Assert.Equal(shown, GameCtrl2.Get.runningPoints.text);
     }
@@ -108,7 +114,7 @@ public class GamePushTests
     [Fact]
     public void J15_MyFirstCombiLocksItsFieldsAndOpensTheCombiPop()
     {
-        OpenC1();
+        TestScene.OpenGame();
         Push("ChallengeTurnTakenMessage", Turn(0, "u2", Combi("u1", 1, 0, true)), 3);
 
         foreach (int f in new[] { 4, 14, 24, 34, 44 })
@@ -120,16 +126,14 @@ public class GamePushTests
     [Fact]
     public void J15_AWonTurnCountsTheStatsAndTheSecondCombiOpensTheWonPopWithTheLockedPoints()
     {
-        OpenC1(doc =>
+        TestScene.OpenGame(doc =>
         {
             JObject r = (JObject)doc["events"]["takeTurn"]["scriptData"]["TakeTurnReturn"];
             r["gameWon"] = true;
             r["highScore"] = 160;
             r["cleansheet"] = true;
         });
-        Tile t = GameCtrl2.Get.thisGame.playerTiles[0];
-        int field = GameCtrl2.Get.thisGame.boardFields.FindIndex(f => f.owner == "0" && f.color == t.color && f.number.ToString() == t.number);
-        TestScene.Run("drag 0 " + field);
+        TestScene.Run("drag 0 " + TestScene.FreeFieldFor(GameCtrl2.Get.thisGame, GameCtrl2.Get.thisGame.playerTiles[0]));
         TestScene.Run("wait 5");
         Player p = DBData.Get.player;
         Assert.Equal((13, 8, 160, 2), (p.played, p.wins, p.highScore, p.cleanSheets));
@@ -148,7 +152,7 @@ public class GamePushTests
     [InlineData(1, false)]
     public void TheOpponentsCombiLosesOnlyWhenItIsTheirSecond_AndAutoDeleteRemovesTheLostGame(int theirs, bool autoDelete)
     {
-        OpenC1(doc => doc["accounts"][0]["scriptData"]["autoDelete"] = autoDelete);
+        TestScene.OpenGame(doc => doc["accounts"][0]["scriptData"]["autoDelete"] = autoDelete);
         Push("ChallengeTurnTakenMessage", Turn(0, "u1", Combi("u2", 1, theirs)));
         TestScene.Run("call PopupCtrl ClosePop");
         TestScene.Run("wait 2");

@@ -12,8 +12,6 @@ using Xunit;
 /// </summary>
 public class ListJobsTests
 {
-    static string[] Sent() => Backend.TakeSent().ToArray();
-
     static string Text(string key) => LangCtrl.TEXT[key].ToUpper();
 
     // The sample with its games replaced by copies of Anna's game against Bo: (id, nextTurn, next player, Anna's status).
@@ -35,22 +33,20 @@ public class ListJobsTests
 
     static JObject MyGames(int count) => WithGames(Enumerable.Range(0, count).Select(i => ("g" + i, "$now-90m", "u1", "open")).ToArray());
 
-    static GameItemCtrl[] Rows() => MenuScreenCtrl.Get.allGameObjects.Select(o => o.GetComponent<GameItemCtrl>()).ToArray();
-
     [Fact]
     public void J7_TogglesSendTheirFlags_AndAChangedUsernameIsShownOrTakenIsSaid()
     {
         TestScene.Start();
         TestScene.Run("call MenuCtrl OpenMenu profileMenu");
         TestScene.Run("wait 1");
-        Sent();
+        TestScene.Sent();
         TestScene.Run("toggle autoToggle on");
         TestScene.Run("toggle leadToggle on");
         TestScene.Run("toggle leadToggle off");
         TestScene.Run("wait 1");
         Assert.True(DBData.Get.player.autoDelete);
         Assert.False(DBData.Get.player.leadNotifications);
-        string sent = string.Join("\n", Sent());
+        string sent = string.Join("\n", TestScene.Sent());
         Assert.Contains("\"action\":\"autoDelete\"", sent);
         Assert.Contains("\"action\":\"leadNotifications\"", sent);
 
@@ -75,9 +71,7 @@ public class ListJobsTests
     [InlineData(true, "Dora", "newDisplayName", null, null)]
     public void J7_UpdateProfileRepliesOpenTheirPops(bool updated, string error, string action, string popId, string textKey)
     {
-        JObject doc = JObject.Parse(TestScene.Sample);
-        doc["events"]["updateProfile"]["scriptData"]["Return"] = new JObject { ["updated"] = updated, ["error"] = error };
-        TestScene.Start(doc.ToString());
+        TestScene.Start(TestScene.Doc(d => d["events"]["updateProfile"]["scriptData"]["Return"] = new JObject { ["updated"] = updated, ["error"] = error }));
 
         TestScene.Run("call DBData DataRequest updateProfile {\"action\":\"" + action + "\"}");
         TestScene.Run("wait 1");
@@ -110,7 +104,7 @@ public class ListJobsTests
 
         void AssertList()
         {
-            GameItemCtrl[] rows = Rows();
+            GameItemCtrl[] rows = TestScene.GameRows();
             // My turn earliest first, their turn latest first, then the finished.
             Assert.Equal(new[] { "mineEarly", "mineLate", "theirs5h", "theirs35m", "done" }, rows.Select(r => r.thisGame.challengeId));
             Assert.Equal(new[] { "62h", "71h", "5h" }, rows.Take(3).Select(r => r.timerTXT.text));
@@ -130,10 +124,10 @@ public class ListJobsTests
         Assert.Equal(new[] { "waiting_on_you", "time_running_out" }.Select(k => "push to token-bo: " + LangCtrl.OPPTEXT[k]),
             PushService.Sent.Select(p => p.Substring(0, p.IndexOf(" | "))));
 
-        Sent();
+        TestScene.Sent();
         TestScene.Run("call Engine Pause false");
         TestScene.Run("wait 2");
-        Assert.Contains(Sent(), r => r.Contains("ListChallengeRequest"));
+        Assert.Contains(TestScene.Sent(), r => r.Contains("ListChallengeRequest"));
         AssertList();
         // The warnings were stored: no reminder goes out again.
         Assert.Equal(2, PushService.Sent.Count);
@@ -184,12 +178,12 @@ public class ListJobsTests
         TestScene.Run("wait 2");
         Assert.Equal(2, DBData.Get.player.bonus);
         PlayerPrefs.SetString("dayAd", "20200101000000");
-        Sent();
+        TestScene.Sent();
         TestScene.Run("call Engine Pause false");
         TestScene.Run("wait 2");
         Assert.Equal(0, PlayerPrefs.GetInt("dailyEnabled"));
         Assert.Equal(1, DBData.Get.player.bonus);
-        Assert.Contains(Sent(), r => r.Contains("\"eventKey\":\"updateBonus\",\"bonus\":1"));
+        Assert.Contains(TestScene.Sent(), r => r.Contains("\"eventKey\":\"updateBonus\",\"bonus\":1"));
 
         me["vipEnd"] = string.Empty;
         me["bonus"] = 1;
@@ -206,12 +200,12 @@ public class ListJobsTests
         Assert.Equal("1", MenuScreenCtrl.Get.invitesTxt.text);
         Assert.Contains("sound invite", TestScene.Log);
         Assert.Single(InvitesCtrl.Get.inviteLeans);
-        Sent();
+        TestScene.Sent();
 
         TestScene.Run("call DBData DataRequest acceptChallenge inv1");
         TestScene.Run("call DBData DataRequest rejectChallenge inv2");
         TestScene.Run("wait 1");
-        string[] sent = Sent();
+        string[] sent = TestScene.Sent();
         Assert.Contains(sent, r => r.Contains("AcceptChallengeRequest") && r.Contains("\"inv1\""));
         Assert.Contains(sent, r => r.Contains("DeclineChallengeRequest") && r.Contains("\"inv2\""));
     }
@@ -226,12 +220,12 @@ public class ListJobsTests
         TestScene.Start(doc.ToString());
         TestScene.Run("call AI OpenAIGame");
         TestScene.Run("wait 1");
-        Sent();
+        TestScene.Sent();
 
         TestScene.Run("call CreateGameCtrl FindRandomGames");
         TestScene.Run("wait 2");
 
-        Assert.Contains(Sent(), r => r.Contains("\"findRandomGames\""));
+        Assert.Contains(TestScene.Sent(), r => r.Contains("\"findRandomGames\""));
         Assert.False(MenuCtrl.Get.singlePlayerMenu.activeSelf);
         Assert.Equal(popId, PopupCtrl.Get.currPop.id);
         Assert.Equal(Text(joined ? "random_game_joined" : "random_game_created"), PopupCtrl.Get.currPop.content);
@@ -244,13 +238,13 @@ public class ListJobsTests
         TestScene.Run("tap game");
         TestScene.Run("wait 2");
         Assert.Equal("u2", GameCtrl2.Get.thisGame.oppId);
-        Sent();
+        TestScene.Sent();
         PushService.Sent.Clear();
 
         TestScene.Run("call GameCtrl2 ReMatchBtn");
         TestScene.Run("wait 2");
 
-        Assert.Contains(Sent(), r => r.Contains("\"challengeFriend\"") && r.Contains("\"oppId\":\"u2\""));
+        Assert.Contains(TestScene.Sent(), r => r.Contains("\"challengeFriend\"") && r.Contains("\"oppId\":\"u2\""));
         Assert.Equal("inviteCreated", PopupCtrl.Get.currPop.id);
         Assert.StartsWith("push to token-bo: ", PushService.Sent.Single());
     }

@@ -1,11 +1,11 @@
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Menus, list rows and the list tour, through the scene the host builds: log out (J6), a friend
-/// row's options (J12), deleting finished games (J15), the list tour (J17), menus and Escape (J26).
+/// Menus, list rows and the list tour, through the scene the host builds: log out (J6), the friend
+/// list and a friend row's options (J12), deleting finished games (J15), the list tour (J17), menus
+/// and Escape (J26).
 /// </summary>
 public class MenuTests
 {
@@ -33,6 +33,22 @@ public class MenuTests
         Assert.Empty(MenuScreenCtrl.Get.allGameObjects);
         Assert.Equal("USERNAME", MenuScreenCtrl.Get.displayName.text);
         Assert.Equal("introPop", PopupCtrl.Get.currPop.id);
+    }
+
+    [Fact]
+    public void J12_FriendsAreSortedByNameWithWinPercentAndRedNegativePoints()
+    {
+        TestScene.Start();
+
+        TestScene.Run("call FriendsCtrl GetFriends");
+        TestScene.Run("wait 1");
+
+        var rows = TestScene.FriendRows();
+        Assert.Equal(new[] { "Bo", "Cleo" }, rows.Select(r => r.friendName.text));
+        Assert.Equal(new[] { "60%", "25%" }, rows.Select(r => r.winPercent.text));
+        Assert.Equal(new[] { "180", "-130" }, rows.Select(r => r.points.text));
+        Assert.Equal(ColorCtrl.Get.green, rows[0].points.color);
+        Assert.Equal(ColorCtrl.Get.red, rows[1].points.color);
     }
 
     [Fact]
@@ -67,13 +83,7 @@ public class MenuTests
     [Fact]
     public void J15_TheDeleteChoiceRemovesAFinishedGame()
     {
-        JObject doc = JObject.Parse(TestScene.Sample);
-        JObject done = (JObject)doc["challenges"][1].DeepClone();
-        done["challengeId"] = "c3";
-        done["scriptData"]["winner"] = "u3";
-        done["scriptData"]["playerStats"]["u1"]["status"] = "closed";
-        ((JArray)doc["challenges"]).Add(done);
-        TestScene.Start(doc.ToString());
+        TestScene.Start(TestScene.Doc(TestScene.AddFinishedGame));
         Assert.Equal(3, MenuScreenCtrl.Get.allGameObjects.Count);
         Sent();
 
@@ -91,9 +101,7 @@ public class MenuTests
     [Fact]
     public void J17_TheListTourStepsAndThenShowsTheGames()
     {
-        JObject doc = JObject.Parse(TestScene.Sample);
-        doc["accounts"][0]["scriptData"]["listMenuIntro"] = false;
-        TestScene.Start(doc.ToString());
+        TestScene.Start(TestScene.Doc(d => d["accounts"][0]["scriptData"]["listMenuIntro"] = false));
 
         Assert.True(DBData.Get.player.listMenuIntro);
         Assert.Contains("listMenuIntro", string.Join("\n", GameSparks.Backend.Requests));

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -44,7 +43,7 @@ public class PictureChatPushTests
         TestScene.Run("push ScriptMessage {\"extCode\":\"chatSent\",\"data\":{\"challengeId\":\"c1\",\"message\":\"Hey\"}}");
         TestScene.Run("wait 1");
 
-        GameItemCtrl row = MenuScreenCtrl.Get.allGameObjects.Select(o => o.GetComponent<GameItemCtrl>()).Single(r => r.thisGame.challengeId == "c1");
+        GameItemCtrl row = TestScene.GameRows().Single(r => r.thisGame.challengeId == "c1");
         Assert.True(row.thisGame.hasMessage);
         Assert.True(row.chatIcon.activeSelf);
     }
@@ -55,14 +54,14 @@ public class PictureChatPushTests
         TestScene.Start();
         Assert.True(PictureCtrl.Get.profileImageObj.activeSelf);
         Assert.Same(PictureCtrl.Get.playerImages["u1"], PictureCtrl.Get.profileImage.texture);
-        GameItemCtrl boRow = MenuScreenCtrl.Get.allGameObjects.Select(o => o.GetComponent<GameItemCtrl>()).Single(r => r.thisGame.oppId == "u2");
+        GameItemCtrl boRow = TestScene.GameRows().Single(r => r.thisGame.oppId == "u2");
         Assert.True(boRow.PlayerImageMask.activeSelf);
         Assert.Same(PictureCtrl.Get.playerImages["u2"], boRow.PlayerImage.texture);
 
         TestScene.Run("call FriendsCtrl GetFriends");
         TestScene.Run("wait 2");
-        CtrlSearchFriend bo = FriendsCtrl.Get.friendsGrid.transform.Cast<Transform>().Select(t => t.GetComponent<CtrlSearchFriend>()).Single(f => f.friendId == "u2");
-        CtrlSearchFriend cleo = FriendsCtrl.Get.friendsGrid.transform.Cast<Transform>().Select(t => t.GetComponent<CtrlSearchFriend>()).Single(f => f.friendId == "u3");
+        CtrlSearchFriend bo = TestScene.FriendRows().Single(f => f.friendId == "u2");
+        CtrlSearchFriend cleo = TestScene.FriendRows().Single(f => f.friendId == "u3");
         Assert.True(bo.imageHolder.activeSelf);
         Assert.NotNull(bo.friendImage.texture);
         Assert.False(cleo.imageHolder.activeSelf);
@@ -88,9 +87,7 @@ public class PictureChatPushTests
         Assert.Contains(GameSparks.Backend.Requests, r => r.Contains("updatePushToken") && r.Contains(token));
 
         // The account holds this device's token already: it is not sent again.
-        JObject doc = JObject.Parse(TestScene.Sample);
-        doc["accounts"][0]["scriptData"]["pushToken"] = token;
-        TestScene.Start(doc.ToString(), keepData: true);
+        TestScene.Start(TestScene.Doc(d => d["accounts"][0]["scriptData"]["pushToken"] = token), keepData: true);
         Assert.DoesNotContain(GameSparks.Backend.Requests, r => r.Contains("updatePushToken"));
 
         PushService.Sent.Clear();

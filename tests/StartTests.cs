@@ -1,4 +1,3 @@
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -24,9 +23,7 @@ public class StartTests
     [Fact]
     public void J2_NotSignedInShowsTheIntroPop()
     {
-        JObject doc = JObject.Parse(TestScene.Sample);
-        doc["signedIn"] = null;
-        TestScene.Start(doc.ToString());
+        TestScene.StartSignedOut();
 
         Assert.Equal("introPop", PopupCtrl.Get.currPop.id);
         Assert.True(PopupCtrl.Get.gameIntro.activeInHierarchy);

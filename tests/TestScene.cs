@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -47,4 +51,58 @@ public static class TestScene
 
     /// <summary>Every printed line so far, one string.</summary>
     public static string Printed => string.Join("\n", Log);
+
+    /// <summary>The sample document with an edit, as JSON.</summary>
+    public static string Doc(Action<JObject> edit)
+    {
+        JObject doc = JObject.Parse(Sample);
+        edit(doc);
+        return doc.ToString();
+    }
+
+    /// <summary>Starts with nobody signed in (the intro pop), on the sample with an edit.</summary>
+    public static void StartSignedOut(Action<JObject> edit = null) => Start(Doc(d => { d["signedIn"] = null; edit?.Invoke(d); }));
+
+    /// <summary>Starts on the edited sample and opens the first game of the list (c1, Anna's turn against Bo).</summary>
+    public static void OpenGame(Action<JObject> edit = null)
+    {
+        Start(Doc(d => edit?.Invoke(d)));
+        Run("tap game 1");
+        // The opponent's last move is replayed before the hand is released.
+        Run("wait 5");
+    }
+
+    /// <summary>Adds c3 to the document: a copy of the game against Cleo that she won, finished for Anna.</summary>
+    public static void AddFinishedGame(JObject doc)
+    {
+        JObject done = (JObject)doc["challenges"][1].DeepClone();
+        done["challengeId"] = "c3";
+        done["scriptData"]["winner"] = "u3";
+        done["scriptData"]["playerStats"]["u1"]["status"] = "closed";
+        ((JArray)doc["challenges"]).Add(done);
+    }
+
+    /// <summary>The backend requests since the last call (or the last `sent`).</summary>
+    public static string[] Sent() => GameSparks.Backend.TakeSent().ToArray();
+
+    /// <summary>The first free board field of the tile's colour and number (-1 for none).</summary>
+    public static int FreeFieldFor(Game g, Tile t) =>
+        g.boardFields.FindIndex(f => f.owner == "0" && f.color == t.color && f.number.ToString() == t.number);
+
+    public static GameItemCtrl[] GameRows() => MenuScreenCtrl.Get.allGameObjects.Select(o => o.GetComponent<GameItemCtrl>()).ToArray();
+
+    public static List<CtrlSearchFriend> FriendRows() =>
+        FriendsCtrl.Get.friendsGrid.transform.Cast<Transform>().Select(t => t.GetComponent<CtrlSearchFriend>()).Where(r => r).ToList();
+
+    /// <summary>Frames until the computer's move is back from the move engine's worker thread (up to 30 s of real time).</summary>
+    public static void WaitForComputer(Game g)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (g.whosTurn != "pl" && clock.Elapsed.TotalSeconds < 30)
+        {
+            Run("wait 0.5");
+            Thread.Sleep(10);
+        }
+        Run("wait 1");
+    }
 }

@@ -77,13 +77,11 @@ public class TextsTests
     [Fact]
     public void J3_BeforeSignInTheTextsFollowTheDeviceLanguage()
     {
-        var doc = Newtonsoft.Json.Linq.JObject.Parse(TestScene.Sample);
-        doc["signedIn"] = null;
         var culture = CultureInfo.CurrentCulture;
         try
         {
             CultureInfo.CurrentCulture = new CultureInfo("nl-NL");
-            TestScene.Start(doc.ToString());
+            TestScene.StartSignedOut();
         }
         finally { CultureInfo.CurrentCulture = culture; }
 

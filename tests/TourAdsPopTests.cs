@@ -10,13 +10,6 @@ using Xunit;
 /// </summary>
 public class TourAdsPopTests
 {
-    static string Doc(Action<JObject> edit)
-    {
-        JObject doc = JObject.Parse(TestScene.Sample);
-        edit(doc);
-        return doc.ToString();
-    }
-
     static JToken Anna(JObject doc) => doc["accounts"][0]["scriptData"];
 
     static CtrlTile Hand(int slot) => BoardCtrl.Get.inventoryFields[slot].transform.GetChild(0).GetComponent<CtrlTile>();
@@ -27,11 +20,11 @@ public class TourAdsPopTests
         for (int s = 0; s < g.playerTiles.Count; s++)
         {
             Tile t = g.playerTiles[s];
-            int f = g.boardFields.FindIndex(b => b.owner == "0" && b.color == t.color && b.number.ToString() == t.number);
+            int f = TestScene.FreeFieldFor(g, t);
             if (t.color == "j" || t.color == "t" || f < 0) continue;
             TestScene.Run("drag " + s + " " + f);
             TestScene.Run("wait 4");
-            AiGameTests.WaitForComputer(g);
+            TestScene.WaitForComputer(g);
             TestScene.Run("wait 3");
             return;
         }
@@ -64,8 +57,17 @@ public class TourAdsPopTests
         TestScene.Run("wait 3");
         Game g = GameCtrl2.Get.thisGame;
         Assert.True(g.isDemo);
+        Assert.Equal(9, GameIntroCtrl.Get.whatSlide);
 
-        PlayPlainTile(g);
+        // The first drop counts down on its guide slide; the computer's answer moves the tour on.
+        TestScene.Run("drag 0 " + TestScene.FreeFieldFor(g, g.playerTiles[0]));
+        Assert.Equal(11, GameIntroCtrl.Get.whatSlide);
+        Assert.True(GameIntroCtrl.Get.currTile.GetComponent<CtrlTile>().countDown.activeSelf);
+        TestScene.Run("wait 4");
+        TestScene.WaitForComputer(g);
+        Assert.Equal("ai", g.boardFields[g.newTilePlacement].owner);
+        Assert.Equal(12, GameIntroCtrl.Get.whatSlide);
+        TestScene.Run("wait 3");
         PlayPlainTile(g);
         int joker = g.playerTiles.FindIndex(t => t.color == "j");
         Assert.True(Hand(joker).arrow.activeSelf);
@@ -116,7 +118,7 @@ public class TourAdsPopTests
     [InlineData(true)]
     public void J17_TheGameMenuTourStepsToDoneOrSkips(bool skip)
     {
-        TestScene.Start(Doc(d => Anna(d)["gameMenuIntro"] = false));
+        TestScene.Start(TestScene.Doc(d => Anna(d)["gameMenuIntro"] = false));
         TestScene.Run("tap game 1");
         TestScene.Run("wait 8");
         var tour = GameMenuIntroCtrl.Get;
@@ -161,13 +163,51 @@ public class TourAdsPopTests
         Assert.Contains(TestScene.Log, l => l.StartsWith("OpenURL market://"));
     }
 
+    [Fact]
+    public void J23_TheRewardedVideoGivesBonusTwoAndTheDailyFlag()
+    {
+        TestScene.Start();
+        TestScene.Sent();
+
+        TestScene.Run("call AdsCtrl ShowRewardedAd");
+        TestScene.Run("wait 1");
+
+        Assert.Contains("ads: rewarded video shown", TestScene.Printed);
+        Assert.Equal(2, DBData.Get.player.bonus);
+        Assert.Contains(TestScene.Sent(), r => r.Contains("\"updateBonus\"") && r.Contains("\"bonus\":2"));
+        Assert.Equal(1, PlayerPrefs.GetInt("dailyEnabled"));
+    }
+
+    [Fact]
+    public void J23_InterstitialsShowAfterTheFrequencyDoubledWithTheDailyBonus()
+    {
+        TestScene.Start();
+        int Shown() => TestScene.Log.Count(l => l == "ads: interstitial shown");
+        void Offer(int times)
+        {
+            for (int i = 0; i < times; i++) { TestScene.Run("call AdsCtrl ShowInterstitial 0"); TestScene.Run("wait 0.1"); }
+        }
+
+        // The sample's adsFrequency is 3: the fourth chance shows one.
+        Offer(3);
+        Assert.Equal(0, Shown());
+        Offer(1);
+        Assert.Equal(1, Shown());
+
+        PlayerPrefs.SetInt("dailyEnabled", 1);
+        Offer(6);
+        Assert.Equal(1, Shown());
+        Offer(1);
+        Assert.Equal(2, Shown());
+    }
+
     [Theory]
     [InlineData("player", 1)]
     [InlineData("vip", 0)]
     [InlineData("guest", 0)]
     public void J23_TheFourthClosedGameShowsAnInterstitial_ButVipsAndGuestsGetNoAds(string who, int shown)
     {
-        TestScene.Start(Doc(d =>
+        TestScene.Start(TestScene.Doc(d =>
         {
             if (who == "vip") Anna(d)["vip"] = true;
             if (who == "guest") d["signedIn"] = null;
@@ -188,7 +228,7 @@ public class TourAdsPopTests
     [Fact]
     public void J26_TheSignInPopsSlideForwardAndBack()
     {
-        TestScene.Start(Doc(d => d["signedIn"] = null));
+        TestScene.StartSignedOut();
         TestScene.Run("tap btnBText1");
         TestScene.Run("wait 1");
         Assert.True(PopupCtrl.Get.usernamePop.activeSelf);
@@ -214,14 +254,7 @@ public class TourAdsPopTests
     [Fact]
     public void J26_EachPopActionDoesItsOwnBranch()
     {
-        TestScene.Start(Doc(d =>
-        {
-            JObject done = (JObject)d["challenges"][1].DeepClone();
-            done["challengeId"] = "c3";
-            done["scriptData"]["winner"] = "u3";
-            done["scriptData"]["playerStats"]["u1"]["status"] = "closed";
-            ((JArray)d["challenges"]).Add(done);
-        }));
+        TestScene.Start(TestScene.Doc(TestScene.AddFinishedGame));
         var pops = PopupCtrl.Get;
         TestScene.Run("sent");
 
@@ -254,8 +287,7 @@ public class TourAdsPopTests
         TestScene.Run("call AI CreateAIGame 5");
         TestScene.Run("wait 5");
         Game g = GameCtrl2.Get.thisGame;
-        int slot = g.playerTiles.FindIndex(t => t.color != "j" && t.color != "t"
-            && g.boardFields.Any(b => b.owner == "0" && b.color == t.color && b.number.ToString() == t.number));
+        int slot = g.playerTiles.FindIndex(t => t.color != "j" && t.color != "t" && TestScene.FreeFieldFor(g, t) >= 0);
         Tile tile = g.playerTiles[slot];
         int field = LineUp(g, b => b.owner == "0" && b.color == tile.color && b.number.ToString() == tile.number);
 
@@ -267,7 +299,7 @@ public class TourAdsPopTests
         Assert.Equal("0", GameCtrl2.Get.lockedPoints.text);
 
         TestScene.Run("tap btnTxt");
-        AiGameTests.WaitForComputer(g);
+        TestScene.WaitForComputer(g);
         Assert.NotEqual(field, g.newTilePlacement);
         Assert.Equal("25", GameCtrl2.Get.lockedPoints.text);
 

@@ -1,5 +1,5 @@
-// Stand-in for the analytics SDK (AppsFlyer): prints each call and event with its values through
-// UnityEngine.Engine.Log; nothing leaves the machine.
+// Stand-in for the analytics SDK (AppsFlyer): prints each event with its values through
+// UnityEngine.Engine.Log; the set-up calls keep nothing; nothing leaves the machine.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -8,8 +8,8 @@
 //                                "ChallengeIssuedMessage") to its static Listener on a later frame.
 //   Requests / TakeSent()        every request as one JSON line ({"request":"LogEventRequest",...}).
 //   SignedInUserId               the signed-in account's userId (null = nobody).
-//   DeviceId                     this device's id (document "deviceId", default "device-1").
 // The document:
+//   deviceId     this device's id (default "device-1"): DeviceAuthenticationRequest signs in its account.
 //   signedIn     userId signed in at the first start (null = nobody). After that the session is
 //                kept in <persistentDataPath>/backend-session.txt, so a restart finds it.
 //   properties   { shortCode: value }, e.g. GAME_SETTINGS.
@@ -60,7 +60,7 @@ namespace GameSparks
 
         public static readonly List<string> Requests = new List<string>();
         public static string SignedInUserId { get; private set; }
-        public static string DeviceId { get { return (string)doc["deviceId"] ?? "device-1"; } }
+        static string DeviceId { get { return (string)doc["deviceId"] ?? "device-1"; } }
 
         public static void Load(string path) { LoadJson(File.ReadAllText(path)); }
 
@@ -175,6 +175,10 @@ namespace GameSparks
         static IEnumerable<JObject> Accounts { get { return (doc["accounts"] as JArray ?? new JArray()).OfType<JObject>(); } }
 
         static JObject Account(string userId) { return Accounts.FirstOrDefault(a => (string)a["userId"] == userId); }
+
+        static IEnumerable<JObject> Challenges { get { return (doc["challenges"] as JArray ?? new JArray()).OfType<JObject>(); } }
+
+        static JObject Challenge(string challengeId) { return Challenges.FirstOrDefault(c => (string)c["challengeId"] == challengeId); }
 
         static JObject Me { get { return SignedInUserId == null ? null : Account(SignedInUserId); } }
 
@@ -296,7 +300,7 @@ namespace GameSparks
                 case "ListChallengeRequest":
                 {
                     int count = (int?)req["entryCount"] ?? 50;
-                    JArray found = new JArray((doc["challenges"] as JArray ?? new JArray()).OfType<JObject>()
+                    JArray found = new JArray(Challenges
                         .Where(c => (req["state"] == null || c["state"] == null || (string)c["state"] == (string)req["state"])
                                     && (c["accepted"] as JArray ?? new JArray()).Any(p => (string)p["id"] == SignedInUserId))
                         .Take(count).Select(c => c.DeepClone()));
@@ -349,7 +353,7 @@ namespace GameSparks
                 }
                 case "getChallengemessages":
                 {
-                    JObject challenge = (doc["challenges"] as JArray ?? new JArray()).OfType<JObject>().FirstOrDefault(c => (string)c["challengeId"] == (string)req["challengeId"]);
+                    JObject challenge = Challenge((string)req["challengeId"]);
                     JObject script = new JObject();
                     if (challenge != null && challenge["chat"] != null) script["thisChat"] = new JObject { ["messages"] = challenge["chat"].DeepClone() };
                     return new JObject { ["scriptData"] = script };
@@ -366,7 +370,7 @@ namespace GameSparks
                 case "updateGameWarning":
                 {
                     JObject json = Obj(req, "json");
-                    JObject challenge = (doc["challenges"] as JArray ?? new JArray()).OfType<JObject>().FirstOrDefault(c => (string)c["challengeId"] == (string)json["challengeId"]);
+                    JObject challenge = Challenge((string)json["challengeId"]);
                     foreach (JProperty p in Obj(Obj(challenge, "scriptData"), "playerStats").Properties().Where(p => p.Name != SignedInUserId))
                         if (p.Value is JObject stats) stats["warning"] = json["warning"];
                     break;

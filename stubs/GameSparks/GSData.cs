@@ -2,6 +2,7 @@
 // GSData wraps a JSON object; its typed getters answer null for a missing key.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -88,6 +89,18 @@ namespace GameSparks.Core
             return list;
         }
 
+        /// <summary>The objects of a list, each made into T (an empty list for a missing key).</summary>
+        internal List<T> Rows<T>(string key, Func<GSData, T> make)
+        {
+            return (GetGSDataList(key) ?? new List<GSData>()).Select(make).ToList();
+        }
+
+        /// <summary>A value as JSON for a request (a GSData as its object).</summary>
+        internal static JToken Token(object value)
+        {
+            return value is GSData ? ((GSData)value).obj.DeepClone() : (value == null ? JValue.CreateNull() : JToken.FromObject(value));
+        }
+
         public string JSON { get { return obj.ToString(Formatting.None); } }
 
         public override string ToString() { return JSON; }
@@ -100,7 +113,7 @@ namespace GameSparks.Core
 
         public GSRequestData Add(string key, object value)
         {
-            obj[key] = value is GSData ? ((GSData)value).obj : (value == null ? JValue.CreateNull() : JToken.FromObject(value));
+            obj[key] = Token(value);
             return this;
         }
     }

@@ -18,7 +18,7 @@ namespace GameSparks.Api.Requests
 
         protected TRequest Set(string key, object value)
         {
-            data[key] = value is GSData ? ((GSData)value).obj.DeepClone() : (value == null ? JValue.CreateNull() : JToken.FromObject(value));
+            data[key] = GSData.Token(value);
             return (TRequest)this;
         }
 

@@ -52,15 +52,7 @@ namespace GameSparks.Api.Responses
     {
         public ListChallengeResponse(GSData d) : base(d) { }
 
-        public List<_Challenge> ChallengeInstances
-        {
-            get
-            {
-                List<_Challenge> list = new List<_Challenge>();
-                foreach (GSData c in BaseData.GetGSDataList("challengeInstances") ?? new List<GSData>()) list.Add(new _Challenge(c));
-                return list;
-            }
-        }
+        public List<_Challenge> ChallengeInstances { get { return BaseData.Rows("challengeInstances", c => new _Challenge(c)); } }
 
         public class _Challenge
         {
@@ -70,15 +62,7 @@ namespace GameSparks.Api.Responses
             public string NextPlayer { get { return data.GetString("nextPlayer"); } }
             public GSData ScriptData { get { return data.GetGSData("scriptData"); } }
 
-            public List<_PlayerDetail> Accepted
-            {
-                get
-                {
-                    List<_PlayerDetail> list = new List<_PlayerDetail>();
-                    foreach (GSData p in data.GetGSDataList("accepted") ?? new List<GSData>()) list.Add(new _PlayerDetail(p));
-                    return list;
-                }
-            }
+            public List<_PlayerDetail> Accepted { get { return data.Rows("accepted", p => new _PlayerDetail(p)); } }
 
             public class _PlayerDetail
             {
@@ -94,15 +78,7 @@ namespace GameSparks.Api.Responses
     {
         public LeaderboardDataResponse(GSData d) : base(d) { }
 
-        public List<_LeaderboardData> Data
-        {
-            get
-            {
-                List<_LeaderboardData> list = new List<_LeaderboardData>();
-                foreach (GSData r in BaseData.GetGSDataList("data") ?? new List<GSData>()) list.Add(new _LeaderboardData(r));
-                return list;
-            }
-        }
+        public List<_LeaderboardData> Data { get { return BaseData.Rows("data", r => new _LeaderboardData(r)); } }
 
         public class _LeaderboardData
         {
@@ -120,15 +96,7 @@ namespace GameSparks.Api.Responses
     {
         public AroundMeLeaderboardResponse(GSData d) : base(d) { }
 
-        public List<_LeaderboardData> Data
-        {
-            get
-            {
-                List<_LeaderboardData> list = new List<_LeaderboardData>();
-                foreach (GSData r in BaseData.GetGSDataList("data") ?? new List<GSData>()) list.Add(new _LeaderboardData(r));
-                return list;
-            }
-        }
+        public List<_LeaderboardData> Data { get { return BaseData.Rows("data", r => new _LeaderboardData(r)); } }
 
         public class _LeaderboardData : LeaderboardDataResponse._LeaderboardData
         {

@@ -7,7 +7,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-public enum LeanTweenType { notUsed, linear, easeInQuad, easeOutQuad, easeInOutQuad, easeInBack, easeOutBack, easeInBounce, easeOutBounce }
+public enum LeanTweenType { linear, easeInQuad, easeInOutQuad, easeInBack, easeOutBack, easeInBounce, easeOutBounce }
 
 public partial class LTDescr
 {
@@ -57,7 +57,6 @@ public partial class LTDescr
         switch (e)
         {
             case LeanTweenType.easeInQuad: return t * t;
-            case LeanTweenType.easeOutQuad: return t * (2 - t);
             case LeanTweenType.easeInOutQuad: return t < 0.5f ? 2 * t * t : -1 + (4 - 2 * t) * t;
             case LeanTweenType.easeInBack: return t * t * ((s + 1) * t - s);
             case LeanTweenType.easeOutBack: t -= 1; return t * t * ((s + 1) * t + s) + 1;
@@ -102,18 +101,20 @@ public static partial class LeanTween
     public static LTDescr alphaCanvas(CanvasGroup canvasGroup, float to, float time) =>
         Add(canvasGroup.gameObject, () => new[] { canvasGroup.alpha }, v => canvasGroup.alpha = v[0], new[] { to }, time);
 
-    /// <summary>The alpha of the object's graphic (its Image when it has no other).</summary>
+    /// <summary>The object's graphic, whose colour alpha and color tween (an Image when it has none).</summary>
+    static Graphic GraphicOf(GameObject go) => go.GetComponent<Graphic>() ?? go.GetComponent<Image>();
+
     public static LTDescr alpha(RectTransform rectTrans, float to, float time) => alpha(rectTrans.gameObject, to, time);
 
     public static LTDescr alpha(GameObject go, float to, float time)
     {
-        Graphic g = go.GetComponent<Graphic>() ?? go.GetComponent<Image>();
+        Graphic g = GraphicOf(go);
         return Add(go, () => new[] { g.color.a }, v => g.color = new Color(g.color.r, g.color.g, g.color.b, v[0]), new[] { to }, time);
     }
 
     public static LTDescr color(RectTransform rectTrans, Color to, float time)
     {
-        Graphic g = rectTrans.GetComponent<Graphic>() ?? rectTrans.GetComponent<Image>();
+        Graphic g = GraphicOf(rectTrans.gameObject);
         return Add(rectTrans.gameObject, () => new[] { g.color.r, g.color.g, g.color.b, g.color.a },
             v => g.color = new Color(v[0], v[1], v[2], v[3]), new[] { to.r, to.g, to.b, to.a }, time);
     }

@@ -11,24 +11,14 @@ namespace UnityEngine
         public string text { get; }
     }
 
-    public partial class Texture : Object
-    {
-        public int width, height;
-    }
+    public partial class Texture : Object { }
 
-    /// <summary>Holds the image bytes it was made from; the size is read from a PNG header.</summary>
+    /// <summary>Holds the image bytes it was made from.</summary>
     public partial class Texture2D : Texture
     {
-        internal byte[] data = new byte[0];
+        internal readonly byte[] data;
 
-        internal Texture2D(byte[] bytes)
-        {
-            data = bytes ?? new byte[0];
-            bool png = data.Length >= 24 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G';
-            if (png) { width = BigEndian(16); height = BigEndian(20); }
-        }
-
-        int BigEndian(int at) => data[at] << 24 | data[at + 1] << 16 | data[at + 2] << 8 | data[at + 3];
+        internal Texture2D(byte[] bytes) { data = bytes ?? new byte[0]; }
     }
 
     public partial class Sprite : Object { }
@@ -55,6 +45,5 @@ namespace UnityEngine
     public partial class CanvasGroup : Behaviour
     {
         public float alpha = 1;
-        public bool interactable = true;
     }
 }

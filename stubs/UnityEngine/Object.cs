@@ -91,7 +91,6 @@ namespace UnityEngine
         }
 
         public Transform transform => tr;
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (tr.parent == null || tr.parent.gameObject.activeInHierarchy);
 
@@ -146,7 +145,6 @@ namespace UnityEngine
         public override string name { get => go.name; set => go.name = value; }
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
     }
 
     public partial class Behaviour : Component
@@ -161,7 +159,7 @@ namespace UnityEngine
                 on = value;
                 if (this is MonoBehaviour b && b.awoken && go.activeInHierarchy)
                 {
-                    if (value && !b.isEnabledNow) { b.isEnabledNow = true; Engine.Send(b, "OnEnable"); }
+                    if (value) Engine.Enable(b);
                     else if (!value && b.isEnabledNow) { b.isEnabledNow = false; Engine.Send(b, "OnDisable"); }
                 }
             }

@@ -1,5 +1,5 @@
 // Stand-in for the game engine, written for this project: Time, Debug, PlayerPrefs (a JSON file in the data folder),
-// Application, Resources (text files under Engine.ResourcesPath), Input, Camera, Screen, QualitySettings, SceneManager.
+// Application, Resources (text files under Engine.ResourcesPath), Input, Camera, Screen, QualitySettings.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -59,13 +59,13 @@ namespace UnityEngine
         public static void DeleteAll() { store = new Store(); loadedFrom = File; Save(); }
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static partial class Application
     {
         public static string persistentDataPath => Engine.DataPath;
         public static bool isEditor => false;
-        public static NetworkReachability internetReachability => Engine.Reachability;
+        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate = -1;
         public static int loadedLevel => 0;
         public static void Quit() => Engine.Log("Application.Quit");
@@ -117,11 +117,8 @@ namespace UnityEngine
     }
 }
 
+// Two scripts import UnityEngine.SceneManagement without using any of its members.
 namespace UnityEngine.SceneManagement
 {
-    public static partial class SceneManager
-    {
-        public static void LoadScene(int sceneBuildIndex) => Engine.RequestLevel();
-        public static void LoadScene(string sceneName) => Engine.RequestLevel();
-    }
+    internal static class NamespaceMarker { }
 }

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -26,7 +25,6 @@ namespace UnityEngine
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         readonly Task<byte[]> task;
         byte[] result;
-        string failure;
 
         public WWW(string url) : this(url, (WWWForm)null) { }
 
@@ -46,18 +44,17 @@ namespace UnityEngine
             return body;
         }
 
-        /// <summary>Waits (up to the client timeout) for the request; the engine calls it before a waiting coroutine goes on.</summary>
+        /// <summary>Waits (up to the client timeout) for the request; the engine calls it before a waiting coroutine goes on.
+        /// A failed request has no bytes.</summary>
         internal void Finish()
         {
-            if (result != null || failure != null) return;
+            if (result != null) return;
             try { result = task.GetAwaiter().GetResult(); }
-            catch (Exception e) { failure = e.Message; result = new byte[0]; }
+            catch (Exception) { result = new byte[0]; }
         }
 
         public bool isDone { get { if (!task.IsCompleted) return false; Finish(); return true; } }
-        public string error { get { Finish(); return failure; } }
         public byte[] bytes { get { Finish(); return result; } }
-        public string text => Encoding.UTF8.GetString(bytes);
         public int bytesDownloaded => bytes.Length;
         public Texture2D texture => new Texture2D(bytes);
     }
