@@ -5,7 +5,7 @@ using Numfeud.Ai;
 using Xunit;
 
 /// <summary>
-/// The computer's move engine (Numfeud.Ai.AiFacade) on boards built here in AI.cs's wire format.
+/// The computer's move engine (AiFacade) on boards built here in AI.cs's wire format.
 /// Field i has colour "rgyb"[i / 25] and number i % 12 + 1 unless a test makes it a 13.
 /// </summary>
 public class AiEngineTests
