@@ -1222,6 +1222,10 @@ public class DBData: MonoBehaviour
 				PopupCtrl.Get.whatPop.GetComponent<UsernamePopCtrl>().error.text = LangCtrl.TEXT["registration_username_taken"];
 				PopupCtrl.Get.whatPop.GetComponent<UsernamePopCtrl>().errorObject.SetActive(true);
 			} else {
+				// The refetch appends every game: the list and its rows are emptied first.
+				MenuScreenCtrl.Get.allGames.Clear();
+				foreach (GameObject row in MenuScreenCtrl.Get.allGameObjects) Destroy(row);
+				MenuScreenCtrl.Get.allGameObjects.Clear();
 				GetInitialPlayerData(false);
 				UpdatePlayerCheck();
 
@@ -1262,6 +1266,9 @@ public class DBData: MonoBehaviour
                     PopupCtrl.Get.OpenPop(newPop);
 
                 } else if (data.dataStringJson.GetString("action") == "newDisplayName") {
+                    MenuScreenCtrl.Get.allGames.Clear();
+                    foreach (GameObject row in MenuScreenCtrl.Get.allGameObjects) Destroy(row);
+                    MenuScreenCtrl.Get.allGameObjects.Clear();
                     GetInitialPlayerData(false);
                     UpdatePlayerCheck();
 

@@ -81,7 +81,7 @@ public class MenuScreenCtrl : MonoBehaviour
             if(PlayerPrefs.GetInt("dailyEnabled") > 0)
             {
                 // The daily bonus ends once now passes the stored "dayAd" timestamp.
-                if (long.Parse(DBData.Get.TimeStamp("full")) > long.Parse(PlayerPrefs.GetString("dayAd")))
+                if (long.Parse(DBData.Get.TimeStamp("full")) > long.Parse(PlayerPrefs.GetString("dayAd", "0")))
                 {
                     PlayerPrefs.SetInt("dailyEnabled", 0);
                     DBData.Get.player.bonus = 1;
@@ -166,7 +166,7 @@ public class MenuScreenCtrl : MonoBehaviour
                         DBData.Get.DataRequest("updateBonus", "2");
                     }
                     // The triple popup needs 15–19 games and an expired "triplePop" timestamp.
-                    if (long.Parse(PlayerPrefs.GetString("triplePop")) < long.Parse(DBData.Get.TimeStamp("full")) && counter > 14)
+                    if (long.Parse(PlayerPrefs.GetString("triplePop", "0")) < long.Parse(DBData.Get.TimeStamp("full")) && counter > 14)
                     {
                         StartCoroutine(ShowPointsUpgradePop(true, 3));
                     }
@@ -187,7 +187,7 @@ public class MenuScreenCtrl : MonoBehaviour
                         DBData.Get.DataRequest("updateBonus", "1");
                     }
                     // The double popup needs 5–9 games and an expired "doublePop" timestamp.
-                    if (long.Parse(PlayerPrefs.GetString("doublePop")) < long.Parse(DBData.Get.TimeStamp("full")) && counter > 4)
+                    if (long.Parse(PlayerPrefs.GetString("doublePop", "0")) < long.Parse(DBData.Get.TimeStamp("full")) && counter > 4)
                     {
                         StartCoroutine(ShowPointsUpgradePop(false, 3));
                     }

@@ -61,6 +61,9 @@ public class ListJobsTests
         TestScene.Run("wait 2");
         Assert.Equal("Dora", MenuScreenCtrl.Get.displayName.text);
         Assert.False(PopupCtrl.Get.isOpen);
+        // The refetch keeps one row per game.
+        Assert.Equal(MenuScreenCtrl.Get.allGames.Count, TestScene.GameRows().Length);
+        Assert.Equal(2, MenuScreenCtrl.Get.allGames.Count);
     }
 
     [Theory]
@@ -80,6 +83,7 @@ public class ListJobsTests
         {
             Assert.False(PopupCtrl.Get.isOpen);
             Assert.Equal("Dora", MenuScreenCtrl.Get.displayName.text);
+            Assert.Equal(2, TestScene.GameRows().Length);
         }
         else if (textKey == null)
         {

@@ -33,6 +33,12 @@ public class MenuTests
         Assert.Empty(MenuScreenCtrl.Get.allGameObjects);
         Assert.Equal("USERNAME", MenuScreenCtrl.Get.displayName.text);
         Assert.Equal("introPop", PopupCtrl.Get.currPop.id);
+
+        // Signing in again in the same run lists the new player's games.
+        TestScene.Run("call DBData DataRequest login {\"username\":\"bo\",\"password\":\"secret2\"}");
+        TestScene.Run("wait 5");
+        Assert.DoesNotContain("error:", TestScene.Printed);
+        Assert.Equal("Anna", Assert.Single(TestScene.GameRows()).playerName.text);
     }
 
     [Fact]
