@@ -12,7 +12,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Runs one typed command line against the running scene, as a player or a caller would:
-/// call, tap, toggle, type, key, drag, push, wait, show, sent. Everything it prints goes through
+/// call, set, tap, toggle, type, key, drag, push, wait, show, sent. Everything it prints goes through
 /// Engine.Log, and Run returns those lines.
 /// </summary>
 public static class Commands
@@ -55,6 +55,7 @@ public static class Commands
         switch (head[0])
         {
             case "call": Call(rest); break;
+            case "set": Set(rest); break;
             case "tap": Tap(rest); break;
             case "toggle": Toggle(rest); break;
             case "type": TypeText(rest); break;
@@ -116,6 +117,24 @@ public static class Commands
         {
             Engine.Log("= " + (result == null ? "null" : result.ToString()));
         }
+    }
+
+    // ---- set COMPONENT FIELD VALUE: a field the engine's inspector sets
+
+    static void Set(string rest)
+    {
+        string[] parts = rest.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length < 3) { Engine.Log("usage: set COMPONENT FIELD VALUE"); return; }
+        Type type = FindType(parts[0]);
+        FieldInfo field = type?.GetField(parts[1], BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static);
+        if (field == null) { Engine.Log("no public field " + parts[0] + "." + parts[1]); return; }
+        object target = null;
+        if (!field.IsStatic)
+        {
+            target = SceneBuilder.FindComponent(type);
+            if (target == null) { Engine.Log("no " + type.Name + " in the scene"); return; }
+        }
+        field.SetValue(target, Convert(parts[2], field.FieldType));
     }
 
     /// <summary>A class of the game's scripts or of the engine stand-in.</summary>
@@ -251,7 +270,11 @@ public static class Commands
         PopupCtrl popup = PopupCtrl.Get;
         if (popup != null && popup.whatPop != null && popup.whatPop.activeInHierarchy)
             Engine.Log("pop: " + popup.whatPop.name + (popup.currPop != null ? " (" + popup.currPop.id + ")" : string.Empty));
-        if (MenuCtrl.Get != null && MenuCtrl.Get.currMenu != null) Engine.Log("menu: " + MenuCtrl.Get.currMenu.name);
+        if (MenuCtrl.Get != null && MenuCtrl.Get.currMenu != null)
+        {
+            var items = MenuCtrl.Get.currMenu.GetComponent<CtrlMenuAnimation>().menuObjects.Where(o => o.activeSelf).Select(o => o.name);
+            Engine.Log("menu: " + MenuCtrl.Get.currMenu.name + " (" + string.Join(", ", items) + ")");
+        }
         foreach (GameObject go in SceneBuilder.AllObjects())
         {
             if (!go.activeInHierarchy) continue;

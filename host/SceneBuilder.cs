@@ -34,6 +34,21 @@ public static class SceneBuilder
         "GameCtrl2.infoBarHolder", "GameCtrl2.bonusObj", "GameCtrl2.disbaledPointTxt",
     };
 
+    // Labels and images that sit inside the part the code shows and hides (label -> part, same class).
+    static readonly Dictionary<string, string> Inside = new Dictionary<string, string> {
+        ["GameItemCtrl.timerTXT"] = "timeObj", ["GameItemCtrl.endStatusTxt"] = "endStatus", ["GameItemCtrl.deleteTxt"] = "deleteBtn",
+        ["GameItemCtrl.PlayerImage"] = "PlayerImageMask",
+        // The A row holds two buttons: the coloured one (btnAObj1) carries btnAText2, the only label
+        // of a one-button pop; btnAObj2 carries btnAText1.
+        ["PopBasicCtrl.btnAObj1"] = "btnAObj", ["PopBasicCtrl.btnAObj2"] = "btnAObj",
+        ["PopBasicCtrl.btnAText2"] = "btnAObj1", ["PopBasicCtrl.btnAText1"] = "btnAObj2",
+        ["PopBasicCtrl.btnBText1"] = "btnBObj", ["PopBasicCtrl.btnBText2"] = "btnBObj", ["PopBasicCtrl.btnBText3"] = "btnBObj", ["PopBasicCtrl.btnBText4"] = "btnBObj",
+        ["PopFriendOptions.btn2"] = "obj2", ["UsernamePopCtrl.error"] = "errorObject",
+        ["PopBadgeInfoCtrl.onlyMultiText"] = "onlyMultiplayer", ["PopBadgeInfoCtrl.profileImage"] = "profileImageHolder",
+        ["GameCtrl2.bonusTxt"] = "bonusObj", ["GameCtrl2.runningPoints"] = "pointsHolder", ["GameCtrl2.lockedPoints"] = "pointsHolder",
+        ["CtrlSearchFriend.friendImage"] = "imageHolder", ["CtlrLeadEntry.profileImg"] = "playerImageMask", ["PictureCtrl.profileImage"] = "profileImageObj",
+    };
+
     static readonly List<Component> made = new List<Component>();
     static readonly Dictionary<Component, GameObject> home = new Dictionary<Component, GameObject>();
     static readonly List<GameObject> templates = new List<GameObject>();
@@ -237,6 +252,10 @@ public static class SceneBuilder
         Click(game.refreshBtn, () => GameCtrl2.Get.RefreshBoard());
         Click(game.shakeBtn, () => GameCtrl2.Get.ShakeBoard());
         Click(game.footerBtns[0], () => APICtrl.Get.CloseGame(false));
+        // Add friend opens a small menu that confirms it (FriendsCtrl.AddFriend closes the open menu).
+        var addFriendMenu = Menu("addFriendMenu", gameFader);
+        Item(addFriendMenu, "ConfirmAddFriendBtn", () => FriendsCtrl.Get.AddFriend());
+        Click(game.footerBtns[3], () => MenuCtrl.Get.OpenMenu(addFriendMenu));
         spinner.homeBtn = game.footerBtns[0];
         board.boardContainer = Obj("BoardContainer", gameFader);
         Size(board.boardContainer, 600, 600);
@@ -267,6 +286,8 @@ public static class SceneBuilder
         home[popup] = pops;
         popup.popupDim = Obj("PopupDim", pops, false);
         popup.basicMenu = Pop<PopBasicCtrl>("basicMenu", pops);
+        // The basic pop's B row shows only for three buttons.
+        popup.basicMenu.GetComponent<PopBasicCtrl>().btnBObj = Obj("btnBObj", popup.basicMenu, false);
         popup.bonusPop = Pop<PopBasicCtrl>("bonusPop", pops);
         popup.gameIntro = Pop<PopBasicCtrl>("gameIntro", pops);
         popup.badgeInfo = Pop<PopBadgeInfoCtrl>("badgeInfo", pops);
@@ -320,7 +341,13 @@ public static class SceneBuilder
         menuIntro.nextBtn = Obj("nextBtn", menuIntro.buttonHolder);
         menuIntro.nextText = Obj("nextText", menuIntro.nextBtn);
         menuIntro.doneText = Obj("doneText", menuIntro.nextBtn);
-        menuIntro.buttons = Many("MenuTourBtn", 4, tour);
+        menuIntro.doneText.GetComponent<CanvasGroup>().alpha = 0;
+        // The game screen's skip, next and done labels.
+        board.textFields[2].transform.SetParent(menuIntro.skipBtn.transform, false);
+        board.textFields[3].transform.SetParent(menuIntro.nextText.transform, false);
+        board.textFields[4].transform.SetParent(menuIntro.doneText.transform, false);
+        // The tour steps over the game footer's buttons after Home.
+        menuIntro.buttons = game.footerBtns.Skip(1).ToList();
         menuIntro.board = board.boardContainer;
         menuIntro.inventory = board.inventoryContainer;
 
@@ -332,6 +359,7 @@ public static class SceneBuilder
 
         // Every reference still unset gets a blank object named after its field.
         for (int i = 0; i < made.Count; i++) Fill(made[i]);
+        SceneTexts(popup);
         WireButtons(popup, intro, menuIntro);
 
         foreach (GameObject t in templates) Engine.MakePrefab(t);
@@ -404,7 +432,8 @@ public static class SceneBuilder
         Item(menu.singlePlayerMenu, "EasyBtn", () => AI.Get.CreateAIGame(5));
         Item(menu.singlePlayerMenu, "MediumBtn", () => AI.Get.CreateAIGame(7));
         Item(menu.singlePlayerMenu, "HardBtn", () => AI.Get.CreateAIGame(9));
-        Item(menu.singlePlayerMenu, "ContinueBtn", () => AI.Get.GoToGame());
+        menu.continueBtn = Item(menu.singlePlayerMenu, "ContinueBtn", () => AI.Get.GoToGame());
+        Item(menu.singlePlayerMenu, "RandomBtn", () => CreateGameCtrl.Get.FindRandomGames());
         menu.shopMenu = Menu("shopMenu", menus);
 
         menu.searchMenu = Menu("searchMenu", menus);
@@ -449,6 +478,7 @@ public static class SceneBuilder
             leaders.menu.Add(b);
         }
         leaders.leadDim = Obj("leadDim", leaders.leadItem, false);
+        Item(leaders.leadItem, "PeriodsBtn", () => LeaderboardCtrl.Get.OpenMenu());
 
         // The main screen's footer and the new-game entry.
         Click(menuScreen.footerBtns[1], () => FriendsCtrl.Get.GetFriends());
@@ -476,6 +506,31 @@ public static class SceneBuilder
         listIntro.doneText = Obj("doneText", next, false);
         Label("next", listIntro.nextText).text = "NEXT";
         Label("done", listIntro.doneText).text = "DONE";
+    }
+
+    /// <summary>
+    /// Scene labels that carry their own text (TranslateCtrl): the error of the sign-in slides whose
+    /// code sets none, and the taken-name pop's title and description.
+    /// </summary>
+    static void SceneTexts(PopupCtrl popup)
+    {
+        foreach (GameObject pop in new[] { popup.loginObj, popup.req1, popup.req2 })
+        {
+            var form = pop.GetComponent<UsernamePopCtrl>();
+            Translate(form.errorObject, ("login_error", form.error));
+        }
+        var taken = popup.userTakenPop.GetComponent<UsernamePopCtrl>();
+        Translate(popup.userTakenPop, ("username_taken", taken.title), ("username_taken_info", taken.description));
+    }
+
+    static void Translate(GameObject go, params (string key, Text label)[] texts)
+    {
+        var translate = go.AddComponent<TranslateCtrl>();
+        foreach (var (key, label) in texts)
+        {
+            translate.snippets.Add(key);
+            translate.txtObjects.Add(label);
+        }
     }
 
     /// <summary>
@@ -513,38 +568,46 @@ public static class SceneBuilder
 
     /// <summary>
     /// Gives each unset reference field of the component a blank child object named after the
-    /// field (with the part the field's type asks for), and a 0-to-1 curve to an empty curve.
+    /// field (with the part the field's type asks for), and a 0-to-1 curve to an empty curve. A
+    /// field named in Inside goes inside its part.
     /// </summary>
     static void Fill(Component c)
     {
         GameObject parent = home.TryGetValue(c, out GameObject h) ? h : c.gameObject;
         for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-        {
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                string key = t.Name + "." + f.Name;
-                if (CodeSets.Contains(key)) continue;
-                Type ft = f.FieldType;
-                if (ft == typeof(AnimationCurve))
-                {
-                    var curve = (AnimationCurve)f.GetValue(c);
-                    if (curve == null || curve.keys.Length == 0) f.SetValue(c, ZeroToOne());
-                    continue;
-                }
-                if (!typeof(UnityEngine.Object).IsAssignableFrom(ft)) continue;
-                if ((UnityEngine.Object)f.GetValue(c) != null) continue;
-                if (ft == typeof(AudioClip)) { f.SetValue(c, Clip(f.Name)); continue; }
-                bool part = ft == typeof(GameObject) || ft == typeof(Transform) || ft == typeof(RectTransform)
-                    || (typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(GameObject).Assembly);
-                if (!part) continue;
-                GameObject child = Obj(f.Name, parent);
-                object value = child;
-                if (ft == typeof(Transform) || ft == typeof(RectTransform)) value = child.transform;
-                else if (ft != typeof(GameObject)) value = child.AddComponent(ft);
-                f.SetValue(c, value);
-                if (Hidden.Contains(key)) child.SetActive(false);
-            }
+                if (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null) FillField(c, t, f, parent);
+    }
+
+    static void FillField(Component c, Type t, FieldInfo f, GameObject parent)
+    {
+        string key = t.Name + "." + f.Name;
+        if (CodeSets.Contains(key)) return;
+        Type ft = f.FieldType;
+        if (ft == typeof(AnimationCurve))
+        {
+            var curve = (AnimationCurve)f.GetValue(c);
+            if (curve == null || curve.keys.Length == 0) f.SetValue(c, ZeroToOne());
+            return;
         }
+        if (!typeof(UnityEngine.Object).IsAssignableFrom(ft)) return;
+        if ((UnityEngine.Object)f.GetValue(c) != null) return;
+        if (ft == typeof(AudioClip)) { f.SetValue(c, Clip(f.Name)); return; }
+        bool part = ft == typeof(GameObject) || ft == typeof(Transform) || ft == typeof(RectTransform)
+            || (typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(GameObject).Assembly);
+        if (!part) return;
+        if (Inside.TryGetValue(key, out string holderName))
+        {
+            FieldInfo holder = t.GetField(holderName);
+            FillField(c, t, holder, parent);
+            object value = holder.GetValue(c);
+            parent = value as GameObject ?? ((Component)value).gameObject;
+        }
+        GameObject child = Obj(f.Name, parent);
+        object filled = child;
+        if (ft == typeof(Transform) || ft == typeof(RectTransform)) filled = child.transform;
+        else if (ft != typeof(GameObject)) filled = child.AddComponent(ft);
+        f.SetValue(c, filled);
+        if (Hidden.Contains(key)) child.SetActive(false);
     }
 }

@@ -16,6 +16,8 @@ public class MenuCtrl : MonoBehaviour {
 
 	// A saved game against the computer exists, so the single player menu can continue it.
 	public bool hasAI;
+	// The single player menu's Continue item, shown only while hasAI.
+	public GameObject continueBtn;
 
 	void Awake () {
 		Get = this;
@@ -44,6 +46,9 @@ public class MenuCtrl : MonoBehaviour {
 		}
 		currMenu = menu;
 		menu.GetComponent<CtrlMenuAnimation>().AnimateOpenMenu(delay);
+		if (menu == singlePlayerMenu) {
+			continueBtn.SetActive(hasAI);
+		}
 	}
 
 	/// <summary>

@@ -16,5 +16,14 @@ public class UsernamePopCtrl : MonoBehaviour
     public GameObject xtraSpaceObj;
     public GameObject positive;
     public GameObject negative;
-    public string usernameSuggets;
+    public string usernameSuggets = string.Empty;
+
+    /// <summary>
+    /// The taken-name pop shows the suggestion PopupCtrl hands it when it opens.
+    /// </summary>
+    void OnEnable()
+    {
+        if (usernameSuggets != string.Empty)
+            newName.text = usernameSuggets;
+    }
 }

@@ -92,6 +92,7 @@ public class AccountTests
         TestScene.Run("wait 1");
         Assert.Null(Backend.SignedInUserId);
         Assert.True(Error(PopupCtrl.Get.loginObj));
+        Assert.Contains("loginObj/errorObject/error: " + LangCtrl.TEXT["login_error"].ToUpper(), TestScene.Run("show"));
         TestScene.Run("call DBData DataRequest login {\"username\":\"anna\",\"password\":\"new1\"}");
         TestScene.Run("wait 2");
         Assert.Equal("u1", DBData.Get.player.userId);

@@ -15,6 +15,8 @@ public class AiGameTests
         TestScene.Start();
         TestScene.Run("call AI OpenAIGame");
         TestScene.Run("wait 1");
+        // With no saved game there is nothing to continue.
+        Assert.False(MenuCtrl.Get.continueBtn.activeSelf);
         TestScene.Run("call AI CreateAIGame 5");
         TestScene.Run("wait 5");
         Game g = GameCtrl2.Get.thisGame;
@@ -50,7 +52,7 @@ public class AiGameTests
         Assert.True(File.Exists(Application.persistentDataPath + "/aiGame.dat"));
         TestScene.Run("call AI OpenAIGame");
         TestScene.Run("wait 1");
-        TestScene.Run("call AI GoToGame");
+        TestScene.Run("tap ContinueBtn");
         TestScene.Run("wait 5");
         Game loaded = GameCtrl2.Get.thisGame;
         Assert.NotSame(g, loaded);

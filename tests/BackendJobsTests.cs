@@ -16,6 +16,10 @@ public class BackendJobsTests
         TestScene.Run("wait 2");
         Assert.Equal("usernameTakenPop", PopupCtrl.Get.currPop.type);
         Assert.Equal("Bo1", PopupCtrl.Get.currPop.badgeName);
+        string pop = TestScene.Run("show");
+        Assert.Contains("userTakenPop/title: " + LangCtrl.TEXT["username_taken"].ToUpper(), pop);
+        Assert.Contains("userTakenPop/description: " + LangCtrl.TEXT["username_taken_info"].ToUpper(), pop);
+        Assert.Contains("userTakenPop/newName: Bo1", pop);
 
         TestScene.Run("call DBData DataRequest registerDevice {\"username\":\"Dora\"}");
         TestScene.Run("wait 2");

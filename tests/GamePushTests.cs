@@ -186,6 +186,7 @@ public class GamePushTests
 
         Assert.Equal("badge-STREAK_3", PopupCtrl.Get.currPop.id);
         Assert.Equal("STREAK_3", PopupCtrl.Get.badgeWonPop.GetComponent<PopBadgeWonCtrl>().whatBadge);
+        Assert.Contains("badgeWonPop/content: Three in a row", TestScene.Run("show"));
         Assert.Contains("STREAK_3", DBData.Get.playerAchievements);
         var m = MenuScreenCtrl.Get;
         Assert.Equal(new[] { "40", "135", "500", "1700" }, new[] { m.dayPoints.text, m.weekPoints.text, m.monthPoints.text, m.yearPoints.text });

@@ -87,6 +87,22 @@ public class MenuTests
     }
 
     [Fact]
+    public void J12_AFriendIsAddedFromTheGame()
+    {
+        TestScene.OpenGame(d => d["challenges"][0]["scriptData"]["friendsId"] = "f9");
+        Sent();
+
+        TestScene.Run("tap AddFriendBtn");
+        TestScene.Run("wait 1");
+        TestScene.Run("tap ConfirmAddFriendBtn");
+        TestScene.Run("wait 1");
+
+        Assert.Contains("\"friendOptions\",\"json\":{\"friendsId\":\"f9\",\"activate\":1}", Sent());
+        Assert.Null(MenuCtrl.Get.currMenu);
+        Assert.Equal(LangCtrl.TEXT["friend_added_sub"].Replace("§_USERNAME_§", "Bo"), PopupCtrl.Get.currPop.content);
+    }
+
+    [Fact]
     public void J15_TheDeleteChoiceRemovesAFinishedGame()
     {
         TestScene.Start(TestScene.Doc(TestScene.AddFinishedGame));

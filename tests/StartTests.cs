@@ -27,7 +27,7 @@ public class StartTests
 
         Assert.Equal("introPop", PopupCtrl.Get.currPop.id);
         Assert.True(PopupCtrl.Get.gameIntro.activeInHierarchy);
-        Assert.Contains("gameIntro/btnBText2: " + LangCtrl.TEXT["login"].ToUpper(), TestScene.Run("show"));
+        Assert.Contains("gameIntro/btnBObj/btnBText2: " + LangCtrl.TEXT["login"].ToUpper(), TestScene.Run("show"));
         Assert.Empty(MenuScreenCtrl.Get.allGames);
     }
 

@@ -86,6 +86,6 @@ public class TextsTests
         finally { CultureInfo.CurrentCulture = culture; }
 
         Assert.Equal("NL", LangCtrl.currCountry);
-        Assert.Contains("gameIntro/btnBText2: " + Texts("nl")["login"].ToUpper(), TestScene.Run("show"));
+        Assert.Contains("gameIntro/btnBObj/btnBText2: " + Texts("nl")["login"].ToUpper(), TestScene.Run("show"));
     }
 }

@@ -120,11 +120,12 @@ public class TourAdsPopTests
     {
         TestScene.Start(TestScene.Doc(d => Anna(d)["gameMenuIntro"] = false));
         TestScene.Run("tap game 1");
-        TestScene.Run("wait 8");
+        TestScene.Run("wait 3");
         var tour = GameMenuIntroCtrl.Get;
+        Assert.All(tour.buttons, b => Assert.False(b.GetComponent<Button>().enabled));
+        TestScene.Run("wait 5");
         Assert.True(tour.slides[0].activeSelf);
         Assert.Contains(GameSparks.Backend.Requests, r => r.Contains("gameMenuIntro"));
-        Assert.All(tour.buttons, b => Assert.False(b.GetComponent<Button>().enabled));
 
         if (skip)
         {
