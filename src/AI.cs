@@ -159,7 +159,7 @@ public class AI : MonoBehaviour
             {
                 BinaryFormatter bf = new BinaryFormatter();
                 FileStream file = File.Create(Application.persistentDataPath + "/aiGame.dat");
-                Game savedGame = new Game();
+                Game savedGame = GameCtrl2.Get.thisGame;
                 bf.Serialize(file, savedGame);
                 file.Close();
             }
@@ -210,8 +210,8 @@ public class AI : MonoBehaviour
         {
             BinaryFormatter bf = new BinaryFormatter();
             FileStream file = File.Create(Application.persistentDataPath + "/aiGame.dat");
-            AIGameData savedGame = new AIGameData();
-            savedGame.shake = shake;
+            Game savedGame = GameCtrl2.Get.thisGame;
+            savedGame.hasShaken |= shake > 0;
             bf.Serialize(file, savedGame);
             file.Close();
         }
@@ -311,7 +311,7 @@ public class AI : MonoBehaviour
         // bag.
         for (int i = 0; i < oppInv; i++)
         {
-            int randomIndex = UnityEngine.Random.Range(i, newAIGame.bagTiles.Count);
+            int randomIndex = UnityEngine.Random.Range(0, newAIGame.bagTiles.Count);
             Tile tmpTile = newAIGame.bagTiles[randomIndex];
             newAIGame.aiTiles.Add(tmpTile);
             newAIGame.bagTiles.Remove(tmpTile);
@@ -319,7 +319,7 @@ public class AI : MonoBehaviour
 
         for (int i = 0; i < 5; i++)
         {
-            int randomIndex = UnityEngine.Random.Range(i, newAIGame.bagTiles.Count);
+            int randomIndex = UnityEngine.Random.Range(0, newAIGame.bagTiles.Count);
             Tile tmpTile = newAIGame.bagTiles[randomIndex];
             newAIGame.playerTiles.Add(tmpTile);
             newAIGame.bagTiles.Remove(tmpTile);

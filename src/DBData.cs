@@ -110,15 +110,16 @@ public class DBData: MonoBehaviour
             // rule and the Monday start are fixed.
             string week = cal.GetWeekOfYear(System.DateTime.UtcNow, dfi, dateFirstDayOfWeek).ToString("00");
 
-            tStamp = string.Concat (dateNow.ToString ("yyyy"), string.Empty, week);
+            // Early January days in last year's final week take last year.
+            tStamp = string.Concat ((dateNow.Month == 1 && int.Parse(week) > 50 ? dateNow.AddYears(-1) : dateNow).ToString ("yyyy"), string.Empty, week);
 
         } else if (what == "snapshotLastWeek") {
         
             DateTime lastMonday= System.DateTime.Now;
-            // This branch uses local time instead of UTC and keeps the time of day. DayOfWeek
-            // counts Sunday as 0, so on a Wednesday (3) it steps back 3 + 6 = 9 days, to the
-            // Monday of the previous week.
-            dateNow = lastMonday.AddDays (-(int)System.DateTime.Now.DayOfWeek - 6);
+            // This branch uses local time instead of UTC and keeps the time of day. Days since
+            // Monday (Sunday counts as 6) plus 7: on a Wednesday it steps back 2 + 7 = 9 days, to
+            // the Monday of the previous week.
+            dateNow = lastMonday.AddDays (-(((int)System.DateTime.Now.DayOfWeek + 6) % 7) - 7);
             int weekStart = (int) dateNow.Subtract(new System.DateTime(1970,1,1,0,0,0)).TotalSeconds;
 
             tStamp = string.Concat (weekStart, "000");
@@ -223,6 +224,16 @@ public class DBData: MonoBehaviour
         NewHighScoreMessage.Listener += NewScoreMessageHandler;
         ScriptMessage.Listener += GotMessageHandler;
 
+    }
+
+    void OnDisable()
+    {
+        // A copy destroyed in Awake must not go on handling the static messages.
+        ChallengeStartedMessage.Listener -= onChallengeStartedMessage;
+        UploadCompleteMessage.Listener -= onImageUploaded;
+        AchievementEarnedMessage.Listener -= AchievementMessageHandler;
+        NewHighScoreMessage.Listener -= NewScoreMessageHandler;
+        ScriptMessage.Listener -= GotMessageHandler;
     }
 		
     public void GotMessageHandler(GameSparks.Api.Messages.ScriptMessage message) {
@@ -889,6 +900,7 @@ public class DBData: MonoBehaviour
 						tile.GetComponent<CtrlTile>().thisValue.enabled = true;
 						tile.GetComponent<CtrlTile>().countDown.SetActive (false);
 						tile.SetActive (true);
+						break;
 					}
 					}
 			}

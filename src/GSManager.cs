@@ -24,6 +24,12 @@ public class GSManager : MonoBehaviour
         ChallengeTurnTakenMessage.Listener += onChallengeTurnTakenMessage;
     }
 
+    private void OnDisable()
+    {
+        ChallengeIssuedMessage.Listener -= onChallengeIssuedMessage;
+        ChallengeTurnTakenMessage.Listener -= onChallengeTurnTakenMessage;
+    }
+
     public event OnGetInviteResponse onGetInviteResponse;
     public delegate void OnGetInviteResponse(ResponseData data);
     /// <summary>
@@ -40,8 +46,9 @@ public class GSManager : MonoBehaviour
     public event OnGetSettingsResponse onGetSettingsResponse;
     public delegate void OnGetSettingsResponse(ResponseData data);
     /// <summary>
-    /// The GAME_SETTINGS property must hold appVersionIOS, appVersionAndroid and adsFrequency as
-    /// integers. .Value throws on any that is missing, and then no event is raised.
+    /// The GAME_SETTINGS property must hold the platform's app version (appVersionIOS on iOS,
+    /// appVersionAndroid elsewhere) and adsFrequency as integers. .Value throws on any that is
+    /// missing, and then no event is raised.
     /// </summary>
     public void GetSettings()
     {
@@ -51,8 +58,11 @@ public class GSManager : MonoBehaviour
                 if(!response.HasErrors)
                 {
                     GameSettings GameSettings = new GameSettings();
+#if UNITY_IOS
                     GameSettings.appVersion = response.BaseData.GetObject("property").GetInt("appVersionIOS").Value;
+#else
                     GameSettings.appVersion = response.BaseData.GetObject("property").GetInt("appVersionAndroid").Value;
+#endif
                     GameSettings.adsFrequency = response.BaseData.GetObject("property").GetInt("adsFrequency").Value;
 
                     if (onGetSettingsResponse != null)

@@ -1418,7 +1418,8 @@ public class GameCtrl2 : MonoBehaviour
         if(this.thisGame.isShaken){
             this.isShaken = true;
             this.ShowOppShake(1f);
-        } else {
+        } else if (this.thisGame.newTilePlacement < 500) {
+            // Above 500 the opponent has made no move yet: there is none to replay.
             this.isShaken = false;
             GameObject gridObj = this.fieldObjects[this.thisGame.newTilePlacement];
             List<int> combiTilesList = new List<int>();

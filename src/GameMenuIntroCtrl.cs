@@ -108,6 +108,10 @@ public class GameMenuIntroCtrl : MonoBehaviour{
 	/// turned off; later ones are only faded.
 	/// </summary>
 	public void SkipIntro(){
+		// Skipped after the first step, the buttons move back down as step two moves them.
+		if(whatSlide == 2){
+			LeanTween.moveLocalY(buttonHolder,-125,0.5f).setEase(LeanTweenType.easeOutBounce);
+		}
 		LeanTween.alphaCanvas(slides[whatSlide-1].GetComponent<CanvasGroup>(),0f,1f).setDelay(0f);
 		LeanTween.alphaCanvas(slides[0].GetComponent<CanvasGroup>(),0f,1f).setDelay(0f);
 		APICtrl.Get.DisableObject(1f,slides[0]);

@@ -197,7 +197,8 @@ public class LeaderboardCtrl : MonoBehaviour
             for(int i = 3; i >= 0; i--){
                 GameObject oneObject = menu[i];
                 LeanTween.scale(oneObject, new Vector3(0, 0, 0), 0.3f).setDelay(delay).setEase(LeanTweenType.easeInBounce);
-                APICtrl.Get.DisableObject(0.4f, oneObject);
+                // Disabled 0.1 s after its own staggered shrink is done.
+                APICtrl.Get.DisableObject(0.4f + delay, oneObject);
 
                 delay += 0.1f;
             }

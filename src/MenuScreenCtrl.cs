@@ -229,9 +229,12 @@ public class MenuScreenCtrl : MonoBehaviour
             
             if (!APICtrl.Get.insideGame)
             {
-                for (int f = 0; f < allGameObjects.Count; f++)
+                // timeinhour2 removes an expired game's object from allGameObjects: the loop runs
+                // over a copy, so each object keeps its game from allAds.
+                List<GameObject> refreshObjects = new List<GameObject>(allGameObjects);
+                for (int f = 0; f < refreshObjects.Count; f++)
                 {
-                    GameObject gameOBJ = allGameObjects[f];
+                    GameObject gameOBJ = refreshObjects[f];
                     Game thisGame = allAds[f];
 
                     gameOBJ.GetComponent<GameItemCtrl>().thisGame = new Game();
@@ -455,8 +458,8 @@ public class MenuScreenCtrl : MonoBehaviour
         }
 
 
-        // The returned text is not shown for finished games. The call still runs the expiry and
-        // reminder logic.
+        // The returned text is not shown for finished games. The call still runs the expiry
+        // logic; reminders go only for open games.
         timeinhour2(thisGame.nextTurn, thisGame, thisObj);
         Texture flag = null;
         if (thisGame.oppCountry != null)
@@ -547,14 +550,15 @@ public class MenuScreenCtrl : MonoBehaviour
         {
             totalHours = 72;
         }
-        // Under two hours, only the minutes field is returned. For example, "-00:30:00" parses to
-        // 0 hours and shows "30m".
+        // Under two hours, the time is shown in minutes: "01:30:00" shows "90m", and "-00:30:00"
+        // parses to 0 hours and shows "30m".
         if(totalHours < 2 && totalHours > -2)
         {
-            // The last-call reminder goes only to an opponent whose turn it is. oppWarning 2 marks
-            // it as sent, and it also blocks the earlier level-1 reminder. The local update stops
-            // a resend before fresh server data arrives.
-            if (thisGame.whosTurn != DBData.Get.player.userId && int.Parse(hourMin[1]) < 60 && int.Parse(hourMin[1]) > 0 && thisGame.oppWarning < 2)
+            // The last-call reminder goes only to an opponent whose turn it is in an open game
+            // whose deadline has not passed. oppWarning 2 marks it as sent, and it also blocks the
+            // earlier level-1 reminder. The local update stops a resend before fresh server data
+            // arrives.
+            if (thisGame.status == "open" && remains[0].ToString() != "-" && thisGame.whosTurn != DBData.Get.player.userId && int.Parse(hourMin[1]) < 60 && int.Parse(hourMin[1]) > 0 && thisGame.oppWarning < 2)
             {
                 // Must run before OPPTEXT is read so the push texts follow thisGame.oppLanguage.
                 LangCtrl.Get.GetOppLanguage(thisGame.oppLanguage);
@@ -564,12 +568,12 @@ public class MenuScreenCtrl : MonoBehaviour
                 thisGame.oppWarning = 2;
             }
             
-            return hourMin[1].ToString() + "m";
+            return (Math.Abs(totalHours) * 60 + int.Parse(hourMin[1])) + "m";
         }else
         {
             // The first reminder is sent when 2 to 11 hours are left and no warning has been sent
             // yet.
-            if (thisGame.whosTurn != DBData.Get.player.userId && totalHours < 12 && totalHours > 1 && thisGame.oppWarning < 1)
+            if (thisGame.status == "open" && thisGame.whosTurn != DBData.Get.player.userId && totalHours < 12 && totalHours > 1 && thisGame.oppWarning < 1)
             {
                 LangCtrl.Get.GetOppLanguage(thisGame.oppLanguage);
                 PushCtrl.Get.PostPush(thisGame.oppToken, LangCtrl.OPPTEXT["waiting_on_you"], LangCtrl.OPPTEXT["waiting_on_you_sub"].Replace("§_USERNAME_§", DBData.Get.player.displayName), "MoveMade.mp3", 0);

@@ -273,7 +273,7 @@ public class PopupCtrl : MonoBehaviour {
 				case "action":
 					whatPop = basicMenu;
 					whatPop.GetComponent<PopBasicCtrl> ().btnAObj.SetActive (false);
-					whatPop.GetComponent<PopBasicCtrl> ().btnAObj.SetActive (false);
+					whatPop.GetComponent<PopBasicCtrl> ().btnBObj.SetActive (false);
 					whatPop.GetComponent<PopBasicCtrl> ().btnAObj1.SetActive (false);
 					whatPop.GetComponent<PopBasicCtrl> ().btnAObj2.SetActive (false);
 
@@ -500,6 +500,7 @@ public class PopupCtrl : MonoBehaviour {
 				}
 				foreach (GameObject go in MenuCtrl.Get.currMenu.GetComponent<CtrlMenuAnimation> ().menuObjects) {
 					if (go.name == currPop.friendObjectId) {
+						Destroy (removeObject);
 						removeObject = go;
 					}
 				}

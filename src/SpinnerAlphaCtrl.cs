@@ -29,9 +29,9 @@ public class SpinnerAlphaCtrl : MonoBehaviour {
 		while (endVal != menu.alpha) {
 			menu.alpha = Mathf.Lerp(startVal, endVal, curve.Evaluate((Time.time-startTime)*speed));
 			yield return null;
-			if (deactivateWhenDone == true) {
-				gameObject.SetActive(false);
-			}
+		}
+		if (deactivateWhenDone == true) {
+			gameObject.SetActive(false);
 		}
 	}
 

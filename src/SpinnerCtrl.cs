@@ -93,7 +93,9 @@ public class SpinnerCtrl : MonoBehaviour {
 		spinner.SetActive(true);
 
 
-		StartCoroutine(SpinnerAnimation());
+		// Started by name, so a new show stops the loop still running from the last one.
+		StopCoroutine("SpinnerAnimation");
+		StartCoroutine("SpinnerAnimation");
 	}
 
 	public void HideSpinner () {

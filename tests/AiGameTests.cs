@@ -64,11 +64,19 @@ public class AiGameTests
         TestScene.Run("call AI CreateAIGame 7");
         TestScene.Run("wait 5");
         Game rematch = GameCtrl2.Get.thisGame;
+        // A combi turn and a shake save the game in play, and it loads again.
+        foreach (System.Action save in new System.Action[] { AI.Get.SaveShake, () => AI.Get.TakeTurn(true) })
+        {
+            save();
+            Assert.DoesNotContain("error:", TestScene.Run("call AI Load") + TestScene.Run("wait 5"));
+            Assert.Equal(rematch.boardFields.Select(f => f.color), GameCtrl2.Get.thisGame.boardFields.Select(f => f.color));
+        }
         TestScene.Run("call AI OpenAIGame");
         TestScene.Run("wait 1");
         TestScene.Run("call AI GoToGame");
         TestScene.Run("wait 5");
         Assert.NotSame(rematch, GameCtrl2.Get.thisGame);
         Assert.Equal(7, GameCtrl2.Get.thisGame.aiTiles.Count);
+
     }
 }

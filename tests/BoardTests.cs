@@ -135,6 +135,15 @@ public class BoardTests
     }
 
     [Fact]
+    public void J15_RefreshBeforeTheOpponentHasMovedReplaysNothing()
+    {
+        OpenGame((doc, game) => game["newTilePlacement"] = 999);
+        string log = TestScene.Run("call GameCtrl2 RefreshBoard") + TestScene.Run("wait 3");
+        Assert.DoesNotContain("error:", log);
+        Assert.DoesNotContain("sound move", log);
+    }
+
+    [Fact]
     public void J15_AnUnplayableTileIsSwappedForANewOne()
     {
         // No free field is a red 14.

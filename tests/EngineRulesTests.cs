@@ -16,7 +16,9 @@ public class EngineRulesTests
         TestScene.Start();
         PopupCtrl popups = PopupCtrl.Get;
 
-        popups.OpenPop(Pop("first"));
+        PopUp three = Pop("first");
+        three.buttons = new[] { "A", "B", "C" };
+        popups.OpenPop(three);
         popups.OpenPop(Pop("second"));
         popups.OpenPop(Pop("first"));
         Assert.Equal(new[] { "first", "second" }, popups.popUps.Select(p => p.id));
@@ -32,6 +34,8 @@ public class EngineRulesTests
         TestScene.Run("wait 0.3");
         Assert.Equal("second", popups.currPop.id);
         Assert.True(popups.basicMenu.activeSelf);
+        // One button: the three-button row of the first pop is hidden again.
+        Assert.False(popups.basicMenu.GetComponent<PopBasicCtrl>().btnBObj.activeSelf);
         TestScene.Run("wait 0.7");
         Assert.Equal(Vector3.one, popups.basicMenu.transform.localScale);
     }
@@ -55,9 +59,17 @@ public class EngineRulesTests
         TestScene.Start();
         SpinnerCtrl spinner = SpinnerCtrl.Get;
 
+        SpinnerAlphaCtrl box = spinner.mainboxes[0].GetComponent<SpinnerAlphaCtrl>();
+        box.deactivateWhenDone = true;
         spinner.ShowSpinner(true);
         spinner.HideSpinner();
-        TestScene.Run("wait 1.9");
+        // A box that turns off when done does so only once its fade is done.
+        TestScene.Run("wait 0.1");
+        Assert.True(box.gameObject.activeSelf);
+        TestScene.Run("wait 0.5");
+        Assert.False(box.gameObject.activeSelf);
+        Assert.Equal(1f, box.menu.alpha);
+        TestScene.Run("wait 1.3");
         Assert.True(spinner.spinnerIsRunning);
         Assert.True(spinner.dimmer.activeSelf);
         TestScene.Run("wait 0.8");

@@ -101,25 +101,29 @@ public class ListJobsTests
     public void J8_TheListIsOrderedWithTimers_ExpiredGamesClose_RemindersGoOut_AndResumeRefetches()
     {
         PushService.Sent.Clear();
+        // The finished game is in the reminder window on Bo's turn: no reminder goes for it.
         TestScene.Start(WithGames(
-            ("mineLate", "$now-90m", "u1", "open"), ("mineEarly", "$now-630m", "u1", "open"),
+            ("mineLate", "$now-90m", "u1", "open"), ("mineEarly", "$now-630m", "u1", "open"), ("mine90m", "$now-4290m", "u1", "open"),
             ("theirs5h", "$now-4050m", "u2", "open"), ("theirs35m", "$now-4345m", "u2", "open"),
-            ("expired", "$now-4530m", "u2", "open"), ("done", "$now-3h", "u2", "closed")).ToString());
+            ("expired", "$now-4530m", "u2", "open"), ("done", "$now-4050m", "u2", "closed")).ToString());
 
-        void AssertList()
+        void AssertList(params string[] ids)
         {
             GameItemCtrl[] rows = TestScene.GameRows();
             // My turn earliest first, their turn latest first, then the finished.
-            Assert.Equal(new[] { "mineEarly", "mineLate", "theirs5h", "theirs35m", "done" }, rows.Select(r => r.thisGame.challengeId));
-            Assert.Equal(new[] { "62h", "71h", "5h" }, rows.Take(3).Select(r => r.timerTXT.text));
-            Assert.Contains(rows[3].timerTXT.text, new[] { "34m", "35m" });
-            Assert.Equal(new[] { ColorCtrl.Get.green, ColorCtrl.Get.green, ColorCtrl.Get.yellow, ColorCtrl.Get.yellow, ColorCtrl.Get.red },
+            Assert.Equal(ids, rows.Select(r => r.thisGame.challengeId));
+            Assert.Contains(rows[0].timerTXT.text, new[] { "89m", "90m" });
+            Assert.Equal(new[] { "71h", "5h" }, rows.Skip(ids.Length - 4).Take(2).Select(r => r.timerTXT.text));
+            Assert.Contains(rows[ids.Length - 2].timerTXT.text, new[] { "34m", "35m" });
+            Assert.Equal(ids.Select(id => id == "done" ? ColorCtrl.Get.red : id.StartsWith("mine") ? ColorCtrl.Get.green : ColorCtrl.Get.yellow),
                 rows.Select(r => r.GetComponent<Image>().color));
-            Assert.True(rows[4].deleteBtn.activeSelf);
-            Assert.Equal(Text("looser"), rows[4].endStatusTxt.text);
+            Assert.True(rows[ids.Length - 1].deleteBtn.activeSelf);
+            Assert.Equal(Text("looser"), rows[ids.Length - 1].endStatusTxt.text);
             Assert.DoesNotContain(MenuScreenCtrl.Get.allGames, g => g.challengeId == "expired");
         }
-        AssertList();
+        string[] all = { "mine90m", "mineEarly", "mineLate", "theirs5h", "theirs35m", "done" };
+        AssertList(all);
+        Assert.Equal("62h", TestScene.GameRows()[1].timerTXT.text);
         string sent = string.Join("\n", Backend.Requests);
         Assert.Contains("\"eventKey\":\"closeExpiredGame\",\"challengeId\":\"expired\"", sent);
         Assert.Contains("{\"challengeId\":\"theirs5h\",\"warning\":1}", sent);
@@ -132,9 +136,15 @@ public class ListJobsTests
         TestScene.Run("call Engine Pause false");
         TestScene.Run("wait 2");
         Assert.Contains(TestScene.Sent(), r => r.Contains("ListChallengeRequest"));
-        AssertList();
+        AssertList(all);
         // The warnings were stored: no reminder goes out again.
         Assert.Equal(2, PushService.Sent.Count);
+
+        // A game in the middle of the list expires before a refresh: every other row keeps its game.
+        MenuScreenCtrl.Get.allGames.Single(g => g.challengeId == "mineEarly").nextTurn = System.DateTime.UtcNow.AddMinutes(-4500).ToString("yyyyMMddHHmm");
+        TestScene.Run("call MenuScreenCtrl PublishGames true");
+        TestScene.Run("wait 1");
+        AssertList(all.Where(id => id != "mineEarly").ToArray());
     }
 
     [Theory]

@@ -1,3 +1,4 @@
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -57,5 +58,16 @@ public class StartTests
         // DBData lives through scene loads, with the signed-in player.
         Assert.Same(data, DBData.Get);
         Assert.NotEqual(string.Empty, DBData.Get.player.userId);
+
+        // The copy made by the new scene is gone: each push is handled once.
+        TestScene.Sent();
+        JObject c = (JObject)JObject.Parse(TestScene.Sample)["challenges"][0];
+        c["challengeId"] = "c9";
+        c["scriptData"]["nextTurn"] = "209901011200";
+        TestScene.Run("push ChallengeStartedMessage " + new JObject { ["challenge"] = c }.ToString(Newtonsoft.Json.Formatting.None));
+        TestScene.Run("push ChallengeIssuedMessage {\"challenge\":{\"challengeId\":\"inv1\"}}");
+        TestScene.Run("wait 1");
+        Assert.Single(MenuScreenCtrl.Get.allGames, g => g.challengeId == "c9");
+        Assert.Single(TestScene.Sent(), r => r.Contains("\"getInvites\""));
     }
 }

@@ -146,6 +146,7 @@ public class TourAdsPopTests
 
         Assert.All(tour.slides, s => Assert.False(s.activeSelf));
         Assert.All(tour.buttons, b => Assert.True(b.GetComponent<Button>().enabled));
+        Assert.Equal(-125f, tour.buttonHolder.transform.localPosition.y);
     }
 
     [Fact]
