@@ -77,6 +77,5 @@ public class AiGameTests
         TestScene.Run("wait 5");
         Assert.NotSame(rematch, GameCtrl2.Get.thisGame);
         Assert.Equal(7, GameCtrl2.Get.thisGame.aiTiles.Count);
-
     }
 }

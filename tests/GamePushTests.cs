@@ -12,7 +12,7 @@ using Xunit;
 public class GamePushTests
 {
     // A push about one of the sample's challenges (0 = c1 against Bo, 1 = c2 against Cleo), edited.
-    static string Turn(int i, string next, Action<JObject> edit = null)
+    internal static string Turn(int i, string next, Action<JObject> edit = null)
     {
         JObject c = (JObject)JObject.Parse(TestScene.Sample)["challenges"][i];
         c["nextPlayer"] = next;

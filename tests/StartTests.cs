@@ -1,4 +1,3 @@
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -61,10 +60,7 @@ public class StartTests
 
         // The copy made by the new scene is gone: each push is handled once.
         TestScene.Sent();
-        JObject c = (JObject)JObject.Parse(TestScene.Sample)["challenges"][0];
-        c["challengeId"] = "c9";
-        c["scriptData"]["nextTurn"] = "209901011200";
-        TestScene.Run("push ChallengeStartedMessage " + new JObject { ["challenge"] = c }.ToString(Newtonsoft.Json.Formatting.None));
+        TestScene.Run("push ChallengeStartedMessage " + GamePushTests.Turn(0, "u1").Replace("\"c1\"", "\"c9\""));
         TestScene.Run("push ChallengeIssuedMessage {\"challenge\":{\"challengeId\":\"inv1\"}}");
         TestScene.Run("wait 1");
         Assert.Single(MenuScreenCtrl.Get.allGames, g => g.challengeId == "c9");
