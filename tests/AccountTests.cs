@@ -3,7 +3,7 @@ using GameSparks;
 using Xunit;
 
 /// <summary>
-/// J5: registering with e-mail and password, recovering and resetting a password, logging in with a
+/// Registering with e-mail and password, recovering and resetting a password, logging in with a
 /// wrong and a right one, completing a device registration, through the scene the host builds,
 /// starting signed out.
 /// </summary>
@@ -12,7 +12,7 @@ public class AccountTests
     static bool Error(UnityEngine.GameObject pop) => pop.GetComponent<UsernamePopCtrl>().errorObject.activeSelf;
 
     [Fact]
-    public void J5_RegisteringSignsInWithTheProfile()
+    public void RegisteringSignsInWithTheProfile()
     {
         TestScene.StartSignedOut();
         TestScene.Run("tap btnBText1");
@@ -52,7 +52,7 @@ public class AccountTests
     }
 
     [Fact]
-    public void J5_RecoveryShowsTheErrorForAnUnknownAddressAndMovesToTheNextSlideForAKnownOne()
+    public void RecoveryShowsTheErrorForAnUnknownAddressAndMovesToTheNextSlideForAKnownOne()
     {
         TestScene.StartSignedOut();
         RequestRecovery("nobody@example.com");
@@ -68,7 +68,7 @@ public class AccountTests
     }
 
     [Fact]
-    public void J5_AResetWithTheMailedTokenReturnsToTheLoginSlideWhereTheNewPasswordSignsIn()
+    public void AResetWithTheMailedTokenReturnsToTheLoginSlideWhereTheNewPasswordSignsIn()
     {
         TestScene.StartSignedOut();
         RequestRecovery("anna@example.com");
@@ -100,7 +100,7 @@ public class AccountTests
     }
 
     [Fact]
-    public void J5_CompletingADeviceRegistrationMarksThePlayerFullyRegisteredAndClosesThePop()
+    public void CompletingADeviceRegistrationMarksThePlayerFullyRegisteredAndClosesThePop()
     {
         TestScene.StartSignedOut(d => d["deviceId"] = "device-2");
         TestScene.Run("call DBData DataRequest registerDevice {\"username\":\"Dora\"}");

@@ -4,13 +4,13 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J16 through the scene the host builds: a game against the computer, a move each, saved and
+/// Through the scene the host builds: a game against the computer, a move each, saved and
 /// continued.
 /// </summary>
 public class AiGameTests
 {
     [Fact]
-    public void J16_TheComputerAnswersWithALegalMove_AndTheGameIsSavedAndContinued()
+    public void TheComputerAnswersWithALegalMove_AndTheGameIsSavedAndContinued()
     {
         TestScene.Start();
         TestScene.Run("call AI OpenAIGame");

@@ -2,13 +2,13 @@ using System.Linq;
 using Xunit;
 
 /// <summary>
-/// The jobs that rest on the backend and analytics (J4, J13, J19, J24),
+/// The jobs that rest on the backend and analytics,
 /// through the scene the host builds with the sample backend.
 /// </summary>
 public class BackendJobsTests
 {
     [Fact]
-    public void J4_RegisterDeviceWithATakenNameOffersTheSuggestionAndAFreeNameSignsIn()
+    public void RegisterDeviceWithATakenNameOffersTheSuggestionAndAFreeNameSignsIn()
     {
         TestScene.StartSignedOut();
 
@@ -28,7 +28,7 @@ public class BackendJobsTests
     }
 
     [Fact]
-    public void J13_SearchSendsTheQueryAndAnEmptyQuerySendsNothing()
+    public void SearchSendsTheQueryAndAnEmptyQuerySendsNothing()
     {
         TestScene.Start();
         TestScene.Run("call MenuCtrl OpenMenu searchMenu");
@@ -47,7 +47,7 @@ public class BackendJobsTests
     }
 
     [Fact]
-    public void J19_AMonthBoardShowsItsHeadlineAndOneRowPerEntry()
+    public void AMonthBoardShowsItsHeadlineAndOneRowPerEntry()
     {
         TestScene.Start();
 
@@ -61,7 +61,7 @@ public class BackendJobsTests
     }
 
     [Fact]
-    public void J24_AButtonEventReachesAnalytics()
+    public void AButtonEventReachesAnalytics()
     {
         TestScene.Start();
 

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 using Xunit;
 
 /// <summary>
-/// Placing a tile (J14) and the in-game actions around a turn (J15), through the scene the host
+/// Placing a tile and the in-game actions around a turn, through the scene the host
 /// builds; and the rules of a legal drop.
 /// </summary>
 public class BoardTests
@@ -31,7 +31,7 @@ public class BoardTests
     }
 
     [Fact]
-    public void J14_ALegalDropCountsDownThenSendsTheTurn_AndTheReplysTileFillsTheHand()
+    public void ALegalDropCountsDownThenSendsTheTurn_AndTheReplysTileFillsTheHand()
     {
         OpenGame();
         int field = FreeFieldFor(0);
@@ -54,7 +54,7 @@ public class BoardTests
     }
 
     [Fact]
-    public void J14_AnErrorReplyReturnsTheTileWithTheTurnErrorPop()
+    public void AnErrorReplyReturnsTheTileWithTheTurnErrorPop()
     {
         OpenGame((doc, game) => doc["events"]["takeTurn"] = JObject.Parse("{\"error\":{\"turn\":\"invalid\"}}"));
         int field = FreeFieldFor(0);
@@ -117,7 +117,7 @@ public class BoardTests
     }
 
     [Fact]
-    public void J15_AShakenBoardIsSentWithTheTurn_AndRefreshReplaysTheLastMove()
+    public void AShakenBoardIsSentWithTheTurn_AndRefreshReplaysTheLastMove()
     {
         OpenGame();
         Assert.Contains("sound move", TestScene.Run("call GameCtrl2 RefreshBoard") + TestScene.Run("wait 3"));
@@ -135,7 +135,7 @@ public class BoardTests
     }
 
     [Fact]
-    public void J15_RefreshBeforeTheOpponentHasMovedReplaysNothing()
+    public void RefreshBeforeTheOpponentHasMovedReplaysNothing()
     {
         OpenGame((doc, game) => game["newTilePlacement"] = 999);
         string log = TestScene.Run("call GameCtrl2 RefreshBoard") + TestScene.Run("wait 3");
@@ -144,7 +144,7 @@ public class BoardTests
     }
 
     [Fact]
-    public void J15_AnUnplayableTileIsSwappedForANewOne()
+    public void AnUnplayableTileIsSwappedForANewOne()
     {
         // No free field is a red 14.
         OpenGame((doc, game) => game["playerTiles"]["u1"][3] = JObject.Parse("{\"id\":99,\"color\":\"r\",\"number\":\"14\"}"));

@@ -4,14 +4,14 @@ using Xunit;
 
 /// <summary>
 /// Rules of the scripts that rest on the engine's timing and lifetime: the pop queue, the spinner's
-/// minimum time, the tripple ad's panels, delayed sounds and the sound toggle (J25, J26).
+/// minimum time, the tripple ad's panels, delayed sounds and the sound toggle.
 /// </summary>
 public class EngineRulesTests
 {
     static PopUp Pop(string id) => new PopUp { id = id, type = "action", buttons = new[] { "OK" } };
 
     [Fact]
-    public void J26_PopsShowOneAtATimeInQueueOrderAndARepeatedIdIsDropped()
+    public void PopsShowOneAtATimeInQueueOrderAndARepeatedIdIsDropped()
     {
         TestScene.Start();
         PopupCtrl popups = PopupCtrl.Get;
@@ -41,7 +41,7 @@ public class EngineRulesTests
     }
 
     [Fact]
-    public void J26_ADelayedPopIsQueuedOnlyAfterItsDelay()
+    public void ADelayedPopIsQueuedOnlyAfterItsDelay()
     {
         TestScene.Start();
         PopupCtrl popups = PopupCtrl.Get;
@@ -98,7 +98,7 @@ public class EngineRulesTests
     }
 
     [Fact]
-    public void J25_ADelayedMoveSoundIsDroppedWhenItsObjectIsDeactivatedFirst()
+    public void ADelayedMoveSoundIsDroppedWhenItsObjectIsDeactivatedFirst()
     {
         TestScene.Start();
         AudioCtrl audio = AudioCtrl.Get;
@@ -114,7 +114,7 @@ public class EngineRulesTests
     }
 
     [Fact]
-    public void J25_TheAudioToggleStoresSfxAndSwitchesTheFxSource()
+    public void TheAudioToggleStoresSfxAndSwitchesTheFxSource()
     {
         TestScene.Start();
         TestScene.Run("call MenuCtrl OpenMenu profileMenu");

@@ -6,8 +6,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The backend's pushes on games (J9), a turn's combi, won and lost, auto delete (J15) and the
-/// achievements and scores (J20), through the scene the host builds with the sample backend.
+/// The backend's pushes on games, a turn's combi, won and lost, auto delete and the
+/// achievements and scores, through the scene the host builds with the sample backend.
 /// </summary>
 public class GamePushTests
 {
@@ -41,7 +41,7 @@ public class GamePushTests
     static GameObject Row(string id) => MenuScreenCtrl.Get.allGameObjects.FirstOrDefault(o => o && o.activeSelf && o.GetComponent<GameItemCtrl>().thisGame.challengeId == id);
 
     [Fact]
-    public void J9_AStartedGameIsAddedToTheList()
+    public void AStartedGameIsAddedToTheList()
     {
         TestScene.Start();
         Backend.TakeSent();
@@ -53,7 +53,7 @@ public class GamePushTests
     }
 
     [Fact]
-    public void J9_ATurnOnTheMenuRepublishesTheList()
+    public void ATurnOnTheMenuRepublishesTheList()
     {
         TestScene.Start();
         Assert.Equal(ColorCtrl.Get.yellow, Row("c2").GetComponent<UnityEngine.UI.Image>().color);
@@ -65,7 +65,7 @@ public class GamePushTests
     }
 
     [Fact]
-    public void J9_InsideAGameOnlyThatGamesTurnGetsThePopAndTexts()
+    public void InsideAGameOnlyThatGamesTurnGetsThePopAndTexts()
     {
         TestScene.OpenGame();
         Push("ChallengeTurnTakenMessage", Turn(1, "u1"));
@@ -85,7 +85,7 @@ public class GamePushTests
     }
 
     [Fact]
-    public void J9_AnInvitePushReloadsTheInvites()
+    public void AnInvitePushReloadsTheInvites()
     {
         TestScene.Start();
         MenuScreenCtrl.Get.invitesList.Clear();
@@ -112,7 +112,7 @@ public class GamePushTests
     }
 
     [Fact]
-    public void J15_MyFirstCombiLocksItsFieldsAndOpensTheCombiPop()
+    public void MyFirstCombiLocksItsFieldsAndOpensTheCombiPop()
     {
         TestScene.OpenGame();
         Push("ChallengeTurnTakenMessage", Turn(0, "u2", Combi("u1", 1, 0, true)), 3);
@@ -124,7 +124,7 @@ public class GamePushTests
     }
 
     [Fact]
-    public void J15_AWonTurnCountsTheStatsAndTheSecondCombiOpensTheWonPopWithTheLockedPoints()
+    public void AWonTurnCountsTheStatsAndTheSecondCombiOpensTheWonPopWithTheLockedPoints()
     {
         TestScene.OpenGame(doc =>
         {
@@ -176,7 +176,7 @@ public class GamePushTests
     }
 
     [Fact]
-    public void J20_AnAchievementOpensTheBadgePop_AndNewHighScoresShowOnTheMenu()
+    public void AnAchievementOpensTheBadgePop_AndNewHighScoresShowOnTheMenu()
     {
         TestScene.Start();
         Push("AchievementEarnedMessage", "{\"achievementShortCode\":\"STREAK_3\",\"achievementName\":\"Three in a row\"}", 0);
@@ -193,7 +193,7 @@ public class GamePushTests
     }
 
     [Fact]
-    public void J20_LetsBadgeOpensOneBadgePop_AndABadgeInfoShowsItsTiers()
+    public void LetsBadgeOpensOneBadgePop_AndABadgeInfoShowsItsTiers()
     {
         TestScene.Start();
         Init.Get.whatBadge = "COMEBACK_1";
@@ -214,7 +214,7 @@ public class GamePushTests
     [InlineData(2, 0, "HARD_3")]
     [InlineData(5, 1, "HARD_5")]
     [InlineData(3, 1, null)]
-    public void J20_AWinAgainstTheComputerSendsTheStreaksBadge(int before, int held, string badge)
+    public void AWinAgainstTheComputerSendsTheStreaksBadge(int before, int held, string badge)
     {
         TestScene.Start();
         PlayerPrefs.SetInt("hardConsecutiveCount", before);

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Profile and settings (J7), the game list (J8), invites (J10) and new games (J11), through the
+/// Profile and settings, the game list, invites and new games, through the
 /// scene the host builds; then the rules they rest on: the list's order, timers, expiry and
 /// reminders, the bonus tiers and their pops, VIP and daily-bonus expiry, the profile replies.
 /// </summary>
@@ -34,7 +34,7 @@ public class ListJobsTests
     static JObject MyGames(int count) => WithGames(Enumerable.Range(0, count).Select(i => ("g" + i, "$now-90m", "u1", "open")).ToArray());
 
     [Fact]
-    public void J7_TogglesSendTheirFlags_AndAChangedUsernameIsShownOrTakenIsSaid()
+    public void TogglesSendTheirFlags_AndAChangedUsernameIsShownOrTakenIsSaid()
     {
         TestScene.Start();
         TestScene.Run("call MenuCtrl OpenMenu profileMenu");
@@ -72,7 +72,7 @@ public class ListJobsTests
     [InlineData(false, "notValidEmail", "emailPass", "profileUpdatedError1", "profile_updated_error_email")]
     [InlineData(false, "Anna7", "newDisplayName", "usernameTakenPop", null)]
     [InlineData(true, "Dora", "newDisplayName", null, null)]
-    public void J7_UpdateProfileRepliesOpenTheirPops(bool updated, string error, string action, string popId, string textKey)
+    public void UpdateProfileRepliesOpenTheirPops(bool updated, string error, string action, string popId, string textKey)
     {
         TestScene.Start(TestScene.Doc(d => d["events"]["updateProfile"]["scriptData"]["Return"] = new JObject { ["updated"] = updated, ["error"] = error }));
 
@@ -98,7 +98,7 @@ public class ListJobsTests
     }
 
     [Fact]
-    public void J8_TheListIsOrderedWithTimers_ExpiredGamesClose_RemindersGoOut_AndResumeRefetches()
+    public void TheListIsOrderedWithTimers_ExpiredGamesClose_RemindersGoOut_AndResumeRefetches()
     {
         PushService.Sent.Clear();
         // The finished game is in the reminder window on Bo's turn: no reminder goes for it.
@@ -152,7 +152,7 @@ public class ListJobsTests
     [InlineData(5, 1, 1, "doublepop")]
     [InlineData(15, 3, 2, "tripplepop")]
     [InlineData(20, 1, 3, null)]
-    public void J8_ActiveGamesSetTheBonusTierAndOfferTheNextOnceADay(int games, int bonus, int tier, string popKey)
+    public void ActiveGamesSetTheBonusTierAndOfferTheNextOnceADay(int games, int bonus, int tier, string popKey)
     {
         JObject doc = MyGames(games);
         doc["accounts"][0]["scriptData"]["bonus"] = bonus;
@@ -174,7 +174,7 @@ public class ListJobsTests
     }
 
     [Fact]
-    public void J8_ALapsedVipAndALapsedDailyBonusDropToBonusOne_AndAVipWithNoEndStays()
+    public void ALapsedVipAndALapsedDailyBonusDropToBonusOne_AndAVipWithNoEndStays()
     {
         JObject doc = JObject.Parse(TestScene.Sample);
         JToken me = doc["accounts"][0]["scriptData"];
@@ -208,7 +208,7 @@ public class ListJobsTests
     }
 
     [Fact]
-    public void J10_InvitesAreCountedWithSoundAndPulse_AndAreAcceptedOrDeclined()
+    public void InvitesAreCountedWithSoundAndPulse_AndAreAcceptedOrDeclined()
     {
         TestScene.Start();
         Assert.Equal("1", MenuScreenCtrl.Get.invitesTxt.text);
@@ -227,7 +227,7 @@ public class ListJobsTests
     [Theory]
     [InlineData(true, "randomjoined")]
     [InlineData(false, "randomcreated")] // a reply with no scriptData
-    public void J11_ARandomGameIsJoinedOrCreated(bool joined, string popId)
+    public void ARandomGameIsJoinedOrCreated(bool joined, string popId)
     {
         JObject doc = JObject.Parse(TestScene.Sample);
         if (!joined) ((JObject)doc["events"]).Remove("findRandomGames");
@@ -246,7 +246,7 @@ public class ListJobsTests
     }
 
     [Fact]
-    public void J11_RematchChallengesTheOpponentAgain()
+    public void RematchChallengesTheOpponentAgain()
     {
         TestScene.Start();
         TestScene.Run("tap game");

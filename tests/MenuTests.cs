@@ -3,9 +3,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Menus, list rows and the list tour, through the scene the host builds: log out (J6), the friend
-/// list and a friend row's options (J12), deleting finished games (J15), the list tour (J17), menus
-/// and Escape (J26).
+/// Menus, list rows and the list tour, through the scene the host builds: log out, the friend
+/// list and a friend row's options, deleting finished games, the list tour, menus
+/// and Escape.
 /// </summary>
 public class MenuTests
 {
@@ -14,7 +14,7 @@ public class MenuTests
     [Theory]
     [InlineData(true)]
     [InlineData(false)] // the admin logout, with no menu open
-    public void J6_LogOutClearsThePlayerAndShowsTheIntroPopAgain(bool fromProfile)
+    public void LogOutClearsThePlayerAndShowsTheIntroPopAgain(bool fromProfile)
     {
         TestScene.Start();
         if (fromProfile)
@@ -42,7 +42,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J12_FriendsAreSortedByNameWithWinPercentAndRedNegativePoints()
+    public void FriendsAreSortedByNameWithWinPercentAndRedNegativePoints()
     {
         TestScene.Start();
 
@@ -58,7 +58,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J12_AFriendRowChallengesThatFriendAndRemovesIt()
+    public void AFriendRowChallengesThatFriendAndRemovesIt()
     {
         TestScene.Start();
         TestScene.Run("call FriendsCtrl GetFriends");
@@ -87,7 +87,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J12_AFriendIsAddedFromTheGame()
+    public void AFriendIsAddedFromTheGame()
     {
         TestScene.OpenGame(d => d["challenges"][0]["scriptData"]["friendsId"] = "f9");
         Sent();
@@ -103,7 +103,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J15_TheDeleteChoiceRemovesAFinishedGame()
+    public void TheDeleteChoiceRemovesAFinishedGame()
     {
         TestScene.Start(TestScene.Doc(TestScene.AddFinishedGame));
         Assert.Equal(3, MenuScreenCtrl.Get.allGameObjects.Count);
@@ -121,7 +121,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J17_TheListTourStepsAndThenShowsTheGames()
+    public void TheListTourStepsAndThenShowsTheGames()
     {
         TestScene.Start(TestScene.Doc(d => d["accounts"][0]["scriptData"]["listMenuIntro"] = false));
 
@@ -142,7 +142,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J26_EscapeClosesTheGameThenTheOpenMenu()
+    public void EscapeClosesTheGameThenTheOpenMenu()
     {
         TestScene.Start();
         TestScene.Run("tap game 2");

@@ -5,14 +5,14 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Chat (J18), pictures (J21) and push notifications (J22), through the scene the host builds.
+/// Chat, pictures and push notifications, through the scene the host builds.
 /// </summary>
 public class PictureChatPushTests
 {
     static int Rows(string name) => ChatCtrl.Get.chatGrid.transform.Cast<Transform>().Count(t => t.gameObject.name == name);
 
     [Fact]
-    public void J18_TheChatOpensWithItsMessagesTakesNewOnesAndPushesASentOne()
+    public void TheChatOpensWithItsMessagesTakesNewOnesAndPushesASentOne()
     {
         TestScene.Start();
         TestScene.Run("tap game 2");
@@ -37,7 +37,7 @@ public class PictureChatPushTests
     }
 
     [Fact]
-    public void J18_AMessageForAClosedChatMarksItsGameRow()
+    public void AMessageForAClosedChatMarksItsGameRow()
     {
         TestScene.Start();
         TestScene.Run("push ScriptMessage {\"extCode\":\"chatSent\",\"data\":{\"challengeId\":\"c1\",\"message\":\"Hey\"}}");
@@ -49,7 +49,7 @@ public class PictureChatPushTests
     }
 
     [Fact]
-    public void J21_PicturesShowOnTheProfileRowsAndFriendsAndAnUploadBecomesTheProfilePicture()
+    public void PicturesShowOnTheProfileRowsAndFriendsAndAnUploadBecomesTheProfilePicture()
     {
         TestScene.Start();
         Assert.True(PictureCtrl.Get.profileImageObj.activeSelf);
@@ -79,7 +79,7 @@ public class PictureChatPushTests
     }
 
     [Fact]
-    public void J22_TheDeviceTokenIsSentWhenNewAndAChallengePushesInTheOpponentsLanguage()
+    public void TheDeviceTokenIsSentWhenNewAndAChallengePushesInTheOpponentsLanguage()
     {
         TestScene.Start();
         string token = PushService.Register();

@@ -7,7 +7,7 @@ using Xunit;
 
 /// <summary>
 /// The five-in-a-row check (GameValidation.CheckForCombi, reported through OnCheckCombi) and
-/// DBData.TimeStamp's keys (J27).
+/// DBData.TimeStamp's keys.
 /// </summary>
 public class RulesTests
 {
@@ -95,7 +95,7 @@ public class RulesTests
     static string Ms(DateTime d) => ((long)(d - new DateTime(1970, 1, 1)).TotalSeconds) + "000";
 
     [Fact]
-    public void J27_TimeStamp_gives_each_key_its_format()
+    public void TimeStamp_gives_each_key_its_format()
     {
         TestScene.Start();
         var db = DBData.Get;

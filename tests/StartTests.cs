@@ -1,11 +1,11 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Start-up (J1, J2) and restart (J28), through the scene the host builds.</summary>
+/// <summary>Start-up and restart, through the scene the host builds.</summary>
 public class StartTests
 {
     [Fact]
-    public void J1_SignedInStartUpShowsTheMainScreenWithTheGames()
+    public void SignedInStartUpShowsTheMainScreenWithTheGames()
     {
         TestScene.Start();
 
@@ -21,7 +21,7 @@ public class StartTests
     }
 
     [Fact]
-    public void J2_NotSignedInShowsTheIntroPop()
+    public void NotSignedInShowsTheIntroPop()
     {
         TestScene.StartSignedOut();
 
@@ -32,7 +32,7 @@ public class StartTests
     }
 
     [Fact]
-    public void J2_OfflineShowsTheNoConnectionPop()
+    public void OfflineShowsTheNoConnectionPop()
     {
         TestScene.Start(offline: true);
 
@@ -43,7 +43,7 @@ public class StartTests
     }
 
     [Fact]
-    public void J28_RestartLoadsTheSceneAgain()
+    public void RestartLoadsTheSceneAgain()
     {
         TestScene.Start();
         Init before = Init.Get;

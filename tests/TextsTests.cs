@@ -44,7 +44,7 @@ public class TextsTests
     }
 
     [Fact]
-    public void J3_ALanguageSwitchChangesTheLabelsAndAnUnknownCodeShowsEnglish()
+    public void ALanguageSwitchChangesTheLabelsAndAnUnknownCodeShowsEnglish()
     {
         var da = Texts("da");
         var en = Texts("en");
@@ -75,7 +75,7 @@ public class TextsTests
     }
 
     [Fact]
-    public void J3_BeforeSignInTheTextsFollowTheDeviceLanguage()
+    public void BeforeSignInTheTextsFollowTheDeviceLanguage()
     {
         var culture = CultureInfo.CurrentCulture;
         try

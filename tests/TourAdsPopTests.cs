@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The tutorial and the menu tour (J17), ads (J23) and pops (J26), through the scene the host builds.
+/// The tutorial and the menu tour, ads and pops, through the scene the host builds.
 /// </summary>
 public class TourAdsPopTests
 {
@@ -48,7 +48,7 @@ public class TourAdsPopTests
     }
 
     [Fact]
-    public void J17_TheTutorialsDemoHandsOutJokerAndThiefWithArrows_AndAComboEndsItWithTheEndPop()
+    public void TheTutorialsDemoHandsOutJokerAndThiefWithArrows_AndAComboEndsItWithTheEndPop()
     {
         TestScene.Start();
         TestScene.Run("call APICtrl HowToPlay");
@@ -94,7 +94,7 @@ public class TourAdsPopTests
     [Theory]
     [InlineData(0)] // before the demo game: back to the main screen
     [InlineData(4)] // in the demo game: the game closes
-    public void J17_SkippingTheTutorialReturnsToTheMainScreenWithAds(int nexts)
+    public void SkippingTheTutorialReturnsToTheMainScreenWithAds(int nexts)
     {
         TestScene.Start();
         TestScene.Run("call APICtrl HowToPlay");
@@ -116,7 +116,7 @@ public class TourAdsPopTests
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void J17_TheGameMenuTourStepsToDoneOrSkips(bool skip)
+    public void TheGameMenuTourStepsToDoneOrSkips(bool skip)
     {
         TestScene.Start(TestScene.Doc(d => Anna(d)["gameMenuIntro"] = false));
         TestScene.Run("tap game 1");
@@ -150,7 +150,7 @@ public class TourAdsPopTests
     }
 
     [Fact]
-    public void J23_ASignedInPlayerGetsTheBannerAndItsOffset_HideBannerAndTheStoreLink()
+    public void ASignedInPlayerGetsTheBannerAndItsOffset_HideBannerAndTheStoreLink()
     {
         TestScene.Start();
 
@@ -166,7 +166,7 @@ public class TourAdsPopTests
     }
 
     [Fact]
-    public void J23_TheRewardedVideoGivesBonusTwoAndTheDailyFlag()
+    public void TheRewardedVideoGivesBonusTwoAndTheDailyFlag()
     {
         TestScene.Start();
         TestScene.Sent();
@@ -181,7 +181,7 @@ public class TourAdsPopTests
     }
 
     [Fact]
-    public void J23_InterstitialsShowAfterTheFrequencyDoubledWithTheDailyBonus()
+    public void InterstitialsShowAfterTheFrequencyDoubledWithTheDailyBonus()
     {
         TestScene.Start();
         int Shown() => TestScene.Log.Count(l => l == "ads: interstitial shown");
@@ -207,7 +207,7 @@ public class TourAdsPopTests
     [InlineData("player", 1)]
     [InlineData("vip", 0)]
     [InlineData("guest", 0)]
-    public void J23_TheFourthClosedGameShowsAnInterstitial_ButVipsAndGuestsGetNoAds(string who, int shown)
+    public void TheFourthClosedGameShowsAnInterstitial_ButVipsAndGuestsGetNoAds(string who, int shown)
     {
         TestScene.Start(TestScene.Doc(d =>
         {
@@ -228,7 +228,7 @@ public class TourAdsPopTests
     }
 
     [Fact]
-    public void J26_TheSignInPopsSlideForwardAndBack()
+    public void TheSignInPopsSlideForwardAndBack()
     {
         TestScene.StartSignedOut();
         TestScene.Run("tap btnBText1");
@@ -254,7 +254,7 @@ public class TourAdsPopTests
     }
 
     [Fact]
-    public void J26_EachPopActionDoesItsOwnBranch()
+    public void EachPopActionDoesItsOwnBranch()
     {
         TestScene.Start(TestScene.Doc(TestScene.AddFinishedGame));
         var pops = PopupCtrl.Get;
@@ -283,7 +283,7 @@ public class TourAdsPopTests
     }
 
     [Fact]
-    public void J26_AfterTheFirstCombiTheComputerWaitsForTheInGamePop_AndClosingItLeavesNoPopBehind()
+    public void AfterTheFirstCombiTheComputerWaitsForTheInGamePop_AndClosingItLeavesNoPopBehind()
     {
         TestScene.Start();
         TestScene.Run("call AI CreateAIGame 5");
