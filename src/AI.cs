@@ -159,8 +159,7 @@ public class AI : MonoBehaviour
             {
                 BinaryFormatter bf = new BinaryFormatter();
                 FileStream file = File.Create(Application.persistentDataPath + "/aiGame.dat");
-                Game savedGame = GameCtrl2.Get.thisGame;
-                bf.Serialize(file, savedGame);
+                bf.Serialize(file, GameCtrl2.Get.thisGame);
                 file.Close();
             }
         }
@@ -387,7 +386,7 @@ public class AI : MonoBehaviour
 
     /// <summary>
     /// The engine may raise this event off Unity's main thread. Only plain game data is changed
-    /// here, and the Unity work in gm() goes through the main-thread queue.
+    /// here, and the Unity work in ApplyEngineMove() goes through the main-thread queue.
     /// </summary>
     private void facadeAi_AiCalcDoneEvent(AiResult result)
     {
@@ -428,7 +427,7 @@ public class AI : MonoBehaviour
 
         DoOnMainThread.ExecuteOnMainThread.Enqueue(() =>
         {
-            gm();
+            ApplyEngineMove();
         });
 
     }
@@ -438,7 +437,7 @@ public class AI : MonoBehaviour
     /// </summary>
     public void AITakeTurn(Game chal, string playerID)
     {
-        float timeForFirstCombi = 0f;
+        float aiTurnDelay = 0f;
         // The field is claimed before CheckForCombi runs, so the line search counts the new field
         // as the mover's.
         chal.boardFields[chal.newTilePlacement].owner = playerID;
@@ -549,19 +548,19 @@ public class AI : MonoBehaviour
                         }
                     }
                 }
-                float scoreSize = 0f;
+                float combiDelay = 0f;
                 if (playerID == "ai")
                 {
-                    scoreSize = 2f;
+                    combiDelay = 2f;
                     chal.oppCombi++;
                 }
                 else
                 {
                     chal.playerCombi++;
                 }
-                GameCtrl2.Get.AnimateCombi(playerID, lockedFieldIDs, scoreSize);
+                GameCtrl2.Get.AnimateCombi(playerID, lockedFieldIDs, combiDelay);
                 // The AI turn waits this long so the combi animation can finish.
-                timeForFirstCombi = 3f;
+                aiTurnDelay = 3f;
                 // The first combi of the game moves 25 points and later ones move 10, e.g. 100
                 // running becomes 75 running and 25 locked.
                 if (chal.firstCombiOwner == string.Empty)
@@ -625,7 +624,7 @@ public class AI : MonoBehaviour
                 // After the player closes a combi, the AI turn is not started here.
                 if (!combiCloseOnly)
                 {
-                    StartCoroutine(MakeAITurn(chal, timeForFirstCombi));
+                    StartCoroutine(MakeAITurn(chal, aiTurnDelay));
                 }
 
             }
@@ -698,7 +697,7 @@ public class AI : MonoBehaviour
             int findCounter = field;
             List<int> line = new List<int>();
             line.Add(findCounter);
-            int direction = 0, addon = 0;
+            int direction = 0, lockedCount = 0;
             switch (t)
             {
                 case 0: //waagerecht
@@ -712,7 +711,7 @@ public class AI : MonoBehaviour
                             line.Add(findCounter);
                             if (boardFields[findCounter].locked)
                             {
-                                addon++;
+                                lockedCount++;
                             }
                             if (boardFields[findCounter].combi)
                             {
@@ -733,7 +732,7 @@ public class AI : MonoBehaviour
                             line.Add(findCounter);
                             if (boardFields[findCounter].locked)
                             {
-                                addon++;
+                                lockedCount++;
                             }
                             if (boardFields[findCounter].combi)
                             {
@@ -745,7 +744,7 @@ public class AI : MonoBehaviour
                             break;
                         }
                     }
-                    if (line.Count > 4 && addon < 2)
+                    if (line.Count > 4 && lockedCount < 2)
                     {
                         gotCombi = true;
                         combiCount++;
@@ -757,7 +756,7 @@ public class AI : MonoBehaviour
                     break;
                 case 1: //senkrecht
                     direction = 10;
-                    addon = 0;
+                    lockedCount = 0;
                     // Floor of the integer division is the row, so row 0 is the top edge; e.g.
                     // from 34 this visits 24, 14 and 4.
                     while (Mathf.Floor(findCounter / 10) != 0)
@@ -768,7 +767,7 @@ public class AI : MonoBehaviour
                             line.Add(findCounter);
                             if (boardFields[findCounter].locked)
                             {
-                                addon++;
+                                lockedCount++;
                             }
                             if (boardFields[findCounter].combi)
                             {
@@ -789,7 +788,7 @@ public class AI : MonoBehaviour
                             line.Add(findCounter);
                             if (boardFields[findCounter].locked)
                             {
-                                addon++;
+                                lockedCount++;
                             }
                             if (boardFields[findCounter].combi)
                             {
@@ -801,7 +800,7 @@ public class AI : MonoBehaviour
                             break;
                         }
                     }
-                    if (line.Count > 4 && addon < 2)
+                    if (line.Count > 4 && lockedCount < 2)
                     {
                         gotCombi = true;
                         combiCount++;
@@ -813,7 +812,7 @@ public class AI : MonoBehaviour
                     break;
                 case 2: //diagonal rechts
                     direction = 11;
-                    addon = 0;
+                    lockedCount = 0;
                     // The up-left step stops at column 0 or row 0; e.g. from 34 it visits 23, 12
                     // and 1.
                     while (findCounter % 10 != 0 && Mathf.Floor(findCounter / 10) != 0)
@@ -824,7 +823,7 @@ public class AI : MonoBehaviour
                             line.Add(findCounter);
                             if (boardFields[findCounter].locked)
                             {
-                                addon++;
+                                lockedCount++;
                             }
                             if (boardFields[findCounter].combi)
                             {
@@ -845,7 +844,7 @@ public class AI : MonoBehaviour
                             line.Add(findCounter);
                             if (boardFields[findCounter].locked)
                             {
-                                addon++;
+                                lockedCount++;
                             }
                             if (boardFields[findCounter].combi)
                             {
@@ -857,7 +856,7 @@ public class AI : MonoBehaviour
                             break;
                         }
                     }
-                    if (line.Count > 4 && addon < 2)
+                    if (line.Count > 4 && lockedCount < 2)
                     {
                         gotCombi = true;
                         combiCount++;
@@ -869,7 +868,7 @@ public class AI : MonoBehaviour
                     break;
                 case 3: //diagonal links
                     direction = 9;
-                    addon = 0;
+                    lockedCount = 0;
                     // The up-right step stops at column 9 or row 0; e.g. from 34 it visits 25 and
                     // 16.
                     while (findCounter % 10 != 9 && Mathf.Floor(findCounter / 10) != 0)
@@ -880,7 +879,7 @@ public class AI : MonoBehaviour
                             line.Add(findCounter);
                             if (boardFields[findCounter].locked)
                             {
-                                addon++;
+                                lockedCount++;
                             }
                             if (boardFields[findCounter].combi)
                             {
@@ -901,7 +900,7 @@ public class AI : MonoBehaviour
                             line.Add(findCounter);
                             if (boardFields[findCounter].locked)
                             {
-                                addon++;
+                                lockedCount++;
                             }
                             if (boardFields[findCounter].combi)
                             {
@@ -913,7 +912,7 @@ public class AI : MonoBehaviour
                             break;
                         }
                     }
-                    if (line.Count > 4 && addon < 2)
+                    if (line.Count > 4 && lockedCount < 2)
                     {
                         gotCombi = true;
                         combiCount++;
@@ -931,7 +930,7 @@ public class AI : MonoBehaviour
     /// <summary>
     /// Runs on the main thread from the queue, then applies the engine's move as the opponent.
     /// </summary>
-    void gm()
+    void ApplyEngineMove()
     {
         SpinnerCtrl.Get.HideSpinner();
         AITakeTurn(storage, storage.oppId);

@@ -170,7 +170,7 @@ namespace Numfeud.Ai
             int[] colStep = { 1, 0, 1, -1 };
             for (int d = 0; d < 4; d++)
             {
-                int count = 1, addon = 0;
+                int count = 1, lockedCount = 0;
                 for (int sign = -1; sign <= 1; sign += 2)
                 {
                     int r = field / 10, c = field % 10;
@@ -186,11 +186,11 @@ namespace Numfeud.Ai
                         count++;
                         if (b.locked[i])
                         {
-                            addon++;
+                            lockedCount++;
                         }
                     }
                 }
-                if (addon < 2)
+                if (lockedCount < 2)
                 {
                     longest = Math.Max(longest, count);
                     if (count > 4)

@@ -537,8 +537,7 @@ public class GameCtrl2 : MonoBehaviour
 
         yield return new WaitForSeconds(delay);
         //INFOBAR
-        float difference = APICtrl.Get.adsController.GetComponent<RectTransform>().rect.height - (BoardCtrl.Get.boardContainer.GetComponent<RectTransform>().rect.height + BoardCtrl.Get.inventoryContainer.GetComponent<RectTransform>().rect.height + 145f);
-        float infoBarheight = difference;
+        float infoBarheight = APICtrl.Get.adsController.GetComponent<RectTransform>().rect.height - (BoardCtrl.Get.boardContainer.GetComponent<RectTransform>().rect.height + BoardCtrl.Get.inventoryContainer.GetComponent<RectTransform>().rect.height + 145f);
 
         this.infoBarHolder.GetComponent<RectTransform>().sizeDelta = new Vector2(APICtrl.Get.mainCanvas.GetComponent<RectTransform>().rect.width, infoBarheight);
         this.infoBar.GetComponent<RectTransform>().sizeDelta = new Vector2(BoardCtrl.Get.boardGridHolder.GetComponent<RectTransform>().rect.width, 0);
@@ -688,7 +687,7 @@ public class GameCtrl2 : MonoBehaviour
             // Tiles coloured t or j are never reported as unplayable.
             if (this.thisGame.playerTiles[i].color != "t" && this.thisGame.playerTiles[i].color != "j")
             {
-                Tile tempTile = new Tile { color = this.thisGame.playerTiles[i].color, number = this.thisGame.playerTiles[i].number.ToString() };
+                Tile tempTile = new Tile { color = this.thisGame.playerTiles[i].color, number = this.thisGame.playerTiles[i].number };
                 // A tile counts as playable only if a free field has the same number and colour.
                 // Each unplayable tile opens its own popup, with aType carrying its slot.
                 if(!this.tempBoard.Any(item => item.number == tempTile.number && item.color == tempTile.color)) {
@@ -764,12 +763,12 @@ public class GameCtrl2 : MonoBehaviour
     }
 
     //UNLOCK INVENTORY
-    public void UnLockInventory(bool disableDrag, bool disablehHandler, float delay)
+    public void UnLockInventory(bool disableDrag, bool enableHandler, float delay)
     {
-        StartCoroutine(this.DoUnlockInventory(disableDrag, disablehHandler, delay));
+        StartCoroutine(this.DoUnlockInventory(disableDrag, enableHandler, delay));
     }
 
-    private IEnumerator DoUnlockInventory(bool disableDrag, bool disablehHandler, float delay)
+    private IEnumerator DoUnlockInventory(bool disableDrag, bool enableHandler, float delay)
     {
         yield return new WaitForSeconds(delay);
         foreach (GameObject field in BoardCtrl.Get.inventoryFields)
@@ -777,7 +776,7 @@ public class GameCtrl2 : MonoBehaviour
             if (field.transform.childCount > 0)
             {
                 field.transform.GetChild(0).GetComponent<DragHandler>().disableDrag = disableDrag;
-                field.transform.GetChild(0).GetComponent<DragHandler>().enabled = disablehHandler;
+                field.transform.GetChild(0).GetComponent<DragHandler>().enabled = enableHandler;
             }
         }
     }
