@@ -280,8 +280,7 @@ public class GSManager : MonoBehaviour
                 // event subscribers.
                 DBData.Get.playerAchievements = response.Achievements;
 
-                GSData scriptData = response.ScriptData;
-                PlayerScriptData(scriptData, player);
+                PlayerScriptData(response.ScriptData, player);
 
                 if (response.ScriptData.GetGSData("Boards") != null)
                 {
@@ -595,31 +594,31 @@ public class GSManager : MonoBehaviour
                         }
 
                         //RETRIEVE BOARD TILES AND SAVE IN GAME VARIABLE
-                        foreach (GSData thisPlayerTiles in boardTiles)
+                        foreach (GSData thisBoardTiles in boardTiles)
                         {
                             BoardField newTile = new BoardField();
 
-                            newTile.id = thisPlayerTiles.GetInt("id").Value;
-                            newTile.color = thisPlayerTiles.GetString("color");
-                            newTile.number = thisPlayerTiles.GetInt("number").Value;
-                            newTile.owner = thisPlayerTiles.GetString("owner");
-                            newTile.locked = thisPlayerTiles.GetBoolean("locked").Value;
-                            newTile.combi = thisPlayerTiles.GetBoolean("combi").Value;
+                            newTile.id = thisBoardTiles.GetInt("id").Value;
+                            newTile.color = thisBoardTiles.GetString("color");
+                            newTile.number = thisBoardTiles.GetInt("number").Value;
+                            newTile.owner = thisBoardTiles.GetString("owner");
+                            newTile.locked = thisBoardTiles.GetBoolean("locked").Value;
+                            newTile.combi = thisBoardTiles.GetBoolean("combi").Value;
 
                             thisGame.boardFields.Add(newTile);
                         }
 
                         //RETRIEVE TEMP BOARD TILES AND SAVE IN GAME VARIABLE
-                        foreach (GSData thisPlayerTiles in tempBoardTiles)
+                        foreach (GSData thisTempBoardTiles in tempBoardTiles)
                         {
                             BoardField newTile = new BoardField();
 
-                            newTile.id = thisPlayerTiles.GetInt("id").Value;
-                            newTile.color = thisPlayerTiles.GetString("color");
-                            newTile.number = thisPlayerTiles.GetInt("number").Value;
-                            newTile.owner = thisPlayerTiles.GetString("owner");
-                            newTile.locked = thisPlayerTiles.GetBoolean("locked").Value;
-                            newTile.combi = thisPlayerTiles.GetBoolean("combi").Value;
+                            newTile.id = thisTempBoardTiles.GetInt("id").Value;
+                            newTile.color = thisTempBoardTiles.GetString("color");
+                            newTile.number = thisTempBoardTiles.GetInt("number").Value;
+                            newTile.owner = thisTempBoardTiles.GetString("owner");
+                            newTile.locked = thisTempBoardTiles.GetBoolean("locked").Value;
+                            newTile.combi = thisTempBoardTiles.GetBoolean("combi").Value;
 
                             thisGame.tempBoardFields.Add(newTile);
                         }
@@ -1221,7 +1220,6 @@ public class GSManager : MonoBehaviour
             .Send((response) => {
                 if (!response.HasErrors)
                 {
-                    string pushActivation = string.Empty;
                     GSData thisData = response.ScriptData.GetGSData("data");
 
                     if (thisData != null)
@@ -1346,31 +1344,31 @@ public class GSManager : MonoBehaviour
                 }
 
                 //RETRIEVE BOARD TILES AND SAVE IN GAME VARIABLE
-                foreach (GSData thisPlayerTiles in boardTiles)
+                foreach (GSData thisBoardTiles in boardTiles)
                 {
                     BoardField newTile = new BoardField();
 
-                    newTile.id = thisPlayerTiles.GetInt("id").Value;
-                    newTile.color = thisPlayerTiles.GetString("color");
-                    newTile.number = thisPlayerTiles.GetInt("number").Value;
-                    newTile.owner = thisPlayerTiles.GetString("owner");
-                    newTile.locked = thisPlayerTiles.GetBoolean("locked").Value;
-                    newTile.combi = thisPlayerTiles.GetBoolean("combi").Value;
+                    newTile.id = thisBoardTiles.GetInt("id").Value;
+                    newTile.color = thisBoardTiles.GetString("color");
+                    newTile.number = thisBoardTiles.GetInt("number").Value;
+                    newTile.owner = thisBoardTiles.GetString("owner");
+                    newTile.locked = thisBoardTiles.GetBoolean("locked").Value;
+                    newTile.combi = thisBoardTiles.GetBoolean("combi").Value;
 
                     game.boardFields.Add(newTile);
                 }
 
                 //RETRIEVE TEMP BOARD TILES AND SAVE IN GAME VARIABLE
-                foreach (GSData thisPlayerTiles in tempBoardTiles)
+                foreach (GSData thisTempBoardTiles in tempBoardTiles)
                 {
                     BoardField newTile = new BoardField();
 
-                    newTile.id = thisPlayerTiles.GetInt("id").Value;
-                    newTile.color = thisPlayerTiles.GetString("color");
-                    newTile.number = thisPlayerTiles.GetInt("number").Value;
-                    newTile.owner = thisPlayerTiles.GetString("owner");
-                    newTile.locked = thisPlayerTiles.GetBoolean("locked").Value;
-                    newTile.combi = thisPlayerTiles.GetBoolean("combi").Value;
+                    newTile.id = thisTempBoardTiles.GetInt("id").Value;
+                    newTile.color = thisTempBoardTiles.GetString("color");
+                    newTile.number = thisTempBoardTiles.GetInt("number").Value;
+                    newTile.owner = thisTempBoardTiles.GetString("owner");
+                    newTile.locked = thisTempBoardTiles.GetBoolean("locked").Value;
+                    newTile.combi = thisTempBoardTiles.GetBoolean("combi").Value;
 
                     game.tempBoardFields.Add(newTile);
                 }
@@ -1693,8 +1691,7 @@ public class GSManager : MonoBehaviour
         children.ForEach(child => Destroy(child));
         LeaderboardCtrl.Get.theList.Clear();
 
-        ParamWhatBoard thisBoard = new ParamWhatBoard();
-        thisBoard = JsonUtility.FromJson<ParamWhatBoard>(json);
+        ParamWhatBoard thisBoard = JsonUtility.FromJson<ParamWhatBoard>(json);
 
         string boardShortcode = string.Empty;
         // Any period other than week, month or year gets the daily headline.
