@@ -10,8 +10,8 @@ public class AFBtnCtrl : MonoBehaviour
 	/// </summary>
 	public void TrigEvent(string eventname)
 	{
-		Dictionary<string, string> _customParam = new Dictionary<string, string>();
-		_customParam.Add("IsTrue", "true");
-		AFCtrl.MultiEvent(eventname, _customParam);
+		Dictionary<string, string> eventValues = new Dictionary<string, string>();
+		eventValues.Add("IsTrue", "true");
+		AFCtrl.MultiEvent(eventname, eventValues);
 	}
 }

@@ -25,17 +25,16 @@ public class GSStart : MonoBehaviour
             WelcomeCtrl.Get.fader.SetActive(true);
             WelcomeCtrl.Get.fader.GetComponent<CanvasGroup>().alpha = 1;
 
-            bool newPlayer=false;
  
             userGet userget = new userGet();
-            userget.newplayer = newPlayer;
-            string toSetting = JsonUtility.ToJson(userget);
+            userget.newplayer = false;
+            string userJson = JsonUtility.ToJson(userget);
 
 
             // Set before the requests so a repeated availability event cannot send them twice.
             Init.hasLoaded = true;
             DBData.Get.DataRequest("getSettings", null);
-            DBData.Get.DataRequest("getUser", toSetting);
+            DBData.Get.DataRequest("getUser", userJson);
         }
 	}
 

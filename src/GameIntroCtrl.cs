@@ -222,51 +222,51 @@ public class GameIntroCtrl : MonoBehaviour{
 		tempGame.cleanSheet = string.Empty;
 		tempGame.comeBack = string.Empty;
 
-		string[] b0 = bagData.Split('^');
-		List<string> tiles = new List<string>(b0);
+		string[] bagEntries = bagData.Split('^');
+		List<string> tiles = new List<string>(bagEntries);
 		for(int i=0; i<tiles.Count; i++){
-			string[] b1 = tiles[i].Split('-');
+			string[] parts = tiles[i].Split('-');
 			Tile tile = new Tile();
-			tile.color = b1[1];
-			tile.number = b1[2];
-			tile.id = int.Parse(b1[0]);
+			tile.color = parts[1];
+			tile.number = parts[2];
+			tile.id = int.Parse(parts[0]);
 			tempGame.bagTiles.Add(tile);
 		}
 		
-		string[] b01 = playerData.Split('^');
+		string[] playerEntries = playerData.Split('^');
 
-		tiles = new List<string>(b01);
+		tiles = new List<string>(playerEntries);
 		for(int i=0; i<tiles.Count; i++){
-			string[] b02 = tiles[i].Split('-');
+			string[] parts = tiles[i].Split('-');
 			Tile tile = new Tile();
-			tile.color = b02[1];
-			tile.number = b02[2];
-			tile.id = int.Parse(b02[0]);
+			tile.color = parts[1];
+			tile.number = parts[2];
+			tile.id = int.Parse(parts[0]);
 			tempGame.playerTiles.Add(tile);
 		}
 		
 		tiles.Clear();
-		string[] b03 = aiData.Split('^');
+		string[] aiEntries = aiData.Split('^');
 
-		tiles = new List<string>(b03);
+		tiles = new List<string>(aiEntries);
 		for(int i=0; i<tiles.Count; i++){
-			string[] b04 = tiles[i].Split('-');
+			string[] parts = tiles[i].Split('-');
 			Tile tile = new Tile();
-			tile.color = b04[1];
-			tile.number = b04[2];
-			tile.id = int.Parse(b04[0]);
+			tile.color = parts[1];
+			tile.number = parts[2];
+			tile.id = int.Parse(parts[0]);
 			tempGame.aiTiles.Add(tile);
 		}
 
-		string[] b2 = boardData.Split('^');
-		tiles = new List<string>(b2);
+		string[] boardEntries = boardData.Split('^');
+		tiles = new List<string>(boardEntries);
 		for(int i=0; i<tiles.Count; i++){
-			string[] b3 = tiles[i].Split('-');
+			string[] parts = tiles[i].Split('-');
 			BoardField boardField = new BoardField();
-			boardField.id = int.Parse(b3[0]);
-			boardField.color = b3[1];
-			boardField.number = int.Parse(b3[2]);
-			boardField.owner = b3[3];
+			boardField.id = int.Parse(parts[0]);
+			boardField.color = parts[1];
+			boardField.number = int.Parse(parts[2]);
+			boardField.owner = parts[3];
 			boardField.locked = false;
 			boardField.combi = false;
 			

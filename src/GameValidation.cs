@@ -46,8 +46,8 @@ public class GameValidation : MonoBehaviour
         SAV.from = from;
 
         
-            string dasLogJson = JsonUtility.ToJson(SAV);
-            print("json: " + dasLogJson);
+            string logJson = JsonUtility.ToJson(SAV);
+            print("json: " + logJson);
 
 
         string oneBoardName = null;
@@ -213,7 +213,7 @@ public class GameValidation : MonoBehaviour
                     // A step of 9 goes up a row and right a column, e.g. 45 -> 36 -> 27. It stops
                     // at column 9 or row 0.
                     while(currentField % 10 != 9 && Mathf.Floor(currentField / 10) != 0){
-                        currentField -= 9;
+                        currentField -= direction;
 
                         string[] oneField = boardList[currentField].Split("-"[0]);
                         if(oneField[3] == searchPlayer  || (oneField[2] == "13" && oneField[4] == "0") ){
@@ -224,7 +224,7 @@ public class GameValidation : MonoBehaviour
                     }
                     currentField = field;
                     while(currentField % 10 != 0 && Mathf.Floor(currentField / 10) != 9){
-                        currentField += 9;
+                        currentField += direction;
 
                         string[] oneField = boardList[currentField].Split("-"[0]);
                         if(oneField[3] == searchPlayer  || (oneField[2] == "13" && oneField[4] == "0") ){

@@ -67,24 +67,24 @@ public class LeaderboardCtrl : MonoBehaviour
     /// and period are kept for ChangeType and LetsGetleaderboard.
     /// </summary>
     public void GetLeaderboard(){
-        Dictionary<string, string> eventAttributes1 = new Dictionary<string, string>();
-        eventAttributes1.Add("IsTrue", "true");
-        AFCtrl.MultiEvent("view_ranking", eventAttributes1);
+        Dictionary<string, string> eventValues = new Dictionary<string, string>();
+        eventValues.Add("IsTrue", "true");
+        AFCtrl.MultiEvent("view_ranking", eventValues);
 
         
         theList.Clear();
 
-        ParamWhatBoard SD = new ParamWhatBoard();
-        SD.boardPeriod = "week";
-        SD.boardType = "global";
-        SD.headline = "DAY";
+        ParamWhatBoard boardRequest = new ParamWhatBoard();
+        boardRequest.boardPeriod = "week";
+        boardRequest.boardType = "global";
+        boardRequest.headline = "DAY";
 
         type = "global";
         period = "week";
 
-        string dasLogJson = JsonUtility.ToJson(SD);
+        string json = JsonUtility.ToJson(boardRequest);
         MenuCtrl.Get.OpenMenu(leadItem);
-        DBData.Get.DataRequest("getleaderboard", dasLogJson);
+        DBData.Get.DataRequest("getleaderboard", json);
 
     }
 
@@ -95,7 +95,7 @@ public class LeaderboardCtrl : MonoBehaviour
     public void PublishBoard(string bType, string bPeriod){
 
         foreach(LeadBoard oneBest in theList){
-            GameObject theItem = Instantiate(leadObject) as GameObject;
+            GameObject theItem = Instantiate(leadObject);
             theItem.name = "lead";
             theItem.transform.SetParent(leadGrid.transform);
             // SetParent keeps world scale by default, so local scale is reset to 1 after
@@ -106,15 +106,15 @@ public class LeaderboardCtrl : MonoBehaviour
             theItem.GetComponent<CtlrLeadEntry>().placement.text = oneBest.rank;
             theItem.GetComponent<CtlrLeadEntry>().subText.text = "Points: " + oneBest.score;
 
-            ParamImageGet SD = new ParamImageGet();
-            SD.playerId = oneBest.playerId;
-            SD.imgHolder = theItem.GetComponent<CtlrLeadEntry>().profileImg;
-            SD.imgMask = theItem.GetComponent<CtlrLeadEntry>().playerImageMask;
-            SD.gamePic = false;
+            ParamImageGet imageRequest = new ParamImageGet();
+            imageRequest.playerId = oneBest.playerId;
+            imageRequest.imgHolder = theItem.GetComponent<CtlrLeadEntry>().profileImg;
+            imageRequest.imgMask = theItem.GetComponent<CtlrLeadEntry>().playerImageMask;
+            imageRequest.gamePic = false;
 
 
-            string dasLogJson = JsonUtility.ToJson(SD);
-            DBData.Get.DataRequest("getPlayerImage", dasLogJson);
+            string json = JsonUtility.ToJson(imageRequest);
+            DBData.Get.DataRequest("getPlayerImage", json);
 
         }
 
@@ -134,9 +134,9 @@ public class LeaderboardCtrl : MonoBehaviour
         AudioCtrl.Get.BtnClick();
         this.period = period;
 
-        ParamWhatBoard SD = new ParamWhatBoard();
-        SD.boardPeriod = period;
-        SD.boardType = Get.type;
+        ParamWhatBoard boardRequest = new ParamWhatBoard();
+        boardRequest.boardPeriod = period;
+        boardRequest.boardType = Get.type;
 
         if(!isChangingType){
             OpenMenu();
@@ -144,9 +144,9 @@ public class LeaderboardCtrl : MonoBehaviour
         // Reset after each call, so only the call that ChangeType makes skips the menu toggle.
         isChangingType = false;
 
-        string dasLogJson = JsonUtility.ToJson(SD);
+        string json = JsonUtility.ToJson(boardRequest);
 
-        DBData.Get.DataRequest("getleaderboard", dasLogJson);
+        DBData.Get.DataRequest("getleaderboard", json);
 
     }
 

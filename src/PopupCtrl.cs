@@ -375,7 +375,7 @@ public class PopupCtrl : MonoBehaviour {
 					// The opponent picture is shown only when PictureCtrl already holds it.
 					// Otherwise the holder is hidden.
 					if (PictureCtrl.Get.playerImages.ContainsKey (GameCtrl2.Get.thisGame.oppId)) {
-						whatPop.GetComponent<PopBadgeInfoCtrl> ().profileImage.texture = (Texture)PictureCtrl.Get.playerImages [GameCtrl2.Get.thisGame.oppId];
+						whatPop.GetComponent<PopBadgeInfoCtrl> ().profileImage.texture = PictureCtrl.Get.playerImages [GameCtrl2.Get.thisGame.oppId];
 						whatPop.GetComponent<PopBadgeInfoCtrl> ().profileImageHolder.SetActive (true);
 					} else {
 						whatPop.GetComponent<PopBadgeInfoCtrl> ().profileImageHolder.SetActive (false);
@@ -520,12 +520,12 @@ public class PopupCtrl : MonoBehaviour {
 				// Random.Range with ints excludes the maximum, so any bag index can be picked. The
 				// bag must not be empty, or the index below throws.
 				int rand = Random.Range(0,GameCtrl2.Get.thisGame.bagTiles.Count);
-				Tile trashTile = GameCtrl2.Get.thisGame.bagTiles[rand];
+				Tile newTile = GameCtrl2.Get.thisGame.bagTiles[rand];
 				// The old tile is moved to abandonTiles before its slot is overwritten with the
 				// new one.
 				GameCtrl2.Get.thisGame.abandonTiles.Add(GameCtrl2.Get.thisGame.playerTiles[switchPlace]);
-				GameCtrl2.Get.thisGame.bagTiles.Remove(trashTile);
-				GameCtrl2.Get.thisGame.playerTiles[switchPlace] = trashTile;
+				GameCtrl2.Get.thisGame.bagTiles.Remove(newTile);
+				GameCtrl2.Get.thisGame.playerTiles[switchPlace] = newTile;
 				// The matching entry in allGames is replaced with the edited game, so the menu
 				// list shows the swap too.
 				for(int i = 0; i < MenuScreenCtrl.Get.allGames.Count; i++){
@@ -533,10 +533,10 @@ public class PopupCtrl : MonoBehaviour {
 						MenuScreenCtrl.Get.allGames[i] = GameCtrl2.Get.thisGame;
 					}
 				}
-				GameCtrl2.Get.GenerateTile(switchPlace,trashTile,false,0f,true);
+				GameCtrl2.Get.GenerateTile(switchPlace,newTile,false,0f,true);
 				// The whole tile lists are sent, not just the changed slot.
-				string jsonString2 = JsonUtility.ToJson (new GameUpdate(){abandonTiles = GameCtrl2.Get.thisGame.abandonTiles, playerTiles = GameCtrl2.Get.thisGame.playerTiles, bagTiles = GameCtrl2.Get.thisGame.bagTiles, challengeId = GameCtrl2.Get.thisGame.challengeId});				
-				DBData.Get.DataRequest ("updateGame", jsonString2);
+				string jsonString = JsonUtility.ToJson (new GameUpdate(){abandonTiles = GameCtrl2.Get.thisGame.abandonTiles, playerTiles = GameCtrl2.Get.thisGame.playerTiles, bagTiles = GameCtrl2.Get.thisGame.bagTiles, challengeId = GameCtrl2.Get.thisGame.challengeId});				
+				DBData.Get.DataRequest ("updateGame", jsonString);
 				ClosePop ();
 			} else if (whatAction == LangCtrl.TEXT ["continue"].ToUpper()) {
 				GameIntroCtrl.Get.SlideCtrl (false);
@@ -563,7 +563,7 @@ public class PopupCtrl : MonoBehaviour {
 					pdg.deletedBy = DBData.Get.player.userId;
 					pdg.gameStatus = status;
 					pdg.allGames = false;
-					string jsonString2 = JsonUtility.ToJson(pdg);
+					string jsonString = JsonUtility.ToJson(pdg);
 					//Remove games from lists so the ui updates faster
 					List<Game> removeGames = new List<Game>();
 					foreach (Game game in MenuScreenCtrl.Get.allGames) {
@@ -578,7 +578,7 @@ public class PopupCtrl : MonoBehaviour {
 					foreach (Game game in removeGames) {
 						MenuScreenCtrl.Get.allGames.Remove (game);
 					}
-					DBData.Get.DataRequest ("deleteSingleGame", jsonString2);
+					DBData.Get.DataRequest ("deleteSingleGame", jsonString);
 				}
 				ClosePop ();
 			} else if (whatAction == LangCtrl.TEXT ["all_finnished"]) {

@@ -61,7 +61,7 @@ public class SearchCtrl : MonoBehaviour {
 
 			foreach (Friend friend in result) {
 			
-				GameObject thisItem = Instantiate(searchPrefab) as GameObject;
+				GameObject thisItem = Instantiate(searchPrefab);
 				thisItem.name = friend.friendId;
 				thisItem.transform.parent = gameObject.GetComponent<CtrlMenuAnimation>().grid.transform;
 				thisItem.transform.localScale = new Vector3(1f, 1f, 1f);
@@ -80,12 +80,12 @@ public class SearchCtrl : MonoBehaviour {
 
 				// Net points: 120 won and 150 lost shows -30 in red. Zero or more is shown in
 				// green.
-				int pl = friend.pointsWon - friend.pointsLost;
+				int points = friend.pointsWon - friend.pointsLost;
 				thisItem.GetComponent<CtrlSearchFriend>().friendsId = friend.friendsId;
 				thisItem.GetComponent<CtrlSearchFriend>().thisFriend = friend;
 				thisItem.GetComponent<CtrlSearchFriend>().winPercent.text = string.Empty + Mathf.Round(winp) + "%";
-				thisItem.GetComponent<CtrlSearchFriend>().points.text = string.Empty + pl;
-				if (pl < 0) {
+				thisItem.GetComponent<CtrlSearchFriend>().points.text = string.Empty + points;
+				if (points < 0) {
 					thisItem.GetComponent<CtrlSearchFriend>().points.color = ColorCtrl.Get.red;
 				} else {
 					thisItem.GetComponent<CtrlSearchFriend>().points.color = ColorCtrl.Get.green;

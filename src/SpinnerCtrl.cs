@@ -119,11 +119,11 @@ public class SpinnerCtrl : MonoBehaviour {
 		LeanTween.alphaCanvas(dimmer.GetComponent<CanvasGroup>(), 0f, 0.5f);
 
 
-		List<GameObject> thisObjArray = new List<GameObject>();
-		thisObjArray.Add(dimmer);
-		thisObjArray.Add(spinner);
+		List<GameObject> objects = new List<GameObject>();
+		objects.Add(dimmer);
+		objects.Add(spinner);
 		// Disabled after 0.6s, just after the 0.5s fades finish.
-		APICtrl.Get.DisableObjects(0.6f, thisObjArray);
+		APICtrl.Get.DisableObjects(0.6f, objects);
 
 	}
 
