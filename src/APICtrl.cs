@@ -136,7 +136,7 @@ public class APICtrl : MonoBehaviour{
 			adsController.GetComponent<RectTransform>().offsetMin = new Vector2(adsController.GetComponent<RectTransform>().offsetMin.x, bottomOffset);
 			// With a banner, the top edge comes down by adOffset. For example, topOffset 0 and
 			// adOffset 100 give offsetMax.y -100.
-			adsController.GetComponent<RectTransform>().offsetMax = new Vector2(adsController.GetComponent<RectTransform>().offsetMax.x, topOffset + -adOffset);
+			adsController.GetComponent<RectTransform>().offsetMax = new Vector2(adsController.GetComponent<RectTransform>().offsetMax.x, topOffset - adOffset);
 		}else{
 			adsController.GetComponent<RectTransform>().offsetMin = new Vector2(adsController.GetComponent<RectTransform>().offsetMin.x, bottomOffset);
 			// Without a banner, Init.isX raises the top edge 20 units above topOffset.
@@ -270,7 +270,7 @@ public class APICtrl : MonoBehaviour{
 		if(topMax == 0){topMax = (gridPos-listObjectHeight);}
 		if(bottomMax == 0){bottomMax = ((gridPos+gridHeight) + listObjectHeight)+100;}
 		
-		int numGames = 0;
+		int gridChildren = 0;
 		foreach(Transform child in gameListGrid.transform) {
 			if( child.gameObject.GetComponent<GameItemCtrl>() ){
 				child.gameObject.GetComponent<RectTransform>().localScale = new Vector3(0,0,0);
@@ -315,10 +315,10 @@ public class APICtrl : MonoBehaviour{
 			}
 			// Every child is counted, including hidden ones and non-game rows, so the "fewer than
 			// 4" test below counts grid children rather than games.
-			numGames++;
+			gridChildren++;
 		}
 
-		if( numGames < 4 ){
+		if( gridChildren < 4 ){
 			newGameHolder.SetActive(true);
 			newGameObj.GetComponent<RectTransform>().localScale = new Vector3(0, 0, 0);
 			// The new-game entry pops in 0.1 s after the last staggered item.
@@ -517,8 +517,8 @@ public class APICtrl : MonoBehaviour{
 	/// </summary>
 	public IEnumerator BasicClose(){
 		AudioCtrl.Get.BtnClick();
-		foreach( var tImg in GameCtrl2.Get.chatLeans ){
-			LeanTween.cancel(tImg);
+		foreach( var tweenId in GameCtrl2.Get.chatLeans ){
+			LeanTween.cancel(tweenId);
 		}
 		GameCtrl2.Get.thisGame = null;
 		GameCtrl2.Get.fieldObjects.Clear(); 
@@ -546,8 +546,8 @@ public class APICtrl : MonoBehaviour{
 		GameCtrl2.Get.emptyFieldsSpaces.Clear();
 		GameCtrl2.Get.shakeableTiles.Clear();
 		GameCtrl2.Get.fieldPlaces.Clear();
-		foreach( GameObject thisGame in MenuScreenCtrl.Get.allGameObjects ){
-			thisGame.GetComponent<Button>().enabled = true;
+		foreach( GameObject gameItem in MenuScreenCtrl.Get.allGameObjects ){
+			gameItem.GetComponent<Button>().enabled = true;
 		}
 		// The review and VIP prompts come 2 s later, and only when inistitialReady is false.
 		yield return new WaitForSeconds (2);
@@ -568,8 +568,8 @@ public class APICtrl : MonoBehaviour{
 			// Offered only to non-VIP players who haven't had it, once fbAndVIP exceeds 2.
 			if( !DBData.Get.player.fbVIP && PlayerPrefs.GetInt("fbAndVIP") > 2 && !DBData.Get.player.vip ){
 				DBData.Get.player.fbVIP = true;
-				string reviewData = JsonUtility.ToJson(new profileUpdate(){action="fbvip"});
-				DBData.Get.DataRequest("updateProfile", reviewData);
+				string fbVipData = JsonUtility.ToJson(new profileUpdate(){action="fbvip"});
+				DBData.Get.DataRequest("updateProfile", fbVipData);
 				
 				PopUp fbvipPop = new PopUp();
 				fbvipPop.id = "facebookVIP-"+PlayerPrefs.GetInt("fbAndVIP");
@@ -622,12 +622,12 @@ public class APICtrl : MonoBehaviour{
 		PictureCtrl.Get.profileImage.texture = null;
 		MenuScreenCtrl.Get.allGames.Clear();
 		MenuScreenCtrl.Get.invitesList.Clear();
-		foreach( var tGame in MenuScreenCtrl.Get.allGameObjects) {
-			Destroy(tGame);
+		foreach( var gameItem in MenuScreenCtrl.Get.allGameObjects) {
+			Destroy(gameItem);
 		}
 		MenuScreenCtrl.Get.allGameObjects.Clear();
-		foreach( var bGame in MenuScreenCtrl.Get.allInvites) {
-			Destroy(bGame);
+		foreach( var inviteItem in MenuScreenCtrl.Get.allInvites) {
+			Destroy(inviteItem);
 		}
 		MenuScreenCtrl.Get.allInvites.Clear();
 		SetUIOffset(false);

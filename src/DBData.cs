@@ -77,12 +77,12 @@ public class DBData: MonoBehaviour
             dateNow = new DateTime (dateNow.Year, 1, 1);
 
             System.DateTime prevYear = dateNow.AddYears (-1);
-            int weekStart = (int)prevYear.Subtract (new System.DateTime (1970, 1, 1, 0, 0, 0)).TotalSeconds;
+            int periodStart = (int)prevYear.Subtract (new System.DateTime (1970, 1, 1, 0, 0, 0)).TotalSeconds;
 
 
             // Whole seconds since the Unix epoch, with "000" appended, read as milliseconds: 86400
             // seconds becomes "86400000". The int cast holds at most 2147483647 seconds.
-            tStamp = string.Concat (weekStart, "000");
+            tStamp = string.Concat (periodStart, "000");
 
         } else if (what == "snapshotMonth") {
 
@@ -92,37 +92,36 @@ public class DBData: MonoBehaviour
 
             dateNow = new DateTime (dateNow.Year, dateNow.Month, 1);
 
-            // prevYear here holds midnight on the first day of the previous month. AddMonths rolls
+            // prevMonth here holds midnight on the first day of the previous month. AddMonths rolls
             // back across January into December of the year before.
-            System.DateTime prevYear = dateNow.AddMonths (-1);
-            int weekStart = (int)prevYear.Subtract (new System.DateTime (1970, 1, 1, 0, 0, 0)).TotalSeconds;
+            System.DateTime prevMonth = dateNow.AddMonths (-1);
+            int periodStart = (int)prevMonth.Subtract (new System.DateTime (1970, 1, 1, 0, 0, 0)).TotalSeconds;
 
 
-            tStamp = string.Concat (weekStart, "000");
+            tStamp = string.Concat (periodStart, "000");
 
         } else if (what == "snapshotWeek") {
         
-            System.Globalization.CalendarWeekRule dfi = System.Globalization.CalendarWeekRule.FirstFourDayWeek;
+            System.Globalization.CalendarWeekRule weekRule = System.Globalization.CalendarWeekRule.FirstFourDayWeek;
             DayOfWeek dateFirstDayOfWeek = DayOfWeek.Monday;
             System.Globalization.Calendar cal = System.Threading.Thread.CurrentThread.CurrentCulture.Calendar;
             // The week number is padded to two digits, so week 7 gives "07" and the key is always
             // six characters long. The calendar comes from the current culture, while the week
             // rule and the Monday start are fixed.
-            string week = cal.GetWeekOfYear(System.DateTime.UtcNow, dfi, dateFirstDayOfWeek).ToString("00");
+            string week = cal.GetWeekOfYear(System.DateTime.UtcNow, weekRule, dateFirstDayOfWeek).ToString("00");
 
             // Early January days in last year's final week take last year.
-            tStamp = string.Concat ((dateNow.Month == 1 && int.Parse(week) > 50 ? dateNow.AddYears(-1) : dateNow).ToString ("yyyy"), string.Empty, week);
+            tStamp = string.Concat ((dateNow.Month == 1 && int.Parse(week) > 50 ? dateNow.AddYears(-1) : dateNow).ToString ("yyyy"), week);
 
         } else if (what == "snapshotLastWeek") {
         
-            DateTime lastMonday= System.DateTime.Now;
             // This branch uses local time instead of UTC and keeps the time of day. Days since
             // Monday (Sunday counts as 6) plus 7: on a Wednesday it steps back 2 + 7 = 9 days, to
             // the Monday of the previous week.
-            dateNow = lastMonday.AddDays (-(((int)System.DateTime.Now.DayOfWeek + 6) % 7) - 7);
-            int weekStart = (int) dateNow.Subtract(new System.DateTime(1970,1,1,0,0,0)).TotalSeconds;
+            dateNow = System.DateTime.Now.AddDays (-(((int)System.DateTime.Now.DayOfWeek + 6) % 7) - 7);
+            int periodStart = (int) dateNow.Subtract(new System.DateTime(1970,1,1,0,0,0)).TotalSeconds;
 
-            tStamp = string.Concat (weekStart, "000");
+            tStamp = string.Concat (periodStart, "000");
 
         } else if (what == "snapshotDay") {
 
@@ -132,9 +131,9 @@ public class DBData: MonoBehaviour
 
             // Midnight at the start of yesterday, UTC.
             dateNow = new DateTime(dateNow.Year, dateNow.Month, dateNow.Day).AddDays(-1);
-            int weekStart = (int) dateNow.Subtract(new System.DateTime(1970,1,1,0,0,0)).TotalSeconds;
+            int periodStart = (int) dateNow.Subtract(new System.DateTime(1970,1,1,0,0,0)).TotalSeconds;
 
-            tStamp = string.Concat (weekStart, "000");
+            tStamp = string.Concat (periodStart, "000");
 
         } else if (what == "year") {
 
@@ -146,11 +145,11 @@ public class DBData: MonoBehaviour
         
         } else if (what == "week") {
 
-            System.Globalization.CalendarWeekRule dfi = System.Globalization.CalendarWeekRule.FirstFourDayWeek;
+            System.Globalization.CalendarWeekRule weekRule = System.Globalization.CalendarWeekRule.FirstFourDayWeek;
             DayOfWeek dateFirstDayOfWeek = DayOfWeek.Monday;
             System.Globalization.Calendar cal = System.Threading.Thread.CurrentThread.CurrentCulture.Calendar;
             // Unlike snapshotWeek there is no padding here, so week 7 gives "7".
-            tStamp = cal.GetWeekOfYear(System.DateTime.UtcNow, dfi, dateFirstDayOfWeek).ToString();
+            tStamp = cal.GetWeekOfYear(System.DateTime.UtcNow, weekRule, dateFirstDayOfWeek).ToString();
         
         } else if (what == "weekPlus") {
 
@@ -804,8 +803,8 @@ public class DBData: MonoBehaviour
 
             var gsData = response.dataStringJson.GetGSData("TakeTurnReturn");
             var newTile = gsData.GetGSData("newTile");
-            var tileJson = JsonUtility.FromJson<Tile>(newTile.JSON);
-            GameCtrl2.Get.GenerateTile(gsData.GetInt("newTilePlacement").Value, tileJson, true, 0.5f, false);
+            var drawnTile = JsonUtility.FromJson<Tile>(newTile.JSON);
+            GameCtrl2.Get.GenerateTile(gsData.GetInt("newTilePlacement").Value, drawnTile, true, 0.5f, false);
 
 
 			if (gsData.GetBoolean ("gameWon").Value) {
@@ -1065,7 +1064,7 @@ public class DBData: MonoBehaviour
 			// matching indices.
 			MenuScreenCtrl.Get.allGames.Add(newGame);
 
-			GameObject instGame = Instantiate(MenuScreenCtrl.Get.prefabGame) as GameObject;
+			GameObject instGame = Instantiate(MenuScreenCtrl.Get.prefabGame);
 			instGame.name = "game";
 			instGame.transform.SetParent(MenuScreenCtrl.Get.gridGame.transform);
 			instGame.transform.localScale = new Vector3(1, 1, 1);
@@ -1153,23 +1152,23 @@ public class DBData: MonoBehaviour
     void NewScoreMessageHandler(NewHighScoreMessage _message) {
 
 
-        string text = _message.LeaderboardName;
+        string leaderboardName = _message.LeaderboardName;
 
-        if (text == "Daily Rank") {
+        if (leaderboardName == "Daily Rank") {
 
             // GetInt returns a nullable int, so a missing score prints as an empty string.
             // Leaderboard names must match exactly, and any other leaderboard is ignored.
             MenuScreenCtrl.Get.dayPoints.text = _message.LeaderboardData.BaseData.GetInt("score").ToString();
 
-        } else if (text == "Week Rank") {
+        } else if (leaderboardName == "Week Rank") {
 
             MenuScreenCtrl.Get.weekPoints.text = _message.LeaderboardData.BaseData.GetInt("score").ToString();
 
-        } else if (text == "Month Rank") {
+        } else if (leaderboardName == "Month Rank") {
 
             MenuScreenCtrl.Get.monthPoints.text = _message.LeaderboardData.BaseData.GetInt("score").ToString();
 
-        } else  if (text == "Year Rank"){
+        } else  if (leaderboardName == "Year Rank"){
 
             MenuScreenCtrl.Get.yearPoints.text = _message.LeaderboardData.BaseData.GetInt("score").ToString();
 
@@ -1313,19 +1312,19 @@ public class DBData: MonoBehaviour
                     newPop.buttons = new string[]{ LangCtrl.TEXT["ok"]};
                 } else if (data.dataStringJson.GetString("action") == "newDisplayName") {
 
-                    PopUp newPopx = new PopUp();
-                    newPopx.type = "usernameTakenPop";
+                    PopUp takenPop = new PopUp();
+                    takenPop.type = "usernameTakenPop";
                     // TimeStamp("full") gives the id a resolution of one second, so taken-name
                     // popups opened in different seconds get distinct ids.
-                    newPopx.id = "usernameTakenPop" + TimeStamp("full");
-                    newPopx.headline = LangCtrl.TEXT["username_taken"];
-                    newPopx.content = LangCtrl.TEXT["username_taken_info"];
-                    newPopx.badgeName = data.dataStringJson.GetString("error");
+                    takenPop.id = "usernameTakenPop" + TimeStamp("full");
+                    takenPop.headline = LangCtrl.TEXT["username_taken"];
+                    takenPop.content = LangCtrl.TEXT["username_taken_info"];
+                    takenPop.badgeName = data.dataStringJson.GetString("error");
 
-                    newPopx.buttons = new string[]{ LangCtrl.TEXT["try_again"] };
+                    takenPop.buttons = new string[]{ LangCtrl.TEXT["try_again"] };
 
 
-                    PopupCtrl.Get.DelayedPop(newPopx, 0.5f);
+                    PopupCtrl.Get.DelayedPop(takenPop, 0.5f);
                 }
             }
 

@@ -90,17 +90,17 @@ public class MenuScreenCtrl : MonoBehaviour
             }
         }
         List<Game> myGames = new List<Game>();
-        List<Game> muOppGames = new List<Game>();
+        List<Game> oppGames = new List<Game>();
         List<Game> finishedGames = new List<Game>();
-        List<Game> allAds = new List<Game>();
+        List<Game> sortedGames = new List<Game>();
 
 
 
-        int counter = 0;
+        int unfinishedCount = 0;
         foreach (Game thisGame in allGames)
         {
             DBData.Get.DataRequest("getOpponentData", thisGame.oppId);
-            // Each game lands in exactly one list, so allAds.Count always equals allGames.Count.
+            // Each game lands in exactly one list, so sortedGames.Count always equals allGames.Count.
             // The refresh path relies on this.
             if (thisGame.status == "closed" && thisGame.deletedBy != DBData.Get.player.userId)
             {
@@ -112,24 +112,24 @@ public class MenuScreenCtrl : MonoBehaviour
             }
             else if (thisGame.whosTurn != DBData.Get.player.userId)
             {
-                muOppGames.Add(thisGame);
+                oppGames.Add(thisGame);
             }
-            // counter counts only games that are not closed or retired. It sets the bonus tier and
+            // unfinishedCount counts only games that are not closed or retired. It sets the bonus tier and
             // popups below. activeGames counts the two turn lists instead.
             if (thisGame.status == "closed" || thisGame.status == "retiredLost" || thisGame.status == "retiredWon")
             {
             }
             else
             {
-                counter += 1;
+                unfinishedCount += 1;
             }
         }
-        activeGames = myGames.Count + muOppGames.Count;
+        activeGames = myGames.Count + oppGames.Count;
         // nextTurn is a fixed-width digit string, so string order is time order. My-turn games
         // show earliest first; opponent-turn and finished games show latest first.
         myGames.Sort(delegate (Game e1, Game e2) { return e1.nextTurn.CompareTo(e2.nextTurn); });
-        muOppGames.Sort(delegate (Game e1, Game e2) { return e1.nextTurn.CompareTo(e2.nextTurn); });
-        muOppGames.Reverse();
+        oppGames.Sort(delegate (Game e1, Game e2) { return e1.nextTurn.CompareTo(e2.nextTurn); });
+        oppGames.Reverse();
         finishedGames.Sort(delegate (Game e1, Game e2) { return e1.nextTurn.CompareTo(e2.nextTurn); });
         finishedGames.Reverse();
 
@@ -158,7 +158,7 @@ public class MenuScreenCtrl : MonoBehaviour
             }
             else
             {
-                if (counter > 9 && counter < 20)
+                if (unfinishedCount > 9 && unfinishedCount < 20)
                 {
                     if (DBData.Get.player.bonus == 1 || DBData.Get.player.bonus == 3)
                     {
@@ -166,12 +166,12 @@ public class MenuScreenCtrl : MonoBehaviour
                         DBData.Get.DataRequest("updateBonus", "2");
                     }
                     // The triple popup needs 15–19 games and an expired "triplePop" timestamp.
-                    if (long.Parse(PlayerPrefs.GetString("triplePop", "0")) < long.Parse(DBData.Get.TimeStamp("full")) && counter > 14)
+                    if (long.Parse(PlayerPrefs.GetString("triplePop", "0")) < long.Parse(DBData.Get.TimeStamp("full")) && unfinishedCount > 14)
                     {
                         StartCoroutine(ShowPointsUpgradePop(true, 3));
                     }
                 }
-                else if (counter > 19)
+                else if (unfinishedCount > 19)
                 {
                     if (DBData.Get.player.bonus < 3)
                     {
@@ -187,7 +187,7 @@ public class MenuScreenCtrl : MonoBehaviour
                         DBData.Get.DataRequest("updateBonus", "1");
                     }
                     // The double popup needs 5–9 games and an expired "doublePop" timestamp.
-                    if (long.Parse(PlayerPrefs.GetString("doublePop", "0")) < long.Parse(DBData.Get.TimeStamp("full")) && counter > 4)
+                    if (long.Parse(PlayerPrefs.GetString("doublePop", "0")) < long.Parse(DBData.Get.TimeStamp("full")) && unfinishedCount > 4)
                     {
                         StartCoroutine(ShowPointsUpgradePop(false, 3));
                     }
@@ -202,15 +202,15 @@ public class MenuScreenCtrl : MonoBehaviour
             if (InvitesCtrl.Get.inviteLeans.Count < 1)
                 InvitesCtrl.Get.inviteLeans.Add(LeanTween.alphaCanvas(Get.inviteBack.GetComponent<CanvasGroup>(), 0, 1).setLoopPingPong().id);
         }
-        // The order of allAds is the display order: my turn, then the opponent's turn, then
+        // The order of sortedGames is the display order: my turn, then the opponent's turn, then
         // finished.
-        allAds.AddRange(myGames);
+        sortedGames.AddRange(myGames);
 
-        allAds.AddRange(muOppGames);
-        allAds.AddRange(finishedGames);
+        sortedGames.AddRange(oppGames);
+        sortedGames.AddRange(finishedGames);
        
         // Surplus item objects are destroyed so every remaining object has a game at the same
-        // index in allAds.
+        // index in sortedGames.
         if (allGames.Count < allGameObjects.Count)
         {
             int start = allGames.Count;
@@ -230,12 +230,12 @@ public class MenuScreenCtrl : MonoBehaviour
             if (!APICtrl.Get.insideGame)
             {
                 // timeinhour2 removes an expired game's object from allGameObjects: the loop runs
-                // over a copy, so each object keeps its game from allAds.
+                // over a copy, so each object keeps its game from sortedGames.
                 List<GameObject> refreshObjects = new List<GameObject>(allGameObjects);
                 for (int f = 0; f < refreshObjects.Count; f++)
                 {
                     GameObject gameOBJ = refreshObjects[f];
-                    Game thisGame = allAds[f];
+                    Game thisGame = sortedGames[f];
 
                     gameOBJ.GetComponent<GameItemCtrl>().thisGame = new Game();
                     gameOBJ.GetComponent<GameItemCtrl>().playerName.text = string.Empty;
@@ -284,7 +284,7 @@ public class MenuScreenCtrl : MonoBehaviour
                 
             }
 
-            foreach (Game thisGame in allAds)
+            foreach (Game thisGame in sortedGames)
             {
                 GameObject newItem = Instantiate(prefabGame);
                 newItem.name = "game";
@@ -496,25 +496,25 @@ public class MenuScreenCtrl : MonoBehaviour
     /// </summary>
     public string timeinhour2(string times, Game thisGame, GameObject thisObj)
     {
-        DateTime tTime2 = new DateTime(int.Parse(times.Substring(0, 4)), int.Parse(times.Substring(4, 2)), int.Parse(times.Substring(6, 2)), int.Parse(times.Substring(8, 2)), int.Parse(times.Substring(10, 2)), 0, 0);
+        DateTime deadline = new DateTime(int.Parse(times.Substring(0, 4)), int.Parse(times.Substring(4, 2)), int.Parse(times.Substring(6, 2)), int.Parse(times.Substring(8, 2)), int.Parse(times.Substring(10, 2)), 0, 0);
 
         // The deadline is nextTurn plus 3 days and 1 hour (TimeSpan(days, hours, minutes,
         // seconds)), compared against UTC.
-        TimeSpan timeZoneOffset = new TimeSpan(3, 1, 0, 0);
-        tTime2 = tTime2.Add(timeZoneOffset);
+        TimeSpan timeLimit = new TimeSpan(3, 1, 0, 0);
+        deadline = deadline.Add(timeLimit);
 
         TimeSpan timeDiff;
-        DateTime t2 = DateTime.UtcNow;
+        DateTime now = DateTime.UtcNow;
         // Drops the sub-second ticks of the current time. nextTurn has no seconds, so the
         // difference then has no fractional part, and the TimeSpan string holds no second '.' that
         // would break the Split('.') below.
-        t2 = new DateTime(t2.Year, t2.Month, t2.Day, t2.Hour, t2.Minute, t2.Second, t2.Kind);
-        timeDiff = tTime2 - t2;
+        now = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second, now.Kind);
+        timeDiff = deadline - now;
 
         
         // Depends on TimeSpan's default "[-][d.]hh:mm:ss" format. For example, "1.05:30:00" splits
         // into "1" and "05:30:00", giving 24 + 5 = 29 hours.
-        string remains = string.Empty + timeDiff;
+        string remains = timeDiff.ToString();
         // A leading '-' means the deadline has passed. The game's item and list entry are removed
         // and the server is told to close it, but a value is still formatted and returned below.
         if (remains[0].ToString() == "-")
