@@ -457,11 +457,8 @@ public static class SceneBuilder
             listener.thisToggle = toggle.AddComponent<Toggle>();
             listener.thisToggle.isOn = t == "audio";
         }
-        foreach (string l in new[] { "en", "da", "nl" })
-        {
-            string code = l;
-            Item(menu.profileMenu, "Lang_" + l, () => LangCtrl.Get.UserChangeLang(code));
-        }
+        foreach (string code in new[] { "en", "da", "nl" })
+            Item(menu.profileMenu, "Lang_" + code, () => LangCtrl.Get.UserChangeLang(code));
 
         // Friends and the leaderboard are menus too.
         friends.friendsObject = Menu("friendsObject", menus);
@@ -472,9 +469,8 @@ public static class SceneBuilder
         leaders.menu = new List<GameObject>();
         foreach (string period in new[] { "day", "week", "month", "year" })
         {
-            string pe = period;
             var b = Obj("Period_" + period, leaders.leadItem, false);
-            Click(b, () => LeaderboardCtrl.Get.LetsGetleaderboard(pe));
+            Click(b, () => LeaderboardCtrl.Get.LetsGetleaderboard(period));
             leaders.menu.Add(b);
         }
         leaders.leadDim = Obj("leadDim", leaders.leadItem, false);

@@ -26,7 +26,7 @@ namespace UnityEngine
         readonly Task<byte[]> task;
         byte[] result;
 
-        public WWW(string url) : this(url, (WWWForm)null) { }
+        public WWW(string url) : this(url, null) { }
 
         public WWW(string url, WWWForm form)
         {
