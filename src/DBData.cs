@@ -417,6 +417,16 @@ public class DBData: MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The refetch after a new name appends every game: the list and its rows are emptied first.
+    /// </summary>
+    void EmptyGameList()
+    {
+        MenuScreenCtrl.Get.allGames.Clear();
+        foreach (GameObject row in MenuScreenCtrl.Get.allGameObjects) Destroy(row);
+        MenuScreenCtrl.Get.allGameObjects.Clear();
+    }
+
     public void UpdatePlayerCheck()
     {
 
@@ -1233,10 +1243,7 @@ public class DBData: MonoBehaviour
 				PopupCtrl.Get.whatPop.GetComponent<UsernamePopCtrl>().error.text = LangCtrl.TEXT["registration_username_taken"];
 				PopupCtrl.Get.whatPop.GetComponent<UsernamePopCtrl>().errorObject.SetActive(true);
 			} else {
-				// The refetch appends every game: the list and its rows are emptied first.
-				MenuScreenCtrl.Get.allGames.Clear();
-				foreach (GameObject row in MenuScreenCtrl.Get.allGameObjects) Destroy(row);
-				MenuScreenCtrl.Get.allGameObjects.Clear();
+				EmptyGameList();
 				GetInitialPlayerData(false);
 				UpdatePlayerCheck();
 
@@ -1277,9 +1284,7 @@ public class DBData: MonoBehaviour
                     PopupCtrl.Get.OpenPop(newPop);
 
                 } else if (data.dataStringJson.GetString("action") == "newDisplayName") {
-                    MenuScreenCtrl.Get.allGames.Clear();
-                    foreach (GameObject row in MenuScreenCtrl.Get.allGameObjects) Destroy(row);
-                    MenuScreenCtrl.Get.allGameObjects.Clear();
+                    EmptyGameList();
                     GetInitialPlayerData(false);
                     UpdatePlayerCheck();
 
